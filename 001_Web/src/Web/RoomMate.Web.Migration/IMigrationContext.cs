@@ -1,0 +1,7 @@
+namespace RoomMate.Web.Migration
+{
+    public interface IMigrationContext
+    {
+        bool ExistingStorage { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ExchangeWebServicesAbstractions
+{
+   public enum ChargedThottlingBudget
+   {
+      CallingAccount = 0,
+      TargetAccount = 1
+   }
+}

@@ -1,0 +1,7 @@
+namespace ExchangeWebServicesAbstractions
+{
+   public interface IExchangeServiceWrapper
+   {
+      StreamingSubscriptionBase GetStreamingSubscriptionById(string subscriptionId);
+   }
+}

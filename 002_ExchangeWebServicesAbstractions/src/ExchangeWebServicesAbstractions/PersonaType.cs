@@ -1,0 +1,11 @@
+namespace ExchangeWebServicesAbstractions
+{
+    public enum PersonaType
+    {
+        Unknown,
+        Person,
+        DistributionList,
+        Room,
+        Resource
+    }
+}

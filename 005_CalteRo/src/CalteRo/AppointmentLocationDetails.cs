@@ -1,0 +1,8 @@
+namespace CalteRo
+{
+    public class AppointmentLocationDetails
+    {
+        public string EmailAddress { get; set; }
+        public string DisplayName { get; set; }
+    }
+}

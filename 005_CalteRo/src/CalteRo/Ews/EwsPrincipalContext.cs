@@ -1,0 +1,9 @@
+namespace CalteRo
+{
+  public interface IEwsPrincipalContext
+  {
+    string FormatLogMessage(string message);
+
+    string SmtpAddress { get; }
+  }
+}

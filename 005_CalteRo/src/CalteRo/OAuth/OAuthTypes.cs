@@ -1,0 +1,9 @@
+namespace CalteRo.OAuth
+{
+  public enum OAuthTokenAudience
+  {
+    Unknown,
+    MsGraph,
+    ExchangeOnline
+  }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace CalteRo
+{
+    public class NonCalendarUserConfigurationKeyAttribute : Attribute { }
+}

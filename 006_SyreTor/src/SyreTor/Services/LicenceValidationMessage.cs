@@ -1,0 +1,11 @@
+using SyreTor.Services;
+
+
+namespace SyreTor.Services
+{
+    public class LicenceValidationMessage
+    {
+        public LicenseMessageType MessageType { get; set; }
+        public string Message { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Tallerel.Mvc.Ajax
+{
+    public enum InsertionMode
+    {
+        Replace,
+        InsertBefore,
+        InsertAfter
+    }
+}

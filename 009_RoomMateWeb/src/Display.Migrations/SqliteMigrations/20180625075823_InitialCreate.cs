@@ -1,0 +1,9 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace RoomMate.Web.Data.Migrations.SqliteMigrations
+{
+    public partial class InitialCreate : Migration
+    {
+
+    }
+}

@@ -1,0 +1,11 @@
+using SyreTor.Models;
+
+namespace RoomMate.Web.Domain
+{
+    public class Tag
+    {
+        public TagOrigin Origin { get; set; }
+
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Web.Mvc;
+
+namespace RoomMate.Web.ActionFilters
+{
+    public class SkipCheckLicenseAttribute : ActionFilterAttribute
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace RoomMate.Web.DataSources.GoogleApps
+{
+    public enum ApiScope
+    {
+        DirectoryResourceApi,
+        LegacyResourceApi,
+        CalendarApi
+    }
+}

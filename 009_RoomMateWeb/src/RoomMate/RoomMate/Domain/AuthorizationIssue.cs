@@ -1,0 +1,9 @@
+namespace RoomMate.Web.Domain
+{
+    public enum AuthorizationIssue
+    {
+        None,
+        Known,
+        Observed
+    }
+}

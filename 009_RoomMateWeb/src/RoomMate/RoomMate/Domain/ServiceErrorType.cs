@@ -1,0 +1,16 @@
+namespace RoomMate.Web.Domain
+{
+    public enum ServiceErrorType
+    {
+        Unknown,
+        InvalidUrl,
+        ServerResolutionFailed,
+        ServerRefused,
+        NotFound,
+        InvalidFormat,
+        FailedAction,
+        AuthenticationFailed,
+        AuthorizationFailed,
+        ApiVersionMismatch
+    }
+}

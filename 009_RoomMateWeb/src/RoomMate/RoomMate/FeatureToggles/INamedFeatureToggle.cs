@@ -1,0 +1,9 @@
+using FeatureToggle.Core;
+
+namespace RoomMate.Web.FeatureToggles
+{
+    public interface INamedFeatureToggle : IFeatureToggle
+    {
+        string Name { get; set; }
+    }
+}

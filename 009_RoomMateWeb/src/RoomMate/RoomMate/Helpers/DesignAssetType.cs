@@ -1,0 +1,9 @@
+namespace RoomMate.Web.Helpers
+{
+    public enum DesignAssetType 
+    {
+        Content,
+        Header,
+        Template
+    }
+}

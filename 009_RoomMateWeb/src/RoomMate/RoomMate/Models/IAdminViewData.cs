@@ -1,0 +1,7 @@
+namespace RoomMate.Web.Models
+{
+    public interface IAdminViewData
+    {
+        Tab SelectedTab { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace RoomMate.Web.Models
+{
+    public enum Status
+    {
+        Init,
+        Error,
+        Success
+    }
+}

@@ -1,0 +1,9 @@
+namespace RoomMate.Web.Models
+{
+    public enum Tab
+    {
+        Displays,
+        Analytics,
+        Settings,
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace RoomMate.Web.Tenancy
+{
+    public interface ITenantContext
+    {
+        IEnumerable<Tenant> GetAllTenants();
+        Tenant GetTenant();
+    }
+}

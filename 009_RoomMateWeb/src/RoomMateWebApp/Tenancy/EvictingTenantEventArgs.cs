@@ -1,0 +1,14 @@
+using System;
+
+namespace RoomMate.Web.Tenancy
+{
+    public class EvictingTenantEventArgs : EventArgs
+    {
+        public Tenant Tenant { get; private set; }
+
+        public EvictingTenantEventArgs(Tenant tenant)
+        {
+            Tenant = tenant;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SyreTor.Models
+{
+    public enum DataSourceFeature
+    {
+        AutoRoomDiscovery,
+        Interactivity,
+        RoomFinding,
+        RoomCreation
+    }
+}

@@ -1,0 +1,9 @@
+namespace SyreTor.Models
+{
+    public enum DateTimeType
+    {
+        Past,
+        Current,
+        Future
+    }
+}

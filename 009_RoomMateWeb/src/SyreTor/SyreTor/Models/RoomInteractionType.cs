@@ -1,0 +1,11 @@
+namespace SyreTor.Models
+{
+    public enum RoomInteractionType
+    {
+        Book,
+        Cancel,
+        Confirm,
+        EndNow,
+        Reschedule
+    }
+}

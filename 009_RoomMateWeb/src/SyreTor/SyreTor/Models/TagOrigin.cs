@@ -1,0 +1,8 @@
+namespace SyreTor.Models
+{
+    public enum TagOrigin
+    {
+        Display,
+        Room
+    }
+}

@@ -1,0 +1,15 @@
+namespace SyreTor.Services
+{
+    public enum DisplayStatus
+    {
+        OK,
+        PollIdle
+    }
+
+    public interface IDisplayNotificationService
+    {
+        DisplayStatusResult GetDisplayStatus();
+
+        bool SendNotificationMail(string recipient, string subject, string body, EmailPriority priority);
+    }
+}

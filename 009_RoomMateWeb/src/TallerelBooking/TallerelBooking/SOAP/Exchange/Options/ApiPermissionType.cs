@@ -1,0 +1,12 @@
+namespace Tallerel.Booking.Api
+{
+    public enum ApiPermissionType
+    {
+        NoPermission = 0,
+        View = 1,
+        BookAuth = 2,
+        Book = 3,
+        Alter = 4,
+        Administrator = 5
+    }
+}

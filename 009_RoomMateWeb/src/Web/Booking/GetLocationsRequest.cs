@@ -1,0 +1,9 @@
+using Tallerel.Booking.Api;
+using System.Collections.ObjectModel;
+
+namespace RoomMate.Web.Booking
+{
+    internal class GetLocationsRequest : ServiceRequest<Collection<ApiLocation>>
+    {
+    }
+}
