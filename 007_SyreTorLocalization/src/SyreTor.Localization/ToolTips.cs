@@ -144,6 +144,7 @@ namespace SyreTor.Localization
         UnitPriceHelp,
         ViewMeeting,
         WorkProcessHelp,
-        Yesterday
+        Yesterday,
+        SelectValidFile
     }
 }

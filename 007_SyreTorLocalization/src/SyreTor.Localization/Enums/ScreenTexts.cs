@@ -170,5 +170,15 @@ public enum ScreenTexts
     WrongPinCode,
     Yes,
     YourReservationHasStarted,
-    YourReservationStartsIn
+    YourReservationStartsIn,
+    BookingDisabledForTheScreen,
+    ConfirmationDisabledForTheScreen,
+    InteractivityDisabledForTheScreen,
+    PleaseTryAnotherRoom_0,
+    PleaseTryAnotherRoom_1,
+    Private,
+    PrivateAppointment,
+    ReschedulingDisabledForTheScreen,
+    RoomInteractionResult_Fail_0,
+    RoomInteractionResult_Fail_3
 }

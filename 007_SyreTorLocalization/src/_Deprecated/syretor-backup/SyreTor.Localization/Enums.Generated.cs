@@ -170,6 +170,8 @@ namespace SyreTor.Localization
         View,
         ViewProposals,
         Yes,        
+        Display,
+        EditTime,
     }
 
     public enum Dialogs
@@ -223,6 +225,7 @@ namespace SyreTor.Localization
         YouHaveRemovedResourceWithoutBooking,
         YouHaveSelectedResourceWithoutBooking,
         YouHaveUnsavedData,        
+        ConfirmDelete,
     }
 
     public enum Emails
@@ -458,6 +461,36 @@ namespace SyreTor.Localization
         SendPasswordDescription,
         UserAccountDescription,
         WorkProcessHelp,
+        BackgroundColor,
+        BackgroundImage,
+        Booking,
+        DataSourceNotConfigured,
+        DateFormat,
+        Design,
+        DisplayLogo,
+        Email,
+        EwsDomain_Help,
+        EwsPassword_Help,
+        EwsUrl_Help,
+        EwsUserName_Help,
+        ExchangeRoomName,
+        FailedToCreateOrAccessDataSource,
+        FutureTime,
+        Help12,
+        Help16SetupPrincipalEmailAddressRequired,
+        Help16SetupServiceAccountEmailAddressRequired,
+        HideOwner,
+        HideTitle,
+        Language,
+        PagingInterval,
+        Password,
+        PastMeetings,
+        RepeatPassword,
+        SleepingHoursInfo,
+        ThereIsTheProblemWithExchangeConfiguration,
+        TimeFormat,
+        TimeZone,
+        Title,
     }
     
     public enum Javascripts

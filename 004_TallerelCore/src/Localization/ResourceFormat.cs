@@ -1,0 +1,9 @@
+namespace Tallerel.Localization
+{
+    public enum ResourceFormat
+    {
+        Default,
+        Capitalized,
+        Uncapitalized
+    }
+}
