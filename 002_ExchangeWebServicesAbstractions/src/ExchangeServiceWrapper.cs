@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 
 namespace ExchangeWebServicesAbstractions
 {
@@ -246,17 +247,17 @@ namespace ExchangeWebServicesAbstractions
         {
             return Execute(() => { return _service.GetRoomLists(); });
         }
-        public override Collection<EmailAddress> GetRooms(EmailAddress emailAddress)
+        public override Task<Collection<EmailAddress>> GetRooms(EmailAddress emailAddress)
         {
-            return Execute(() => { return _service.GetRooms(emailAddress); });
+            return Task.FromResult(Execute(() => { return _service.GetRooms(emailAddress); }));
         }
-        public override NameResolutionCollectionBase ResolveName(string nameToResolve)
+        public override Task<NameResolutionCollectionBase> ResolveName(string nameToResolve)
         {
-            return new NameResolutionCollectionWrapper(Execute(() => { return _service.ResolveName(nameToResolve); }));
+            return Task.FromResult<NameResolutionCollectionBase>(new NameResolutionCollectionWrapper(Execute(() => { return _service.ResolveName(nameToResolve); })));
         }
-        public override NameResolutionCollectionBase ResolveName(string nameToResolve, ResolveNameSearchLocation searchScope, bool returnContactDetails)
+        public override Task<NameResolutionCollectionBase> ResolveName(string nameToResolve, ResolveNameSearchLocation searchScope, bool returnContactDetails)
         {
-            return new NameResolutionCollectionWrapper(Execute(() => { return _service.ResolveName(nameToResolve, searchScope, returnContactDetails); }));
+            return Task.FromResult<NameResolutionCollectionBase>(new NameResolutionCollectionWrapper(Execute(() => { return _service.ResolveName(nameToResolve, searchScope, returnContactDetails); })));
         }
         public override StreamingSubscriptionBase SubscribeToStreamingNotifications(IEnumerable<FolderId> folderIds, params EventType[] eventTypes)
         {
@@ -328,9 +329,9 @@ namespace ExchangeWebServicesAbstractions
         {
             return CreateWrapperFor<EmailMessageBase>(Execute(() => { return EmailMessage.Bind(_service, id, propertySet); }));
         }
-        protected internal override FolderBase BindFolder(FolderId id)
+        protected internal override Task<FolderBase> BindFolder(FolderId id)
         {
-            return CreateWrapperFor(Execute(() => { return Folder.Bind(_service, id); }));
+            return Task.FromResult(CreateWrapperFor(Execute(() => { return Folder.Bind(_service, id); })));
         }
         protected internal override FolderBase BindFolder(WellKnownFolderName name)
         {
@@ -369,9 +370,9 @@ namespace ExchangeWebServicesAbstractions
 
         #region Interface Methods
 
-        public override string GetPrimarySmtpAddress(string email)
+        public override async Task<string> GetPrimarySmtpAddress(string email)
         {
-            var resolution = ResolveName("smtp:" + email)
+            var resolution = (await ResolveName("smtp:" + email))
                 .Where(res => res.Mailbox.MailboxType == MailboxType.Mailbox)
                 .FirstOrDefault();
 

@@ -580,11 +580,11 @@ namespace ExchangeWebServicesAbstractions
 			return service.SubscribeToStreamingNotifications(new[] { folderId }, eventTypes);
 		}
 
-		public static string FindSmtpAddressByDistinguishedName(this ExchangeBaseService service, string distinguishedName)
+		public static async System.Threading.Tasks.Task<string> FindSmtpAddressByDistinguishedName(this ExchangeBaseService service, string distinguishedName)
 		{
 			if (distinguishedName == null) throw new ArgumentNullException("distinguishedName");
 			if (!Internal.Utils.IsDistinguishedName(distinguishedName)) throw new ArgumentOutOfRangeException("distinguishedName", "Is not a valid distinguished name");
-			return service.ResolveName(distinguishedName).Where(x => x.Mailbox.RoutingType == "SMTP").Select(x => x.Mailbox.Address).FirstOrDefault();
+			return (await service.ResolveName(distinguishedName)).Where(x => x.Mailbox.RoutingType == "SMTP").Select(x => x.Mailbox.Address).FirstOrDefault();
 		}
 	}
 }

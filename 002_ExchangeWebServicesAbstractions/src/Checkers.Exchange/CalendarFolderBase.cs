@@ -4,8 +4,8 @@ using Microsoft.Exchange.WebServices.Data;
 using System;
 public abstract class CalendarFolderBase : FolderBase
 {
-    public static CalendarFolderBase Bind(ExchangeBaseService service, FolderId id)
-        => (CalendarFolderBase)service.BindFolder(id);
+    public static async System.Threading.Tasks.Task<CalendarFolderBase> Bind(ExchangeBaseService service, FolderId id)
+        => (CalendarFolderBase)await service.BindFolder(id);
 
     public static CalendarFolderBase Bind(ExchangeBaseService service, WellKnownFolderName name)
         => (CalendarFolderBase)service.BindFolder(name);

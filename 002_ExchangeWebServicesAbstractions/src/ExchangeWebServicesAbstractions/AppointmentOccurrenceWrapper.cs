@@ -54,16 +54,16 @@ namespace ExchangeWebServicesAbstractions
                 ExchangeBaseService service = this.Service;
                 ItemId occurrenceMasterId = this.Id;
                 PropertySet loadPropSet = new PropertySet(BasePropertySet.IdOnly);
-                loadPropSet.Add(ExtendedProperties.PidLidFExceptionalAttendees);
+                loadPropSet.Add(Helpers.ExtendedProperties.PidLidFExceptionalAttendees);
                 AppointmentBase master = AppointmentBase.BindToRecurringMaster(service, occurrenceMasterId, loadPropSet);
 
                 // a recurring meeting that contain attendee and/or resource exceptions/occurrences, PidLidFExceptionalAttendees should be set to 1
                 // otherwise, we will missing the attendees that brings from the exceptions/occurrences
                 bool hasExceptionalAttendees;
-                if (!master.TryGetProperty<bool>(ExtendedProperties.PidLidFExceptionalAttendees, out hasExceptionalAttendees)
+                if (!master.TryGetProperty<bool>(Helpers.ExtendedProperties.PidLidFExceptionalAttendees, out hasExceptionalAttendees)
                     || !hasExceptionalAttendees)
                 {
-                    master.SetExtendedProperty(ExtendedProperties.PidLidFExceptionalAttendees, true);
+                    master.SetExtendedProperty(Helpers.ExtendedProperties.PidLidFExceptionalAttendees, true);
                     master.Update(ConflictResolutionMode.AlwaysOverwrite);
                 }
             }

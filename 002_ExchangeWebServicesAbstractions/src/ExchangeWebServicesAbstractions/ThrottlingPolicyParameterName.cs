@@ -6,6 +6,7 @@ namespace ExchangeWebServicesAbstractions
         EWSMaxConcurrency = 1,
         EwsMaxSubscriptions = 2,
         EWSFindCountLimit = 3,
-        HangingConnectionLimit = 4
+        HangingConnectionLimit = 4,
+        FindItemsRestrictedToWellKnownLargeItemCount = 5
     }
 }

@@ -33,5 +33,7 @@ namespace Tallerel.Logging.LogEvents
         public static ApplicationLogEvents ServiceResponseExceptionError => new ApplicationLogEvents("12");
 
         public static ApplicationLogEvents CreatedNewCertificate => new ApplicationLogEvents("13");
+
+        public static ApplicationLogEvents UpdateRoomDescriptionForTenantError => new ApplicationLogEvents("14");
     }
 }

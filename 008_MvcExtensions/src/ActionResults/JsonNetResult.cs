@@ -13,7 +13,8 @@ namespace SyreTor.ActionResults
         {
             Web,
             Interop,
-            Iso
+            Iso,
+            WebApi
         }
         public Encoding ContentEncoding { get; set; }
         public string ContentType { get; set; }

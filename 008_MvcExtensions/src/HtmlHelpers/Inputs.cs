@@ -1,6 +1,4 @@
 using System.Linq.Expressions;
-using Microsoft.Practices.EnterpriseLibrary.Validation;
-using SyreTor.Commons.Utilities;
 using SyreTor.MvcExtensions.Validation;
 
 namespace System.Web.Mvc.Html

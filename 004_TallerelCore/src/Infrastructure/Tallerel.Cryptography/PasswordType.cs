@@ -1,0 +1,9 @@
+namespace Tallerel.Cryptography
+{
+    public enum PasswordType
+    {
+        SHA512,
+        ECPassword,
+        Sha256SaltedAndHashed
+    }
+}

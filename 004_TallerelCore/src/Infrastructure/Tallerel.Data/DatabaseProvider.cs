@@ -1,0 +1,8 @@
+namespace Tallerel.Data
+{
+    public enum DatabaseProvider
+    {
+        Sqlite,
+        SqlServer
+    }
+}

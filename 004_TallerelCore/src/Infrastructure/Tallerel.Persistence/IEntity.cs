@@ -1,0 +1,7 @@
+namespace Tallerel.Persistence
+{
+    public interface IEntity
+    {
+        int Id { get; set; }
+    }
+}

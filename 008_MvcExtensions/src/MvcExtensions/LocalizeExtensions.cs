@@ -1,0 +1,12 @@
+using SyreTor.Localization;
+
+namespace System.Web.Mvc
+{
+    public static class LocalizeExtensions
+    {
+        public static string Localize(this HtmlHelper helper, Messages message)
+        {
+            return Localizer.Localize(message);
+        }
+    }
+}

@@ -1,0 +1,134 @@
+using System;
+using System.Linq;
+using Tallerel;
+using Xunit;
+
+namespace RoomMate.Tests
+{
+    /// <summary>The rules of date ranges that the booking and analytics jobs rest on.</summary>
+    public class DateTimeRangeTests
+    {
+        private static DateTime At(int day, int hour, int minute = 0) => new DateTime(2024, 3, day, hour, minute, 0);
+
+        [Fact]
+        public void RangeIncludesItsStartButNotItsEnd()
+        {
+            var meeting = new DateTimeRange(At(4, 10), At(4, 11));
+
+            Assert.True(meeting.Includes(At(4, 10)));
+            Assert.True(meeting.Includes(At(4, 10, 59)));
+            Assert.False(meeting.Includes(At(4, 11)));
+            Assert.True(meeting.Includes(new DateTimeRange(At(4, 10, 15), At(4, 11))));
+            Assert.False(meeting.Includes(new DateTimeRange(At(4, 10, 15), At(4, 11, 15))));
+            Assert.Equal(60, meeting.Duration);
+        }
+
+        [Fact]
+        public void BackToBackMeetingsDoNotOverlap()
+        {
+            var first = new DateTimeRange(At(4, 10), At(4, 11));
+
+            Assert.False(first.Overlaps(new DateTimeRange(At(4, 11), At(4, 12))));
+            Assert.True(first.Overlaps(new DateTimeRange(At(4, 10, 30), At(4, 12))));
+            Assert.Equal(new DateTimeRange(At(4, 10), At(4, 11)), first);
+            Assert.True(DateTimeRange.EMPTY == new DateTimeRange(DateTime.MinValue, DateTime.MinValue));
+        }
+
+        [Fact]
+        public void IntersectionIsTheSharedPartOrNull()
+        {
+            var workingHours = new DateTimeRange(At(4, 8), At(4, 17));
+
+            var shared = DateTimeRangeExtensions.IntersectRange(new DateTimeRange(At(4, 6), At(4, 9, 30)), workingHours);
+            Assert.Equal(new DateTimeRange(At(4, 8), At(4, 9, 30)), shared);
+            Assert.Equal(90, shared.Duration);
+
+            Assert.Null(DateTimeRangeExtensions.IntersectRange(new DateTimeRange(At(4, 18), At(4, 19)), workingHours));
+        }
+
+        [Fact]
+        public void SplitCutsIntoPiecesOfAtMostTheGivenDays()
+        {
+            var year = new DateTimeRange(new DateTime(2024, 1, 1), new DateTime(2025, 1, 1));
+
+            var pieces = year.Split(100).ToList();
+
+            Assert.Equal(4, pieces.Count);
+            Assert.All(pieces, x => Assert.True(x.DurationTimeSpan <= TimeSpan.FromDays(100)));
+            Assert.Equal(year.Start, pieces.First().Start);
+            Assert.Equal(year.End, pieces.Last().End);
+            Assert.All(pieces.Zip(pieces.Skip(1), (a, b) => (a, b)), x => Assert.Equal(x.a.End, x.b.Start));
+        }
+
+        [Fact]
+        public void AnEndAtMidnightDoesNotAddADay()
+        {
+            Assert.Equal(new[] { new DateTime(2024, 3, 4) }, new DateTimeRange(At(4, 22), At(5, 0)).GetDayList());
+            Assert.Equal(new[] { new DateTime(2024, 3, 4), new DateTime(2024, 3, 5) },
+                new DateTimeRange(At(4, 22), At(5, 0, 30)).GetDayList());
+        }
+    }
+
+    /// <summary>Zones: what a screen in Berlin shows for times kept in UTC, and its day boundaries.</summary>
+    [Collection("SystemTime")]
+    public class DateTimeZoneTests : IDisposable
+    {
+        private static readonly TimeZoneInfo Berlin = TimeZoneInfoHelper.FindSystemTimeZoneById("W. Europe Standard Time");
+
+        public void Dispose() => SystemTime.Reset();
+
+        [Fact]
+        public void UtcPeriodIsShownInTheZoneWithItsOffsetOfTheDay()
+        {
+            var winter = DateTimeRangeWithZone.FromUtc(new DateTime(2024, 1, 10, 9, 0, 0), new DateTime(2024, 1, 10, 10, 30, 0), Berlin);
+            var summer = DateTimeRangeWithZone.FromUtc(new DateTime(2024, 7, 10, 9, 0, 0), new DateTime(2024, 7, 10, 10, 30, 0), Berlin);
+
+            Assert.Equal(new DateTime(2024, 1, 10, 10, 0, 0), winter.Start);
+            Assert.Equal(new DateTime(2024, 7, 10, 11, 0, 0), summer.Start);
+            Assert.Equal(90, summer.Duration);
+            Assert.Equal(new DateTime(2024, 7, 10, 9, 0, 0), summer.ConvertToTimeZone(TimeZoneInfo.Utc).Start);
+            Assert.Equal(DateTimeKind.Utc, summer.StartUtc.Kind);
+            Assert.True(summer.Includes(new DateTime(2024, 7, 10, 9, 30, 0, DateTimeKind.Utc)));
+            Assert.True(summer.Includes(new DateTime(2024, 7, 10, 11, 30, 0)));
+        }
+
+        [Fact]
+        public void TodayStartsAtMidnightOfTheZoneNotOfUtc()
+        {
+            // 23:30 UTC on 30 March is already 00:30 on 31 March in Berlin; that day has 23 hours (summer time starts)
+            SystemTime.UtcNow = () => new DateTime(2024, 3, 30, 23, 30, 0, DateTimeKind.Utc);
+
+            var startOfToday = DateTimeWithZone.StartOfTodayInTimeZone(Berlin);
+            var today = new DateTimeRangeWithZone(startOfToday, startOfToday.EndOfDay());
+
+            Assert.Equal(new DateTime(2024, 3, 31), SystemTime.DateTimeNow(Berlin).Date);
+            Assert.Equal(new DateTime(2024, 3, 30, 23, 0, 0), today.StartUtc);
+            Assert.Equal(new DateTime(2024, 3, 31, 21, 59, 59), today.EndUtc.AddTicks(1).AddSeconds(-1));
+            Assert.False(today.SpansDays());
+        }
+
+        [Fact]
+        public void ClockTimeInTheSpringGapCountsAsAfterIt()
+        {
+            var inGap = new DateTimeWithZone(new DateTime(2024, 3, 31, 2, 30, 0), Berlin);
+
+            Assert.Equal(new DateTime(2024, 3, 31, 3, 30, 0), inGap.LocalTime);
+            Assert.Equal(new DateTime(2024, 3, 31, 1, 30, 0), inGap.UtcTime);
+            Assert.Equal(new DateTime(2024, 3, 31, 3, 0, 0), new DateTimeWithZone(new DateTime(2024, 3, 31, 1, 0, 0), Berlin).AddHours(1).LocalTime);
+        }
+
+        [Fact]
+        public void ZonesAreFoundByWindowsIdIanaIdOrExchangeDisplayName()
+        {
+            var byIana = TimeZoneInfoHelper.FindSystemTimeZoneById("Europe/Berlin");
+            var byDisplayName = TimeZoneInfoHelper.FindSystemTimeZoneByIdOrDisplayName("(UTC+01:00) Amsterdam, Berlin, Bern, Rome, Stockholm, Vienna");
+
+            Assert.True(byIana.HasSameRules(Berlin));
+            Assert.NotNull(byDisplayName);
+            Assert.True(byDisplayName.HasSameRules(Berlin));
+            Assert.Null(TimeZoneInfoHelper.FindSystemTimeZoneByIdOrDisplayName("No Such Zone"));
+            Assert.Throws<TimeZoneNotFoundException>(() => TimeZoneInfoHelper.FindSystemTimeZoneById("No Such Zone"));
+            Assert.Same(TimeZoneInfoHelper.Local, TimeZoneInfoHelper.FindSystemTimeZoneById(TimeZoneInfoHelper.Local.Id));
+        }
+    }
+}
