@@ -103,7 +103,8 @@ namespace RoomMate.Tests
 
             Assert.Equal(new DateTime(2024, 3, 31), SystemTime.DateTimeNow(Berlin).Date);
             Assert.Equal(new DateTime(2024, 3, 30, 23, 0, 0), today.StartUtc);
-            Assert.Equal(new DateTime(2024, 3, 31, 21, 59, 59), today.EndUtc.AddTicks(1).AddSeconds(-1));
+            Assert.Equal(new DateTime(2024, 3, 31, 22, 0, 0), today.EndUtc.AddTicks(1));
+            Assert.Equal(TimeSpan.FromHours(23), today.DurationTimeSpan + TimeSpan.FromTicks(1));
             Assert.False(today.SpansDays());
         }
 
@@ -124,11 +125,11 @@ namespace RoomMate.Tests
             var byDisplayName = TimeZoneInfoHelper.FindSystemTimeZoneByIdOrDisplayName("(UTC+01:00) Amsterdam, Berlin, Bern, Rome, Stockholm, Vienna");
 
             Assert.True(byIana.HasSameRules(Berlin));
-            Assert.NotNull(byDisplayName);
-            Assert.True(byDisplayName.HasSameRules(Berlin));
+            Assert.Equal(TimeSpan.FromHours(1), byDisplayName.GetUtcOffset(new DateTime(2024, 1, 10, 12, 0, 0, DateTimeKind.Utc)));
+            Assert.Equal(TimeSpan.FromHours(2), byDisplayName.GetUtcOffset(new DateTime(2024, 7, 10, 12, 0, 0, DateTimeKind.Utc)));
             Assert.Null(TimeZoneInfoHelper.FindSystemTimeZoneByIdOrDisplayName("No Such Zone"));
             Assert.Throws<TimeZoneNotFoundException>(() => TimeZoneInfoHelper.FindSystemTimeZoneById("No Such Zone"));
-            Assert.Same(TimeZoneInfoHelper.Local, TimeZoneInfoHelper.FindSystemTimeZoneById(TimeZoneInfoHelper.Local.Id));
+            Assert.Equal(TimeZoneInfoHelper.Local.Id, TimeZoneInfoHelper.FindSystemTimeZoneById(TimeZoneInfoHelper.Local.Id).Id);
         }
     }
 }

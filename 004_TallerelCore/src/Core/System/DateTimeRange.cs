@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
+using Newtonsoft.Json;
 
 namespace System
 {
@@ -7,6 +8,7 @@ namespace System
     /// A period between two points in time. <see cref="Start"/> belongs to the range, <see cref="End"/> does not
     /// (a meeting from 10:00 to 11:00 and one from 11:00 to 12:00 do not overlap).
     /// The range does not know the zone of its values: callers keep both either in UTC or in one local zone.
+    /// As JSON it is <c>{"Start": ..., "End": ...}</c>.
     /// </summary>
     [Serializable]
     public class DateTimeRange : IEquatable<DateTimeRange>
@@ -29,10 +31,13 @@ namespace System
         public DateTime End { get; }
 
         /// <summary>The length of the range in minutes.</summary>
+        [JsonIgnore]
         public double Duration => DurationTimeSpan.TotalMinutes;
 
+        [JsonIgnore]
         public TimeSpan DurationTimeSpan => End - Start;
 
+        [JsonIgnore]
         public bool IsEmpty => End <= Start;
 
         /// <summary>Whether <paramref name="value"/> lies in [Start, End).</summary>

@@ -71,9 +71,11 @@ namespace System
         public string TimeZoneId => TimeZoneInfo.Id;
 
         /// <summary>The length in whole minutes.</summary>
+        [JsonIgnore]
         public int Duration => (int)DurationTimeSpan.TotalMinutes;
 
         /// <summary>The time that passes between start and end.</summary>
+        [JsonIgnore]
         public TimeSpan DurationTimeSpan => EndUtc - StartUtc;
 
         /// <summary>The same instants shown in another zone.</summary>
