@@ -156,7 +156,7 @@ namespace CalteRo
                 tempLastName = personNameObject.LastName;
             }
 
-            var temResponseType = ParticipantResponseType.ResponseTypeUnknown;
+            var temResponseType = ParticipantResponseType.Unknown;
 
             if (attendee.ResponseType != null)
             {

@@ -65,7 +65,7 @@ namespace CalteRo
             }
             else
             {
-                if (Locations.Count == 1 && appointment.Service.RequestedServerVersion >= ExchangeWebServicesAbstractions.ExchangeVersion.Exchange2013)
+                if (Locations.Count == 1 && appointment.Service.RequestedServerVersion >= ExchangeVersion.Exchange2013)
                 {
                     var location = Locations.Single();
                     appointment.EnhancedLocation = new EnhancedLocation(location.DisplayName, string.Empty, ManagedEwsTypeActivator.CreatePersonaPostalAddress(LocationSource.Resource, location.EmailAddress));

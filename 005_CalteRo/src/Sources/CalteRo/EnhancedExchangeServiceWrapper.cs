@@ -90,15 +90,15 @@ namespace CalteRo
         /// </summary>
         /// <param name="nameToResolve">An email address or alias to resolve.</param>
         /// <returns>A collection of up to five resolutions.</returns>
-        public override NameResolutionCollectionBase ResolveName(string nameToResolve)
+        public override async System.Threading.Tasks.Task<NameResolutionCollectionBase> ResolveName(string nameToResolve)
         {
             try
             {
-                return base.ResolveName(nameToResolve);
+                return await base.ResolveName(nameToResolve);
             }
             catch (ServiceResponseException e) when ((int)e.ErrorCode == (int)ServiceError.ErrorMissingEmailAddress)
             {
-                return base.ResolveName(nameToResolve, ResolveNameSearchLocation.DirectoryOnly, false);
+                return await base.ResolveName(nameToResolve, ResolveNameSearchLocation.DirectoryOnly, false);
             }
         }
 
@@ -154,7 +154,7 @@ namespace CalteRo
             }
             catch (ServiceResponseException ex) when (ex.ErrorCode == ServiceError.ErrorNonExistentMailbox)
             {
-                if (ex.TryGetErrorDetail("SmtpAddress", ref smtpAddress) && !string.IsNullOrEmpty(smtpAddress))
+                if (ex.TryGetErrorDetail("SmtpAddress", out smtpAddress) && !string.IsNullOrEmpty(smtpAddress))
                 {
                     ExchangeContext.AddCalendarAsNonExisting(smtpAddress);
                 }
@@ -220,9 +220,9 @@ namespace CalteRo
                 }
                 catch (ServiceResponseException serviceResponseException)
                 {
-                    if (ThrottlingPolicyViolation.TryParseException(serviceResponseException, ref tpv))
+                    if (ThrottlingPolicyViolation.TryParseException(serviceResponseException, out tpv))
                     {
-                        if (tpv.ViolatedParameter.Name == ThrottlingPolicyParameterName.FindItemsRestrictedToWellKnownLargeItemCount)
+                        if (tpv.ViolatedParameter.Name == ThrottlingPolicyParameterName.EWSFindCountLimit)
                         {
                             var throttlingPolicyMaxItemsReturned = tpv.ViolatedParameter.Limit;
                             if (throttlingPolicyMaxItemsReturned != view.MaxItemsReturned) //MaxItemsReturned reported by the throttling policy and the current value are different

@@ -51,7 +51,7 @@ namespace CalteRo
 
             foreach (var address in Value)
             {
-                var nameResolution = service.ResolveName(address, ResolveNameSearchLocation.DirectoryOnly, false)
+                var nameResolution = service.ResolveName(address, ResolveNameSearchLocation.DirectoryOnly, false).Result
                     .FirstOrDefault(x => x.Mailbox.RoutingType == "SMTP");
 
                 if (nameResolution != null)
