@@ -13,7 +13,7 @@ namespace Display.Migrations.Legacy
 
         private static void Config(IMapperConfigurationExpression config)
         {
-            config.CreateMap<DateTime, DateTimeOffset>().ConstructUsing(ToDateTimeOffset);
+            config.CreateMap<DateTime, DateTimeOffset>().ConstructUsing(x => ToDateTimeOffset(x));
 
             config.CreateMap<LegacyRoomAtDisplay, RoomAtDisplayEntity>();
 
@@ -55,7 +55,7 @@ namespace Display.Migrations.Legacy
             config.CreateMap<LegacyIncludedRoomConfiguration, IncludedRoomConfigurationEntity>()
                 .ReverseMap();
 
-            config.CreateMap<LegacyTag, TagEntity>().ForMember(x => x.Origin, x => x.ResolveUsing((LegacyTag tag) => tag.Origin.ToString()));
+            config.CreateMap<LegacyTag, TagEntity>().ForMember(x => x.Origin, x => x.MapFrom((LegacyTag tag) => tag.Origin.ToString()));
 
             config.CreateMap<DisplayScreenEntity, DisplayScreenEntity>()
                 .ForMember(x => x.Id, x => x.Ignore())

@@ -1,4 +1,5 @@
 using System.Linq;
+using Tallerel;
 
 namespace RoomMate.Web.Migration.Migrations
 {
