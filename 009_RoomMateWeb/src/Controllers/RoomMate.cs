@@ -8,7 +8,6 @@ using Tallerel.Persistence;
 using SyreTor.Commons;
 using SyreTor.Localization;
 using SyreTor.ViewData;
-using SyreTor.WebConfig;
 using RoomMate.Web.Domain;
 using RoomMate.Web.Helpers;
 using RoomMate.Web.Models;

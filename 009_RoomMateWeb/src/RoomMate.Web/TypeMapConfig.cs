@@ -12,9 +12,9 @@ using RoomMate.Web.Domain;
 using RoomMate.Web.FeatureToggles;
 using RoomMate.Web.Models.Entities;
 using RoomMate.Web.Tenancy;
-using FeatureToggle = RoomMate.Web.FeatureToggles.FeatureToggle;
 
 namespace RoomMate.Web {
+    using FeatureToggle = RoomMate.Web.FeatureToggles.FeatureToggle; // inside: the stubbed FeatureToggle library holds a global namespace of this name
     public static class TypeMapConfig {
         public static void RegisterMappings() {
             Mapper.Initialize(Config);
@@ -35,7 +35,7 @@ namespace RoomMate.Web {
         }
 
         private static void Config(IMapperConfigurationExpression config) {
-            config.CreateMap<DateTime, DateTimeOffset>().ConstructUsing(ToDateTimeOffset);
+            config.CreateMap<DateTime, DateTimeOffset>().ConstructUsing(x => ToDateTimeOffset(x));
             config.CreateMap<DateTimeOffset, DateTime>().ConstructUsing(offset => offset.ToDateTimeWithKind());
 
             config.CreateMap<RoomAtDisplayEntity, CobotRoom>();
@@ -45,15 +45,15 @@ namespace RoomMate.Web {
             config.CreateMap<RoomAtDisplayEntity, TallerelRoom>();
 
             config.CreateMap<CobotRoom, RoomAtDisplayEntity>()
-                .ForMember(x => x.Type, x => x.UseValue("CobotRoom"));
+                .ForMember(x => x.Type, x => x.MapFrom(s => "CobotRoom"));
             config.CreateMap<XmlRoom, RoomAtDisplayEntity>()
-                .ForMember(x => x.Type, x => x.UseValue("XmlRoom"));
+                .ForMember(x => x.Type, x => x.MapFrom(s => "XmlRoom"));
             config.CreateMap<GoogleAppsRoom, RoomAtDisplayEntity>()
-                .ForMember(x => x.Type, x => x.UseValue("GoogleAppsRoom"));
+                .ForMember(x => x.Type, x => x.MapFrom(s => "GoogleAppsRoom"));
             config.CreateMap<ExchangeRoom, RoomAtDisplayEntity>()
-                .ForMember(x => x.Type, x => x.UseValue("ExchangeRoom"));
+                .ForMember(x => x.Type, x => x.MapFrom(s => "ExchangeRoom"));
             config.CreateMap<TallerelRoom, RoomAtDisplayEntity>()
-                .ForMember(x => x.Type, x => x.UseValue("TallerelRoom"));
+                .ForMember(x => x.Type, x => x.MapFrom(s => "TallerelRoom"));
 
 
             config.CreateMap<RawConfiguration, List<RawConfigurationEntity>>()
@@ -79,25 +79,25 @@ namespace RoomMate.Web {
             config.CreateMap<RoomDisplayScreen, DisplayScreenEntity>()
                 .ForMember(x => x.Id, x => x.Ignore())
                 .ForMember(x => x.ExternalId, x => x.MapFrom(s => s.Id))
-                .ForMember(x => x.Type, x => x.UseValue("RoomDisplayScreen"))
+                .ForMember(x => x.Type, x => x.MapFrom(s => "RoomDisplayScreen"))
                 .ForMember(x => x.Tenant, x => x.Ignore())
                 .ForMember(x => x.RoomAtDisplayId, x => x.MapFrom(s => s.RoomId))
                 .ForMember(x => x.RoomAtDisplay, x => x.Ignore());
             config.CreateMap<ReceptionDisplayScreen, DisplayScreenEntity>()
                 .ForMember(x => x.Id, x => x.Ignore())
                 .ForMember(x => x.ExternalId, x => x.MapFrom(s => s.Id))
-                .ForMember(x => x.Type, x => x.UseValue("ReceptionDisplayScreen"))
+                .ForMember(x => x.Type, x => x.MapFrom(s => "ReceptionDisplayScreen"))
                 .ForMember(x => x.Tenant, x => x.Ignore());
             config.CreateMap<AreaDisplayScreen, DisplayScreenEntity>()
                 .ForMember(x => x.Id, x => x.Ignore())
                 .ForMember(x => x.ExternalId, x => x.MapFrom(s => s.Id))
-                .ForMember(x => x.Type, x => x.UseValue("AreaDisplayScreen"))
+                .ForMember(x => x.Type, x => x.MapFrom(s => "AreaDisplayScreen"))
                 .ForMember(x => x.Tenant, x => x.Ignore());
             config.CreateMap<MobileDisplayScreen, DisplayScreenEntity>()
                 .ForMember(x => x.Id, x => x.Ignore())
                 .ForMember(x => x.ExternalId, x => x.MapFrom(s => s.Id))
-                .ForMember(x => x.Type, x => x.UseValue("MobileDisplayScreen"))
-                .ForMember(x => x.IsEnabled, x => x.UseValue(true))
+                .ForMember(x => x.Type, x => x.MapFrom(s => "MobileDisplayScreen"))
+                .ForMember(x => x.IsEnabled, x => x.MapFrom(s => true))
                 .ForMember(x => x.Tenant, x => x.Ignore());
 
             config.CreateMap<FeatureToggle, FeatureToggleEntity>().ReverseMap();
@@ -142,10 +142,10 @@ namespace RoomMate.Web {
             config.CreateMap<IncludedRoomConfiguration, IncludedRoomConfigurationEntity>().ReverseMap();
 
             config.CreateMap<Tag, TagEntity>()
-                .ForMember(x => x.Origin, x => x.ResolveUsing(tag => tag.Origin.ToString()));
+                .ForMember(x => x.Origin, x => x.MapFrom(tag => tag.Origin.ToString()));
             config.CreateMap<TagEntity, Tag>()
                 .ForMember(x => x.Origin,
-                    x => x.ResolveUsing(tagEntity => ToEnum<TagOrigin>(tagEntity.Origin)));
+                    x => x.MapFrom(tagEntity => ToEnum<TagOrigin>(tagEntity.Origin)));
 
             config.CreateMap<DisplayScreenEntity, DisplayScreenEntity>()
                 .ForMember(x => x.Id, x => x.Ignore())
@@ -188,9 +188,9 @@ namespace RoomMate.Web {
             config.CreateMap<InteractivityRecord, ScreenInteractivityRecordEntity>()
                 .ForMember(x => x.DisplayScreenId, x => x.Ignore())
                 .ForMember(x => x.DisplayScreen, x => x.Ignore())
-                .ForMember(x => x.CommandType, x => x.ResolveUsing(r => r.CommandType.ToString()));
+                .ForMember(x => x.CommandType, x => x.MapFrom(r => r.CommandType.ToString()));
             config.CreateMap<ScreenInteractivityRecordEntity, InteractivityRecord>()
-                .ForMember(x => x.CommandType, x => x.ResolveUsing(e => ToEnum<RoomInteractionType>(e.CommandType)));
+                .ForMember(x => x.CommandType, x => x.MapFrom(e => ToEnum<RoomInteractionType>(e.CommandType)));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System;
 using System.Web.Mvc;
 using SyreTor.Commons;
 using SyreTor.Helpers;

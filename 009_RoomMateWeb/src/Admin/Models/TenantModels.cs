@@ -29,7 +29,7 @@ namespace RoomMate.Web.Models
     }
     public class TenantManagementViewModel
     {
-        public IEnumerable<Tenant> Tenants { get; set; }
+        public List<Tenant> Tenants { get; set; }
 
         public string GetTenantUrl(Tenant tenant)
         {

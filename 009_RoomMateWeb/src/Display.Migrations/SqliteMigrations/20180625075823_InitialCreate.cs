@@ -2,7 +2,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace RoomMate.Web.Data.Migrations.SqliteMigrations
 {
-    public partial class InitialCreate : Migration
+    public partial class InitialCreate : Microsoft.EntityFrameworkCore.Migrations.Migration
     {
 
     }

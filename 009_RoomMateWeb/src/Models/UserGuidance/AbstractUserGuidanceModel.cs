@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using SyreTor.Localization;
 using RoomMate.Web.Models;
-using RoomMate.Web.Tabs;
 
 namespace RoomMate.Web.Models
 {

@@ -22,6 +22,7 @@ using RoomMate.Web.Tenancy;
 
 namespace RoomMate.Web.Data
 {
+    using FeatureToggle = RoomMate.Web.FeatureToggles.FeatureToggle; // the stubbed FeatureToggle library holds a namespace of this name
     public class DatabaseDataRepository : IDataRepository, IDisposable
     {
         readonly StorageContext _context;

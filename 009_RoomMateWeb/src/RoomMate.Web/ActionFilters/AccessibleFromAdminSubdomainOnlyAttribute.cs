@@ -1,6 +1,7 @@
 using System.Net;
 using System.Web.Mvc;
 using SyreTor;
+using Tallerel.Web;
 using RoomMate.Web.Tenancy;
 
 namespace RoomMate.Web.ActionFilters

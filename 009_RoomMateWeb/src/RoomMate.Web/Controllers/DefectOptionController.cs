@@ -5,10 +5,8 @@ using SyreTor.ActionFilters;
 using SyreTor.Helpers;
 using SyreTor.Models;
 using RoomMate.Web.ActionFilters;
-using RoomMate.Web.DataProvisioning;
 using RoomMate.Web.Domain;
 using RoomMate.Web.Models;
-using RoomMate.Web.ScreenTypes;
 using RoomMate.Web.Tenancy;
 
 namespace RoomMate.Web.Controllers

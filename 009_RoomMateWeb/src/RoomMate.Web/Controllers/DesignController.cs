@@ -5,13 +5,10 @@ using System.Web.Mvc;
 using SyreTor.ActionResults;
 using SyreTor.Commons;
 using SyreTor.Models;
-using RoomMate.Web.DataProvisioning;
-using RoomMate.Web.Resources;
 using RoomMate.Web.Tenancy;
 using Microsoft.Extensions.Caching.Memory;
 
 using Tallerel.IO;
-using SyreTor.Extensions;
 
 namespace RoomMate.Web.Controllers
 {

@@ -10,6 +10,7 @@ using Tallerel;
 using Tallerel.Cryptography;
 using Tallerel.IO;
 using Tallerel.Logging;
+using LogEvents = Tallerel.Logging.LogEvents;
 using RoomMate.Web.ActionFilters;
 using RoomMate.Web.Data;
 using RoomMate.Web.DataSources.Cobot;
@@ -23,6 +24,8 @@ using SyreTor.ActionResults;
 using SyreTor.Commons;
 using SyreTor.Helpers;
 using SyreTor.Localization;
+using ErrorType = RoomMate.Web.Domain.ServiceErrorType;
+using ServiceResponseError = RoomMate.Web.Domain.WellKnownEwsErrorMessage;
 
 namespace RoomMate.Web.Controllers
 {

@@ -6,11 +6,9 @@ using SyreTor.ActionFilters;
 using SyreTor.Models;
 using RoomMate.Web.ActionFilters;
 using RoomMate.Web.Data;
-using RoomMate.Web.Domain.Events;
 using RoomMate.Web.Models;
 using RoomMate.Web.Tenancy;
 using SyreTor.Helpers;
-using RoomMate.Web.Resources;
 using SmtpSettingsViewModel = RoomMate.Web.Models.SmtpSettingsViewModel;
 
 namespace RoomMate.Web.Controllers

@@ -12,6 +12,7 @@ using Tallerel;
 using Tallerel.Collections;
 using Tallerel.Cryptography;
 using Tallerel.IO;
+using Tallerel.Logging;
 using Tallerel.Utils;
 using SyreTor.Models;
 using RoomMate.Web.ActionFilters;
@@ -26,6 +27,7 @@ using RoomMate.Web.Tenancy;
 
 namespace RoomMate.Web.Controllers
 {
+    using FeatureToggle = RoomMate.Web.FeatureToggles.FeatureToggle; // the stubbed FeatureToggle library holds a namespace of this name
     [RequireTenantAdmin]
     [AccessibleFromAdminSubdomainOnly]
     public class TenantManagerController : Controller

@@ -198,7 +198,7 @@ namespace RoomMate.Web.Demo
             EditExchangeReceptionScreenViewModel viewModel = new EditExchangeReceptionScreenViewModel();
             viewModel.LanguageId = 1;
             viewModel.Name = screenName;
-            viewModel.TimeZoneId = TimeZoneInfoHelper.Local.Id;
+            viewModel.TimeZoneId = Tallerel.TimeZoneInfoHelper.Local.Id;
 
             ReceptionDisplayScreen screen = new ReceptionDisplayScreen();
             viewModel.MapTo(screen);
@@ -216,7 +216,7 @@ namespace RoomMate.Web.Demo
             EditExchangeAreaScreenViewModel viewModel = new EditExchangeAreaScreenViewModel();
             viewModel.LanguageId = 1;
             viewModel.Name = screenName;
-            viewModel.TimeZoneId = TimeZoneInfoHelper.Local.Id;
+            viewModel.TimeZoneId = Tallerel.TimeZoneInfoHelper.Local.Id;
 
             AreaDisplayScreen screen = new AreaDisplayScreen();
             viewModel.MapTo(screen);

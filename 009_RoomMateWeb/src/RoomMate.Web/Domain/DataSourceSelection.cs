@@ -1,10 +1,8 @@
 using ExchangeWebServicesAbstractions;
 using System.Diagnostics.CodeAnalysis;
 using System.Collections.Concurrent;
-using Display.Models;
 using SyreTor;
 using SyreTor.Models;
-using RoomMate.Web.DataSources.Google;
 using System;
 using System.Collections.Generic;
 using Microsoft.Exchange.WebServices.Data;
@@ -49,6 +47,21 @@ public abstract class DataSourceConfiguration
     public abstract DataSourceFeatureSupport GetFeatureSupport(DataSourceFeature feature);
     public abstract IEnumerable<Uri> GetServiceUris();
     protected abstract ExchangeBaseService CreateServiceImpl(ServiceScope scope);
+
+    public ExchangeBaseService CreateService(ServiceScope scope)
+    {
+        if (Tenant.IsDemoTenant)
+            return DemoTenants.GetOrAdd(Tenant.Name, CreateDemoService);
+        try
+        {
+            return CreateServiceImpl(scope);
+        }
+        catch (Exception) when (!scope.ThrowOnCreationError)
+        {
+            return null;
+        }
+    }
+
     static DataSourceConfiguration()
     {
         Tenant.EvictingTenant += (sender, args) =>

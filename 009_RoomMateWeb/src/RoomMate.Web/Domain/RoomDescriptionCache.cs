@@ -2,6 +2,7 @@ using Microsoft.Extensions.Caching.Distributed;
 using Newtonsoft.Json;
 using Tallerel;
 using Tallerel.Logging;
+using LogEvents = Tallerel.Logging.LogEvents;
 using RoomMate.Web.DataSources.Common;
 using RoomMate.Web.Models;
 using RoomMate.Web.Tenancy;

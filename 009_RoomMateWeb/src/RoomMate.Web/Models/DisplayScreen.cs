@@ -13,7 +13,6 @@ using Newtonsoft.Json;
 
 using Tallerel;
 using Tallerel.Localization;
-using Tallerel.Static;
 
 using CalteRo;
 
@@ -28,7 +27,6 @@ using RoomMate.Web.Data;
 using RoomMate.Web.Domain;
 using RoomMate.Web.FeatureToggles;
 using RoomMate.Web.Models;
-using RoomMate.Web.Providers;
 using RoomMate.Web.Tenancy;
 
 namespace SyreTor.Models {

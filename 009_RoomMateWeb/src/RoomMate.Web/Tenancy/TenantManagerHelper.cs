@@ -9,7 +9,7 @@ namespace RoomMate.Web.Tenancy;
 
 public static class TenantManagerHelper
 {
-    public static bool IsTenantManagerUrlContext(string host)
+    public static bool IsTenantManagerUrlContext(this string host)
     {
         if (host == null) throw new ArgumentNullException(nameof(host));
         

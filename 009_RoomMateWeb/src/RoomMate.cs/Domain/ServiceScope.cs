@@ -5,6 +5,7 @@ namespace RoomMate.Web.Domain
     public class ServiceScope
     {
         public static readonly ServiceScope Unscoped = new ServiceScope(null);
+        public static readonly ServiceScope UnscopedForSend = new ServiceScope(null);
 
         public ServiceScope(FolderId permissionScope)
         {

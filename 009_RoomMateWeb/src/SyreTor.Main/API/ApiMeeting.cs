@@ -1,3 +1,4 @@
+using System;
 using ApiMeetingParticipant = Tallerel.Booking.Api.ApiMeetingParticipant;
 
 namespace Tallerel.Booking.Api

@@ -1,6 +1,7 @@
 using ExchangeWebServicesAbstractions;
 using Microsoft.Exchange.WebServices.Data;
 using RoomMate.Web.DataSources.Common;
+using System;
 using System.Globalization;
 
 namespace RoomMate.Web.Booking

@@ -1,7 +1,6 @@
 using ExchangeWebServicesAbstractions;
 using Microsoft.Exchange.WebServices.Data;
 using Tallerel.Booking.Api;
-using CalteRo.CalendarAdapter;
 using RoomMate.Web.DataSources.Booking;
 using RoomMate.Web.DataSources.Common;
 using RoomMate.Web.Domain;

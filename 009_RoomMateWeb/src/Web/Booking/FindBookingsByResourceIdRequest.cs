@@ -3,6 +3,7 @@ using Microsoft.Exchange.WebServices.Data;
 using Tallerel.Booking.Api;
 using RoomMate.Web.DataSources.Booking;
 using RoomMate.Web.DataSources.Common;
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;

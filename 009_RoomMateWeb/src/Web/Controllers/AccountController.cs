@@ -15,6 +15,7 @@ using RoomMate.Web.Domain;
 using RoomMate.Web.Mapping;
 using AppUser = SyreTor.Models.AppUser;
 using Tallerel;
+using Cryptography = Tallerel.Cryptography;
 using static SyreTor.Localization.Localizer;
 
 namespace RoomMate.Web.Controllers

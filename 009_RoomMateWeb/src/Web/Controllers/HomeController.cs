@@ -81,7 +81,7 @@ namespace RoomMate.Web.Controllers
                 var appconfJson = serializer.Serialize(new { url = tenant.Url });
                 appconfFile.WriteAllText(appconfJson);
 
-                ZipFile.CreateFromDirectory(destinationFolderInfo.Path, System.IO.Path.Combine(tempDirectory.Path, "TallerelDisplay.zip"));
+                System.IO.Compression.ZipFile.CreateFromDirectory(destinationFolderInfo.Path, System.IO.Path.Combine(tempDirectory.Path, "TallerelDisplay.zip"));
 
                 return new FileContentResult(System.IO.File.ReadAllBytes(System.IO.Path.Combine(tempDirectory.Path, "TallerelDisplay.zip")), "application/octet-stream");
             }

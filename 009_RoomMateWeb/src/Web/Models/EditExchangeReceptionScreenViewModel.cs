@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System;
 using System.Web;
 using SyreTor.Localization;
 using SyreTor.Models;

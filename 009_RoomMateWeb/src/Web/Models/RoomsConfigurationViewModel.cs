@@ -1,6 +1,5 @@
 using RoomMate.Web.Domain;
 using RoomMate.Web.Helpers;
-using RoomMate.Web.Tabs;
 
 namespace RoomMate.Web.Models
 {

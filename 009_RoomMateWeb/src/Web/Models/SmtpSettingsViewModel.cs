@@ -1,5 +1,4 @@
 using SyreTor.Localization;
-using RoomMate.Web.Tabs;
 using RoomMate.Web.Validation;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;

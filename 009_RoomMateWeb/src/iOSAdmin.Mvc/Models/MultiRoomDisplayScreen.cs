@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Tallerel;
-using SyreTor.Infrastructure;
 using Microsoft.Exchange.WebServices.Data;
 
 namespace SyreTor.Models

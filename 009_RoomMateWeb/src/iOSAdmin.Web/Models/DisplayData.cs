@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Web.Mvc;
-using SyreTor.Infrastructure;
 using SyreTor.Localization;
 
 namespace SyreTor.Models

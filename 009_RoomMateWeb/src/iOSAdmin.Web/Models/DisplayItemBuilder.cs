@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SyreTor.Infrastructure;
+using Tallerel;
 using SyreTor.Localization;
-using SyreTor.Models.DisplayStrings;
 using RoomMate.Web.Domain;
 
 namespace SyreTor.Models

@@ -13,6 +13,7 @@ namespace RoomMate.Web.DataSources.GoogleApps
 	using global::Google.Apis.Services;
 	using SyreTor.Models;
 	using RoomMate.Web.DataSources.Common;
+	using RoomMate.Web.GoogleApps;
 	using RoomMate.Web.Domain;
 	using RoomMate.Web.Models;
 	using RoomMate.Web.Tenancy;
@@ -123,7 +124,7 @@ namespace RoomMate.Web.DataSources.GoogleApps
 		{
 			validationRules = CreateValidationRules();
 
-			Tenant.EvictingTenant += (sender, args) => _tenantAuthentication.TryRemove(args.Tenant);
+			Tenant.EvictingTenant += (sender, args) => _tenantAuthentication.TryRemove(args.Tenant, out _);
 		}
 
 		private static Dictionary<Predicate<GoogleAppsConfiguration>, string> CreateValidationRules()

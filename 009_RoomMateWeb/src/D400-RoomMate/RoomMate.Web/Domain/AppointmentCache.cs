@@ -14,6 +14,7 @@ using Polly.CircuitBreaker;
 using Tallerel;
 using Tallerel.Localization;
 using Tallerel.Logging;
+using LogEvents = Tallerel.Logging.LogEvents;
 using CalteRo;
 using SyreTor;
 using SyreTor.Localization;

@@ -20,7 +20,7 @@ namespace RoomMate.Web.Domain
 			};
 		}
 
-		public static IDataSource ParseFromDisplayName(string displayName)
+		public static IDataSource ParseFromDisplayName(this string displayName)
 		{
             switch (displayName)
             {

@@ -9,7 +9,7 @@ namespace RoomMate.Web.Data.Migrations.SqliteMigrations
 {
     [DbContext(typeof(StorageContext))]
     [Migration("20230613124601_ConfirmedMeetingMeetingIdUnique")]
-    public partial class ConfirmedMeetingMeetingIdUnique : Migration
+    public partial class ConfirmedMeetingMeetingIdUnique : Microsoft.EntityFrameworkCore.Migrations.Migration
     {
         protected override void BuildTargetModel(ModelBuilder modelBuilder)
         {

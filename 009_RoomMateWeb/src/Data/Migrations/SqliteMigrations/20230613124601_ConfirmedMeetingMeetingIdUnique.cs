@@ -2,7 +2,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace RoomMate.Web.Data.Migrations.SqliteMigrations
 {
-    public partial class ConfirmedMeetingMeetingIdUnique : Migration
+    public partial class ConfirmedMeetingMeetingIdUnique : Microsoft.EntityFrameworkCore.Migrations.Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {

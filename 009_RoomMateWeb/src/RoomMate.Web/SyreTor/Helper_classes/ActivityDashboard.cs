@@ -1,4 +1,3 @@
-using RoomMate.DbContexts;
 using System;
 using System.Collections.Generic;
 using System.Linq;

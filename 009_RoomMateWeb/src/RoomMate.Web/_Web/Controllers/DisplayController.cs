@@ -11,7 +11,6 @@ using Microsoft.JScript;
 using Tallerel;
 using Tallerel.Logging.LogEvents;
 using Tallerel.Serialization;
-using Tallerel.StructureMap;
 using SyreTor.ActionResults;
 using SyreTor.Localization;
 using SyreTor.Localization.Resources;

@@ -3,6 +3,7 @@ namespace RoomMate.Web.Domain
     public enum ServiceErrorType
     {
         Unknown,
+        Uncategorized = Unknown,
         InvalidUrl,
         ServerResolutionFailed,
         ServerRefused,

@@ -4,6 +4,7 @@ namespace RoomMate.Web.Helpers
     {
         OnNone = 0, 
         OnResourceImage = 1, 
-        OnDesignFolder = 2
+        OnDesignFolder = 2,
+        DoNotReplace = OnNone
     }
 }

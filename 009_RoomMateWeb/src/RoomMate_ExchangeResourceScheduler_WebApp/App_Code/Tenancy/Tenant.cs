@@ -10,6 +10,7 @@ using Tallerel;
 using Tallerel.Cryptography;
 using Tallerel.IO;
 using Tallerel.Localization;
+using Tallerel.Web;
 using SyreTor;
 using SyreTor.Commons;
 using SyreTor.Models;
@@ -17,7 +18,6 @@ using SyreTor.Services;
 using RoomMate.Web.Data;
 using RoomMate.Web.Domain;
 using RoomMate.Web.Demo;
-using RoomMate.Web.Distribution;
 using RoomMate.Web.FeatureToggles;
 using RoomMate.Web.Helpers;
 using RoomMate.Web.Insights.Models;
@@ -531,7 +531,7 @@ namespace RoomMate.Web.Tenancy
 
         public void DeleteScreen(DisplayScreen screen)
         { 
-            _liveness.TryRemove(screen.Id);
+            _liveness.TryRemove(screen.Id, out _);
             using (var dataRepository = CreateDataRepository())
             {
                 dataRepository.RemoveDisplayScreen(screen);

@@ -5,6 +5,8 @@ namespace SyreTor.Models
         AutoRoomDiscovery,
         Interactivity,
         RoomFinding,
-        RoomCreation
+        RoomCreation,
+        MeetingInformation,
+        ServiceConnectionVerification
     }
 }

@@ -10,6 +10,7 @@ namespace SyreTor.Models
         Mobile,
         Room,
         Area,
-        Reception
+        Reception,
+        Unknown
     }
 }

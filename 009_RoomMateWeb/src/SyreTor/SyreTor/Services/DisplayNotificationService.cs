@@ -3,7 +3,9 @@ namespace SyreTor.Services
     public enum DisplayStatus
     {
         OK,
-        PollIdle
+        PollIdle,
+        Ok = OK,
+        IsIdle = PollIdle
     }
 
     public interface IDisplayNotificationService

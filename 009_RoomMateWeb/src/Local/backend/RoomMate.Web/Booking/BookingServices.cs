@@ -6,6 +6,7 @@ using ExchangeWebServicesAbstractions;
 using Microsoft.Exchange.WebServices.Data;
 using Tallerel.Booking.Api;
 using Tallerel.Logging;
+using RoomMate.Web.DataSources.Common;
 
 namespace RoomMate.Web.Booking
 {

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Metadata;
 
 namespace RoomMate.Web.Data.Migrations.SqliteMigrations
 {
-    public partial class InitialCreate : Migration
+    public partial class InitialCreate : Microsoft.EntityFrameworkCore.Migrations.Migration
     {
         protected override void Down(MigrationBuilder migrationBuilder)
         {

@@ -8,7 +8,7 @@ namespace RoomMate.Web.Data.Migrations.SqliteMigrations
 {
     [DbContext(typeof(StorageContext))]
     [Migration("20190227152857_AddedConfirmedMeetingIndex")]
-    public class AddedConfirmedMeetingIndex : Migration
+    public class AddedConfirmedMeetingIndex : Microsoft.EntityFrameworkCore.Migrations.Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {

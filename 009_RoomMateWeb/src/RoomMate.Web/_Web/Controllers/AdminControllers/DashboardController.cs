@@ -4,13 +4,12 @@ using SyreTor.ActionResults;
 
 #region Using Directives
 
-using SyreTor.BindingAttributes;
 
+using System;
 using System.Web.Mvc;
 
 using Microsoft.JScript;
 
-using Tallerel.Converters;
 
 using SyreTor.Localization;
 using SyreTor.Models;
@@ -19,11 +18,10 @@ using SyreTor.ViewData;
 
 using Tallerel.Serialization;
 
-using SyreTor.Models.Calendar;
 
 using RoomMate.Web.Domain;
 
-using static Constants;
+using static SyreTor.Constants;
 
 #endregion
 

@@ -17,7 +17,7 @@ namespace RoomMate.Web.DataSources.Demo
         {
             StartTimeZone = TimeZoneInfo.Utc;
             EndTimeZone = TimeZoneInfo.Utc;
-            AddParticipants(DemoUsers.Jane, DemoUsers.Helen, DemoUsers.Nancy);
+            AddParticipants(new[] { DemoUsers.Jane, DemoUsers.Helen, DemoUsers.Nancy });
         }
 
         public DemoAppointment(DemoExchangeService service, EmailAddress organizer, string subject, DateTime start, DateTime end) : this(service, organizer)

@@ -1,3 +1,4 @@
+using System;
 using SyreTor.Models;
 using RoomMate.Web.Domain;
 using RoomMate.Web.Models;

@@ -6,20 +6,15 @@ using System.Web.Mvc;
 using Microsoft.Exchange.WebServices.Data;
 using Tallerel;
 using Tallerel.Serialization;
-using draroDex.Security.Data;
 using SyreTor.ActionFilters;
-using SyreTor.Data;
 using SyreTor.Helpers;
 using SyreTor.Localization;
 using SyreTor.Models;
-using SyreTor.Models.AdminModels;
 using SyreTor.Services;
-using RoomMate.Data;
 using RoomMate.Web.Data;
 using RoomMate.Web.Models;
 using RoomMate.Web.Services;
 using RoomMate.Web.Tenancy;
-using RoomMate.Web.TenancyServices;
 
 namespace SyreTor.Controllers.AdminControllers
 {

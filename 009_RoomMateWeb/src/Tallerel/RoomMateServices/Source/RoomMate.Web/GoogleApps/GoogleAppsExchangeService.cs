@@ -6,7 +6,6 @@ using Google.Apis.Calendar.v3.Data;
 using Google.Apis.Requests;
 using Google.Apis.Services;
 using Microsoft.Exchange.WebServices.Data;
-using SyreTor.Customizations;
 using SyreTor.Models;
 using RoomMate.Web.DataSources.Common;
 using RoomMate.Web.DataSources.GoogleApps;
@@ -250,9 +249,9 @@ namespace RoomMate.Web.GoogleApps
             TimeZoneInfo timeZone = googleAppsRoom.CalendarTimeZone;
             if (timeZone == null)
             {
-                timeZone = TimeZoneInfoHelper.FindSystemTimeZoneById(new CalendarService(this._authenticator(ApiScope.CalendarApi)).Calendars.Get(calendarId).Execute().TimeZone);
+                timeZone = Tallerel.TimeZoneInfoHelper.FindSystemTimeZoneById(new CalendarService(this._authenticator(ApiScope.CalendarApi)).Calendars.Get(calendarId).Execute().TimeZone);
                 googleAppsRoom.CalendarTimeZoneId = timeZone.Id;
-                this._tenant.SaveRoom((Room)googleAppsRoom);
+                this._tenant.SaveRoom((RoomAtDisplay)googleAppsRoom);
             }
             return timeZone;
         }

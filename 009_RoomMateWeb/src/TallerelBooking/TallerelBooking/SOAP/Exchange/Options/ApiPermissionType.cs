@@ -2,6 +2,7 @@ namespace Tallerel.Booking.Api
 {
     public enum ApiPermissionType
     {
+        AccessDenied = -1,
         NoPermission = 0,
         View = 1,
         BookAuth = 2,

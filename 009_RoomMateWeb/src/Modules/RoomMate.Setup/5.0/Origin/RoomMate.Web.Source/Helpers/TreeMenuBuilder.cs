@@ -22,12 +22,10 @@ namespace SyreTor.Helpers
         {
             public override TopMenu CreateTreeMenu(string treeLocation)
             {
-                return new TopMenu
+                return new TopMenu(Localizer.Localize(Menus.Analytics))
                 {
-                    Caption = Localizer.Localize(Menus.Analytics),
-                    new Menu
+                    new Menu(Localizer.Localize(Menus.Analytics))
                     {
-                        Caption = Localizer.Localize(Menus.Analytics),
                         new MenuItem<AnalyticsController>()
                         {
                             Caption = Localizer.Localize(Menus.Analytics),
@@ -46,12 +44,10 @@ namespace SyreTor.Helpers
             /// </summary>
             public override TopMenu CreateTreeMenu(string treeLocation)
             {
-                return new TopMenu
+                return new TopMenu(Localizer.Localize(Labels.Screens))
                 {
-                    Caption = Localizer.Localize(Labels.Screens),
-                    new Menu
+                    new Menu(Localizer.Localize(Labels.Overview))
                     {
-                        Caption = Localizer.Localize(Labels.Overview),
                         new MenuItem<DisplayConfigurationController>()
                         {
                             Caption = "Room Booking Panels",
@@ -85,12 +81,10 @@ namespace SyreTor.Helpers
         {
             public override TopMenu CreateTreeMenu(string treeLocation)
             {
-                return new TopMenu
+                return new TopMenu(Localizer.Localize(Menus.Settings))
                 {
-                    Caption = Localizer.Localize(Menus.Settings),
-                    new Menu
+                    new Menu(Localizer.Localize(Menus.Settings))
                     {
-                        Caption = Localizer.Localize(Menus.Settings),
                         new MenuItem<SettingsController>()
                         {
                             Caption = SiteConfiguration.DataSourceProductName,

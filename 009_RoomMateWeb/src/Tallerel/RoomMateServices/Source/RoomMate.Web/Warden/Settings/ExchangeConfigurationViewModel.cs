@@ -1,7 +1,6 @@
 using ExchangeWebServicesAbstractions;
 using ExchangeWebServicesAbstractions.Helpers;
 using Microsoft.Exchange.WebServices.Data;
-using SyreTor.Customizations;
 using SyreTor.Localization;
 using RoomMate.Web.DataSources.Exchange;
 using RoomMate.Web.Domain;

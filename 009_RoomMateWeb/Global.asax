@@ -1,0 +1,1 @@
+<%@ Application Inherits="RoomMate.Web.MvcApplication" Language="C#" %>

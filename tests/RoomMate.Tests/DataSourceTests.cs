@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using System.Web;
+using ExchangeWebServicesAbstractions;
+using Microsoft.Exchange.WebServices.Data;
+using RoomMate.Web.DataSources.Exchange;
+using RoomMate.Web.DataSources.Xml;
+using RoomMate.Web.Domain;
+using RoomMate.Web.Tenancy;
+using SyreTor.Models;
+using Xunit;
+
+namespace RoomMate.Tests
+{
+    /// <summary>What each calendar data source offers, and how the errors of the Exchange service are read.</summary>
+    public class DataSourceTests
+    {
+        // Site folders below the test's folder, mapped without System.Web's hosting (under Mono that replaces the app's configuration)
+        private class TestServer : HttpServerUtilityBase
+        {
+            public override string MapPath(string path) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.TrimStart('~', '/'));
+        }
+
+        private class TestTenant : Tenant
+        {
+            public TestTenant() : base("datasourcetests") { }
+        }
+
+        static DataSourceTests()
+        {
+            RoomMate.Web.Paths.Server = RoomMate.Web.Paths.Server ?? new TestServer();
+        }
+
+        private class TestExchangeConfiguration : ExchangeConfiguration
+        {
+            public TestExchangeConfiguration(string password) : base(new TestTenant())
+            {
+                EwsUrl = "https://exchange.contoso.example/EWS/Exchange.asmx";
+                EwsUserName = "roommate@contoso.example";
+                EwsPassword = password;
+            }
+
+            public ExchangeBaseService Create() => CreateServiceImpl(ServiceScope.Unscoped);
+        }
+
+        [Fact]
+        public void ExchangeDiscoversRoomsWhileXmlRoomsAreCreatedByHand()
+        {
+            var exchange = new TestExchangeConfiguration("RoomMate-2024");
+            var xml = new XmlConfiguration(exchange.Tenant);
+
+            Assert.Equal(DataSourceFeatureSupport.Supported, exchange.GetFeatureSupport(DataSourceFeature.AutoRoomDiscovery));
+            Assert.Equal(DataSourceFeatureSupport.Supported, exchange.GetFeatureSupport(DataSourceFeature.Interactivity));
+            Assert.Equal(DataSourceFeatureSupport.NotSupported, exchange.GetFeatureSupport(DataSourceFeature.RoomCreation));
+            Assert.Equal(DataSourceFeatureSupport.Supported, xml.GetFeatureSupport(DataSourceFeature.RoomCreation));
+            Assert.Equal(DataSourceFeatureSupport.NotSupported, xml.GetFeatureSupport(DataSourceFeature.AutoRoomDiscovery));
+            Assert.True(exchange.IsValid);
+            Assert.NotEmpty(new TestExchangeConfiguration(null).GetValidationErrors());
+        }
+
+        [Fact]
+        public async Task WrongPasswordIsReadAsFailedAuthentication()
+        {
+            var service = new TestExchangeConfiguration("wrong").Create();
+            var error = await Assert.ThrowsAsync<ServiceRequestException>(() => service.ResolveName("Atlas"));
+
+            var interpretation = new ServiceErrorInterpretation(error, DataSourceFunctions.ParseFromDisplayName("Exchange"));
+
+            Assert.Equal(ServiceErrorType.AuthenticationFailed, interpretation.ErrorType);
+            Assert.True(interpretation.RequestFailed);
+            Assert.Contains("Microsoft Exchange", interpretation.FriendlyErrorMessage);
+        }
+
+        [Fact]
+        public void UnknownMailboxIsReadFromTheServiceResponse()
+        {
+            var service = new ExchangeServiceWrapper(new ExchangeService(ExchangeVersion.Exchange2013_SP1, TimeZoneInfo.Utc)
+            {
+                Url = new Uri("https://exchange.contoso.example/EWS/Exchange.asmx"),
+                Credentials = new WebCredentials("roommate@contoso.example", "RoomMate-2024")
+            });
+            var room = new ExchangeRoom { Address = "nobody@contoso.example" };
+            var error = Assert.Throws<ServiceResponseException>(() => service.FindAppointments(room.ExchangeFolderId, new CalendarView(DateTime.UtcNow, DateTime.UtcNow.AddHours(1))));
+
+            var interpretation = new ServiceErrorInterpretation(error, new ExchangeDataSource());
+
+            Assert.Equal(WellKnownEwsErrorMessage.NonExistentMailbox, interpretation.ServiceResponseError);
+            Assert.Equal(ServiceErrorType.FailedAction, interpretation.ErrorType);
+            Assert.True(interpretation.ResponseFailed);
+        }
+    }
+}
