@@ -1,6 +1,5 @@
 using System;
 using System.Web;
-using System.Web.Hosting;
 using RoomMate.Web.Tenancy;
 using Tallerel.IO;
 
@@ -8,7 +7,7 @@ namespace RoomMate.Web
 {
     /// <summary>
     /// The folders of the site and of each tenant. Site folders are virtual paths mapped through <see cref="Server"/>
-    /// (set at start from the running application), else through the hosting environment, else below the program's folder.
+    /// (set at start from the running application), else below the program's folder.
     /// </summary>
     public static class Paths
     {
@@ -39,9 +38,6 @@ namespace RoomMate.Web
         {
             if (Server != null)
                 return new DirectoryPath(Server.MapPath(virtualPath));
-
-            if (HostingEnvironment.IsHosted)
-                return new DirectoryPath(HostingEnvironment.MapPath(virtualPath));
 
             return new DirectoryPath(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, virtualPath.TrimStart('~', '/')));
         }
