@@ -205,6 +205,7 @@ namespace RoomMate.Web
                 For<IRoomDescriptionCache>().Use<RoomDescriptionCache>();
 
                 For<IMemoryCache>().Use<MemoryCache>().Singleton();
+                For<Microsoft.Extensions.Logging.ILoggerFactory>().Use(Microsoft.Extensions.Logging.Abstractions.NullLoggerFactory.Instance); // the 5.0 caches' greediest constructors take one
                 AddOptions();
                 if (Constants.IsDistributedCache)
                     AddStackExchangeRedisCache(Constants.RedisConnectionString);
