@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using RoomMate.Web;
 using Tallerel.Configuration;
 using Xunit;
@@ -8,14 +6,6 @@ namespace RoomMate.Tests
 {
     public class SettingsTests
     {
-        static SettingsTests()
-        {
-            var appData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data");
-            Directory.CreateDirectory(appData);
-            File.WriteAllText(Path.Combine(appData, "DeploymentSettings.xml"),
-                "<settings><setting name=\"HostName\" value=\"rooms.example\" /><setting name=\"EnableBrowserAnalytics\" value=\"true\" /></settings>");
-        }
-
         [Fact]
         public void AppSettingIsReadAndConverted()
         {
@@ -31,8 +21,8 @@ namespace RoomMate.Tests
         [Fact]
         public void DeploymentSettingIsReadAndConverted()
         {
-            Assert.Equal("rooms.example", DeploymentEnvironment.GetConfigurationSettingValue("HostName", "screenhost.example"));
-            Assert.True(DeploymentEnvironment.GetConfigurationSettingValue<bool>("EnableBrowserAnalytics"));
+            Assert.Equal("rooms.example", DeploymentEnvironment.GetConfigurationSettingValue("Tests.Host", "screenhost.example"));
+            Assert.True(DeploymentEnvironment.GetConfigurationSettingValue<bool>("Tests.Flag"));
         }
 
         [Fact]
