@@ -26,6 +26,8 @@ namespace RoomMate.Tests
             File.WriteAllText(Path.Combine(AppData, "AppUserCollection.xml"), "<AppUserCollection><AppUser><Email>admin@company.example</Email><Password>x</Password></AppUser></AppUserCollection>");
             File.WriteAllText(Path.Combine(AppData, "DisplayScreenCollection.xml"), "<DisplayScreenCollection><DisplayScreen type=\"RoomDisplayScreen\"><Id>1</Id><IsActive>true</IsActive><Style>Default</Style><RoomAtDisplay><Name>Board Room</Name><Address>boardroom@company.example</Address></RoomAtDisplay></DisplayScreen></DisplayScreenCollection>");
             Paths.Server = new TempServer(Root);
+            Directory.CreateDirectory(Path.Combine(Root, "Content", "SampleImages", "Default")); // what a new tenant's images start from
+            Directory.CreateDirectory(Path.Combine(Root, "Content", "SampleImages", "Demo")); // and a demo tenant's
             AppDomain.CurrentDomain.SetData("DataDirectory", AppData); // App.config: Data Source=|DataDirectory|storage.db
 
             BootStrapper.Instance.InitializeApplication();
@@ -44,6 +46,15 @@ namespace RoomMate.Tests
         {
             Start();
             return new TestTenant("t" + Guid.NewGuid().ToString("N").Substring(0, 10));
+        }
+
+        /// <summary>A tenant of its own set up as Account/Create does it (administrator, trial licence, data source).</summary>
+        public static async System.Threading.Tasks.Task<Tenant> NewTenant(string dataSource, string administrator = "admin@company.example")
+        {
+            var tenant = NewTenant(); // (Tenant.CreateNew finds the single tenant by any name)
+            await (System.Threading.Tasks.Task)typeof(Tenant).GetMethod("Create", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(tenant, new object[] { RoomMate.Web.Domain.DataSourceFunctions.ParseFromDisplayName(dataSource), administrator, "Secret123!" });
+            return tenant;
         }
 
         /// <summary>A controller built by the application's container for that tenant.</summary>

@@ -605,14 +605,14 @@ namespace SyreTor.Controllers.AdminControllers
 
 		public RedirectToRouteResult Preview(int id)
         {
-            return RedirectToAction("Show", "Display", new { id, key = _dataRepository.GetRawConfigurationValue<string>(_tenant, x => x.DisplaySolutionSecurityToken) });
+            return RedirectToAction("Show", "Display", new { id, securityToken = _dataRepository.GetRawConfigurationValue<string>(_tenant, x => x.DisplaySolutionSecurityToken) });
 		}
 
 		public RedirectToRouteResult PreviewDesign(int id, string style)
 		{
 			return RedirectToAction("ShowContent", "Display",
 							new { id,
-								  key = _dataRepository.GetRawConfigurationValue<string>(_tenant, x => x.DisplaySolutionSecurityToken),
+								  securityToken = _dataRepository.GetRawConfigurationValue<string>(_tenant, x => x.DisplaySolutionSecurityToken),
 								  style,
 								  backgroundImage = Request.QueryString["backgroundImage"],
 								  backgroundColor = Request.QueryString["backgroundColor"],
