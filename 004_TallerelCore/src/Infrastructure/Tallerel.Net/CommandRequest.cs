@@ -38,7 +38,9 @@ namespace Tallerel.Net
             }
             catch (WebException ex) when (ex.Response is HttpWebResponse response)
             {
-                Result = new WebRequestResult(response.StatusCode, HttpClient.ReadResponse(response), ex);
+                // the response stays undisposed: error interpretation reads its status and address from the exception
+                using (var reader = new System.IO.StreamReader(response.GetResponseStream(), HttpClient.GetEncoding(response)))
+                    Result = new WebRequestResult(response.StatusCode, reader.ReadToEnd(), ex);
                 throw;
             }
             catch (Exception ex)

@@ -98,6 +98,7 @@ namespace RoomMate.Web.Data
             var entity = _context.Tenants.Single(x => x.Name == tenant.Name);
             _context.Remove(entity);
             _context.SaveChanges();
+            _repositoryCache.Clear(tenant);
         }
 
         public IEnumerable<string> GetTenantNames()
@@ -509,8 +510,9 @@ namespace RoomMate.Web.Data
         {
             var tenantId = _context.Tenants.Where(x => x.Name == tenant.Name).Select(x => x.Id).Single();
             var targetEntity = _context.ConfirmedMeetings
+                .Where(x => x.TenantId == tenantId && x.MeetingId == meetingId).AsEnumerable()
                 .OrderByDescending(x => x.MeetingConfirmationTime)
-                .FirstOrDefault(x => x.TenantId == tenantId && x.MeetingId == meetingId);
+                .FirstOrDefault();
 
             if (targetEntity == null)
             {
@@ -528,8 +530,9 @@ namespace RoomMate.Web.Data
         {
             var entity = _context.ConfirmedMeetings
                 .AsNoTracking()
+                .Where(x => x.Tenant.Name == tenant.Name && x.MeetingId == meetingId).AsEnumerable() // SQLite can't order by DateTimeOffset
                 .OrderByDescending(x => x.MeetingConfirmationTime)
-                .FirstOrDefault(x => x.Tenant.Name == tenant.Name && x.MeetingId == meetingId);
+                .FirstOrDefault();
 
             return entity?.MeetingConfirmationTime.DateTime;
         }
@@ -566,8 +569,8 @@ namespace RoomMate.Web.Data
         {
             var existingRecords = _context.RoomAppointmentRecords.Where(x =>
                 x.RoomAtDisplayId == room.Id &&
-                x.RoomAtDisplay.Tenant.Name == tenant.Name &&
-                x.AppointmentStart > syncTime).ToList();
+                x.RoomAtDisplay.Tenant.Name == tenant.Name).AsEnumerable() // SQLite compares no DateTimeOffset values
+                .Where(x => x.AppointmentStart > syncTime).ToList();
 
             foreach (var record in records)
             {
@@ -608,8 +611,8 @@ namespace RoomMate.Web.Data
         {
             var entities = _context.RoomAppointmentRecords.AsNoTracking().Where(x =>
                 x.RoomAtDisplayId == room.Id &&
-                x.RoomAtDisplay.Tenant.Name == tenant.Name &&
-                x.AppointmentStart >= range.Start &&
+                x.RoomAtDisplay.Tenant.Name == tenant.Name).AsEnumerable() // SQLite compares no DateTimeOffset values
+                .Where(x => x.AppointmentStart >= range.Start &&
                 x.AppointmentStart <= range.End &&
                 x.AppointmentEnd >= range.Start &&
                 x.AppointmentEnd <= range.End).ToList();
@@ -630,8 +633,8 @@ namespace RoomMate.Web.Data
             var displayId = _context.DisplayScreens.Where(x => x.ExternalId == screen.Id && x.Tenant.Name == screen.Tenant.Name).Select(x => x.Id).Single();
 
             var entities = _context.ScreenInteractivityRecords.AsNoTracking().Where(x =>
-                x.DisplayScreenId == displayId &&
-                x.RecordedAt >= range.Start &&
+                x.DisplayScreenId == displayId).AsEnumerable() // SQLite compares no DateTimeOffset values
+                .Where(x => x.RecordedAt >= range.Start &&
                 x.RecordedAt <= range.End).ToList();
 
             return entities.Select(Mapper.Map<InteractivityRecord>);
@@ -644,11 +647,12 @@ namespace RoomMate.Web.Data
 
         IList<RoomInteractivity> GetRoomInteractivities(Tenant tenant, int[] plannerIds, System.DateTimeRange range, RoomInteractionType type)
         {
+            var addresses = plannerIds.Select(x => x.ToString(System.Globalization.CultureInfo.InvariantCulture)).ToList(); // int.Parse does not translate to SQL
             var displayIds = _context.DisplayScreens
                 .Include(x => x.RoomAtDisplay)
                 .Where(x => x.Tenant.Name == tenant.Name &&
                 x.RoomAtDisplay != null &&
-                plannerIds.Contains(int.Parse(x.RoomAtDisplay.Address)))
+                addresses.Contains(x.RoomAtDisplay.Address))
                 .Select(x => x.Id).ToList();
 
             var singleEventType = type != RoomInteractionType.Reschedule;
@@ -657,9 +661,11 @@ namespace RoomMate.Web.Data
                 .AsNoTracking()
                 .Where(x =>
                     displayIds.Contains(x.DisplayScreenId) &&
-                    x.RecordedAt >= range.Start &&
-                    x.RecordedAt <= range.End &&
                     x.CommandType == type.ToString())
+                .AsEnumerable() // SQLite compares no DateTimeOffset values
+                .Where(x =>
+                    x.RecordedAt >= range.Start &&
+                    x.RecordedAt <= range.End)
                 .ToList()
                 .GroupBy(x => new
                 {

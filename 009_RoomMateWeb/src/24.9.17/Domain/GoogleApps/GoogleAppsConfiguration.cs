@@ -192,6 +192,7 @@ namespace RoomMate.Web.DataSources.GoogleApps
 			{
 				case DataSourceFeature.MeetingInformation:
 				case DataSourceFeature.Interactivity:
+				case DataSourceFeature.AutoRoomDiscovery: // rooms come only from the calendar resources (GetRooms -> ConvertToRoom)
 					return DataSourceFeatureSupport.Supported;
 			}
 

@@ -15,11 +15,14 @@ namespace RoomMate.Web.DataSources.Cobot
 
         internal static readonly string ClientId = DeploymentEnvironment.GetConfigurationSettingValue<string>("Cobot.ClientId", null);
         internal static readonly string ClientSecret = DeploymentEnvironment.GetConfigurationSettingValue<string>("Cobot.ClientSecret", null);
+        internal static readonly string UrlFormat = DeploymentEnvironment.GetConfigurationSettingValue("Cobot.Url", "https://{0}.cobot.me");
+
+        internal static string Url(string subdomain) => string.Format(UrlFormat, subdomain);
 
         public static string CreateAuthorizationUrl(Tenant tenant)
         {
-            string redirectUri = tenant.Url + "/callback";
-            return $"https://www.cobot.me/oauth/authorize?response_type=code&client_id={ClientId}&redirect_uri={redirectUri}&state={tenant.Name}";
+            string redirectUri = tenant.Url.TrimEnd('/') + "/callback";
+            return $"{Url("www")}/oauth/authorize?response_type=code&client_id={ClientId}&redirect_uri={redirectUri}&state={tenant.Name}";
         }
 
         public string ProductName => Name;

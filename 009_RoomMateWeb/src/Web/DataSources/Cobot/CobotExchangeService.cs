@@ -152,19 +152,19 @@ namespace RoomMate.Web.DataSources.Cobot
             postData.Add("client_secret", CobotDataSource.ClientSecret);
             postData.Add("grant_type", "authorization_code");
             postData.Add("code", code);
-            var response = request.Post("https://www.cobot.me/oauth/access_token", postData);
+            var response = request.Post(CobotDataSource.Url("www") + "/oauth/access_token", postData);
             var result = Serializer.JsonDeserialize<OAuthToken>(HttpClient.ReadResponse(response));
             return result?.access_token;
         }
 
         internal static CobotApiUser FetchCobotUser(string accessToken)
         {
-            return Serializer.JsonDeserialize<CobotApiUser>(PerformCobotApiRequest("https://www.cobot.me/api/user", accessToken));
+            return Serializer.JsonDeserialize<CobotApiUser>(PerformCobotApiRequest(CobotDataSource.Url("www") + "/api/user", accessToken));
         }
 
         private string PerformScopedCobotApiRequest(string subdomain, string relativeEndpoint)
         {
-            return PerformCobotApiRequest($"https://{subdomain}.cobot.me/api/" + relativeEndpoint, _configuration.AccessToken);
+            return PerformCobotApiRequest(CobotDataSource.Url(subdomain) + "/api/" + relativeEndpoint, _configuration.AccessToken);
         }
 
         private static string PerformCobotApiRequest(string endpoint, string accessToken)

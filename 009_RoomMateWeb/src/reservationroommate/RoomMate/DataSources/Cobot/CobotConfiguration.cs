@@ -61,6 +61,7 @@ namespace RoomMate.Web.DataSources.Cobot
             switch (feature)
             {
                 case DataSourceFeature.ServiceConnectionVerification:
+                case DataSourceFeature.AutoRoomDiscovery: // rooms come only from the spaces' resources (GetRooms -> ConvertToRoom)
                     return DataSourceFeatureSupport.Supported;
                 default:
                     return DataSourceFeatureSupport.NotSupported;
@@ -71,7 +72,7 @@ namespace RoomMate.Web.DataSources.Cobot
         {
             return new List<System.Uri>
             {
-                new System.Uri("https://www.cobot.me/api/")
+                new System.Uri(CobotDataSource.Url("www") + "/api/")
             };
         }
 

@@ -60,6 +60,6 @@ namespace RoomMate.Web.DataSources.Common
 
         public abstract override void Update(ConflictResolutionMode conflictResolutionMode, SendInvitationsOrCancellationsMode sendInvitationsOrCancellationsMode);
 
-        public abstract void Delete(DeleteMode deleteMode, SendCancellationsMode sendCancellationsMode);
+        public abstract override void Delete(DeleteMode deleteMode, SendCancellationsMode sendCancellationsMode);
     }
 }
