@@ -120,7 +120,7 @@ namespace RoomMate.Web
                 Server.ClearError();
                 Response.Clear();
                 string applicationUrl = AppHelper.ApplicationUrl().TrimEnd('/');
-                string url = applicationUrl + "/home/ValidationErrorPage";
+                string url = applicationUrl + "/Home/ValidationErrorPage";
                 Response.Redirect(url);
             }
         }

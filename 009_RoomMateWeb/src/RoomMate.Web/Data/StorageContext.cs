@@ -65,7 +65,7 @@ namespace RoomMate.Web.Data
 
         private static DbContextOptions<StorageContext> CreateSqliteOptions(string connectionString) =>
             new DbContextOptionsBuilder<StorageContext>()
-                .UseSqlite(connectionString)
+                .UseSqlite(new Microsoft.Data.Sqlite.SqliteConnectionStringBuilder(connectionString) { ForeignKeys = true }.ToString()) // Debian's libsqlite3 leaves ON DELETE CASCADE off
                 .Options;
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)

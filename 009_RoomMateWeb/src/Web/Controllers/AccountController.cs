@@ -97,7 +97,7 @@ namespace RoomMate.Web.Controllers
                     var passwordMailModel = new PasswordMailViewModel { Email = user.Email, Password = pwd.OriginalPassword };
                     var renderedView = StringRenderer.RenderView("~/Views/Account/PasswordMail.cshtml", passwordMailModel);
                     _emailService.SendEmail(model.Email, Localize(Labels.PasswordRecoveryEmailSubject), renderedView, EmailPriority.High, EmailLogInfo.None);
-                    return View("NewPasswordSent", user.Email);
+                    return View("NewPasswordSent", (object)user.Email);
                 }
 
                 model.AddError("");
