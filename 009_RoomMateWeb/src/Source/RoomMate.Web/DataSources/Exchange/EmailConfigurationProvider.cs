@@ -28,7 +28,7 @@ namespace RoomMate.Web.Services
                     return new EmailConfiguration
                     {
                         SmtpServer = _dataRepository.GetRawConfigurationValue<string>(tenant, x => x.SmtpServer),
-                        Port = (int)Convert.ToInt16(_dataRepository.GetRawConfigurationValue<string>(tenant, x => x.SmtpPort)),
+                        Port = (int)Convert.ToInt32(_dataRepository.GetRawConfigurationValue<string>(tenant, x => x.SmtpPort)),
                         SenderAddress = _dataRepository.GetRawConfigurationValue<string>(tenant, x => x.SmtpSenderAddress),
                         UserName = _dataRepository.GetRawConfigurationValue<string>(tenant, x => x.SmtpUserName),
                         Password = TallerelEncryption.Decrypt(_dataRepository.GetRawConfigurationValue<string>(tenant, x => x.SmtpPassword)),

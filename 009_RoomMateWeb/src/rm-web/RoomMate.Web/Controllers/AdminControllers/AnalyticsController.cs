@@ -213,7 +213,7 @@ namespace SyreTor.Controllers.AdminControllers
             int.TryParse(endTimeOfDay, out int endDayHour);
 
             var timeZone    = TimeZoneInfo.FindSystemTimeZoneById(timeZoneId);
-            var dateRange   = new DateTimeRange(start.ToDateTime(), end.ToDateTime());
+            var dateRange   = new DateTimeRange(start.ToDateTime(), end.ToEndOfDayDateTime()); // the To day counts whole, as Index shows it
 
             var result = _analyticsService.GetData(dateRange, startDayHour, endDayHour, timeZone);
             return result;
