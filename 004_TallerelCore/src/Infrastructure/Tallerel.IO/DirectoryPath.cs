@@ -48,6 +48,7 @@ namespace Tallerel.IO
         {
             if (!destination.Exists)
             {
+                Directory.CreateDirectory(System.IO.Path.GetDirectoryName(destination.Path));
                 Directory.Move(Path, destination.Path);
                 return;
             }

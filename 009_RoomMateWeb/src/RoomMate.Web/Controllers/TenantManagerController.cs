@@ -221,7 +221,7 @@ namespace RoomMate.Web.Controllers
             ViewBag.FilePath = filePath;
             ViewBag.Editable = false;
 
-            return View("ViewFile", filePath);
+            return View("ViewFile", (object)filePath);
         }
 
         public ActionResult ViewFile(string tenantName, string fileName)

@@ -115,6 +115,7 @@ namespace RoomMate.Web.License
             {
                 document.Save(stream);
             }
+            MemoryCache.Default.Remove(licenseFilePath); // Mono's HostFileChangeMonitor never signals the change
         }
     }
 }
