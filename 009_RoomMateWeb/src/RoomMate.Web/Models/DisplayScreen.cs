@@ -446,11 +446,10 @@ namespace SyreTor.Models {
 
             var utcRange = new DateTimeRange(appointment.Start, appointment.Start.AddMinutes(duration).RoundToNearestQuarterHour());
             
-            appointment.UpdateEndTime(utcRange.End);
-
             var conflict = await CanBookAsync(room, appointment, utcRange);
 
             if (conflict == DateTimeRange.EMPTY) {
+                appointment.UpdateEndTime(utcRange.End); // only when there is room: a calendar that hands out its own item (Demo) keeps what is set
                 appointment.Update(ConflictResolutionMode.AlwaysOverwrite, SendInvitationsOrCancellationsMode.SendToNone);
                 return RoomInteractionResult.Success;
             }
@@ -468,7 +467,7 @@ namespace SyreTor.Models {
                 {
                     if (appt.Start < appointmentStart && appt.End > appointmentStart) return true;
                     if (appt.Start < appointmentEnd && appt.End > appointmentEnd) return true;
-                    return appt.Start > appointmentStart && appt.End < appointmentEnd;
+                    return appt.Start >= appointmentStart && appt.End <= appointmentEnd; // also a meeting with the same start or end
                 });
 
             return conflict == null ? DateTimeRange.EMPTY : new DateTimeRange(TimeZoneInfo.ConvertTimeFromUtc(conflict.Start, TimeZone), TimeZoneInfo.ConvertTimeFromUtc(conflict.End, TimeZone));

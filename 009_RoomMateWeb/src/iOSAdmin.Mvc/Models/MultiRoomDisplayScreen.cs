@@ -56,6 +56,7 @@ namespace SyreTor.Models
                 var builder = new DisplayItemBuilder(this, screenNow, roomDescription);
                 var item = DisplayItemBuilder.Merge(builder.Build(todaysEvents).ToList());
                 item.MeetingPlace = room.DisplayName;
+                item.RoomId = room.Id.ToString(); // free items carry none, and a meeting's ResourceId is not the room's id for every source
                 item.InteractionFeatures = GetRoomInteractionFeatures(room);
                 item.RoomDetail = GetDetail(room);
                 item.Direction = GetRoomWayfindingIcon(room.Id);
