@@ -26,7 +26,6 @@ namespace RoomMate.Tests
             File.WriteAllText(Path.Combine(AppData, "AppUserCollection.xml"), "<AppUserCollection><AppUser><Email>admin@company.example</Email><Password>x</Password></AppUser></AppUserCollection>");
             File.WriteAllText(Path.Combine(AppData, "DisplayScreenCollection.xml"), "<DisplayScreenCollection><DisplayScreen type=\"RoomDisplayScreen\"><Id>1</Id><IsActive>true</IsActive><Style>Default</Style><RoomAtDisplay><Name>Board Room</Name><Address>boardroom@company.example</Address></RoomAtDisplay></DisplayScreen></DisplayScreenCollection>");
             Paths.Server = new TempServer(Root);
-            System.Web.Util.HttpEncoder.Current = new System.Web.Util.HttpEncoder(); // else HttpUtility.HtmlEncode reads HttpRuntime's configuration (see above)
             Directory.CreateDirectory(Path.Combine(Root, "Content", "SampleImages", "Default")); // what a new tenant's images start from
             Directory.CreateDirectory(Path.Combine(Root, "Content", "SampleImages", "Demo")); // and a demo tenant's
             AppDomain.CurrentDomain.SetData("DataDirectory", AppData); // App.config: Data Source=|DataDirectory|storage.db
