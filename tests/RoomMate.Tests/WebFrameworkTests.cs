@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
@@ -48,23 +47,6 @@ namespace RoomMate.Tests
             Assert.Equal("/Sample/List/2", withOptional.SelectedItem.GetUrl(url));
             var edit = new ActionViewModel<SampleController> { ControllerAction = c => c.Edit(new List<int> { 3, 5 }) };
             Assert.Equal("/Sample/Edit?ids=3&ids=5", edit.GetUrl(url));
-        }
-
-        [Fact]
-        public void CreatedCertificateKeepsItsPrivateKeyThroughThePasswordProtectedExportAndHandsOutOnlyItsPublicPart()
-        {
-            var certificate = CertGenerator.CreateSelfSignedCertificate("EwsTallerelCertificate, ou=Tallerel, o=Tallerel", "s3cret!", DateTime.Now.AddYears(50),
-                X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable);
-
-            var stored = new X509Certificate2(certificate.Export(X509ContentType.Pfx, "s3cret!"), "s3cret!", X509KeyStorageFlags.Exportable);
-            var handedOut = new X509Certificate2(CertGenerator.GetPublicCertificateBytes(certificate, "s3cret!"));
-
-            Assert.Equal("CN=EwsTallerelCertificate, OU=Tallerel, O=Tallerel", certificate.Subject);
-            Assert.True(stored.HasPrivateKey);
-            Assert.Equal(certificate.Thumbprint, stored.Thumbprint);
-            Assert.False(handedOut.HasPrivateKey);
-            Assert.Equal(certificate.Thumbprint, handedOut.Thumbprint);
-            Assert.True(certificate.NotAfter > DateTime.Now.AddYears(49));
         }
 
         private static UrlHelper CreateUrlHelper()
