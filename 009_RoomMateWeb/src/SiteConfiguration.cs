@@ -191,11 +191,9 @@ namespace RoomMate.Web
                 For<IDisplayNotificationService>().Use<DisplayNotificationService>();
                 For<IResourceImageManager>().Use<TenantImageManager>();
 
-#if SQLSERVER // EF Core SqlServer 3.1 can't be restored on net48: only the Sqlite path is built
                 if (SyreTor.Constants.DatabaseProvider == DatabaseProvider.SqlServer)
                     For<StorageContext>().Use<SqlServerStorageContext>(() => new SqlServerStorageContext(Constants.DatabaseConnectionString));
                 else
-#endif
                     For<StorageContext>().Use<StorageContext>(() => new StorageContext(Constants.DatabaseConnectionString));
 
                 For<IDataRepository>().Use<DatabaseDataRepository>();

@@ -21,7 +21,7 @@ namespace Display.Migrations
 
             var data = LegacyData.Load(tenantDirectory);
 
-            using (var repository = new LegacyCompatibleDatabaseRepository(provider == DatabaseProvider.Sqlite ? new Legacy.LegacyCompatibleStorageContext(connectionString) : throw new NotSupportedException("SQL Server is not built (its EF Core provider does not restore for net48)")))
+            using (var repository = new LegacyCompatibleDatabaseRepository(provider == DatabaseProvider.Sqlite ? new Legacy.LegacyCompatibleStorageContext(connectionString) : (Legacy.LegacyCompatibleStorageContext) new Legacy.SqlServerLegacyCompatibleStorageContext(connectionString)))
             {
                 repository.AddTenantLegacyData(data);
             }

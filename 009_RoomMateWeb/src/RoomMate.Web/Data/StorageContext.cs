@@ -285,7 +285,6 @@ namespace RoomMate.Web.Data
     }
 
 
-#if SQLSERVER // EF Core SqlServer 3.1 can't be restored on net48: the SqlServer context stays out of this build
     public class SqlServerStorageContext : StorageContext
     {
         public SqlServerStorageContext() : base(StorageContextHelper.CreateDesignTimeOptions(DatabaseProvider.SqlServer))
@@ -315,7 +314,6 @@ namespace RoomMate.Web.Data
             });
         }
     }
-#endif
 
     internal static class StorageContextHelper
     {
@@ -338,13 +336,9 @@ namespace RoomMate.Web.Data
                 throw new InvalidOperationException("Missing 'DatabaseConnectionString' from DeploymentSettings.xml.");
             }
 
-#if SQLSERVER
             return options
                 .UseSqlServer(connectionString)
                 .Options;
-#else
-            throw new NotSupportedException("The SqlServer provider is not part of this build.");
-#endif
         }
 
         private static Dictionary<string, string> GetSettings()

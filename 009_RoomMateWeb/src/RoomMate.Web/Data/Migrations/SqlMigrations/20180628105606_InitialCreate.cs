@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore.Storage.Internal;
 
 namespace RoomMate.Web.Data.Migrations.SqlServerMigrations
 {
-    public partial class InitialCreate : Migration
+    public partial class InitialCreate : Microsoft.EntityFrameworkCore.Migrations.Migration
     {
         protected override void Down(MigrationBuilder migrationBuilder)
         {

@@ -7,7 +7,7 @@ namespace RoomMate.Web.Data.Migrations.SqlServerMigrations
 {
     [DbContext(typeof(SqlServerStorageContext))]
     [Migration("20180628105606_InitialCreate")]
-    public partial class InitialCreate : Migration
+    public partial class InitialCreate : Microsoft.EntityFrameworkCore.Migrations.Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {

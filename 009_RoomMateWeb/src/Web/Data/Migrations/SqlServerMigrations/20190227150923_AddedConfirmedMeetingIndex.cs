@@ -10,7 +10,7 @@ namespace RoomMate.Web.Data.Migrations.SqlServerMigrations
 {
     [DbContext(typeof(SqlServerStorageContext))]
     [Migration("20190227150923_AddedConfirmedMeetingIndex")]
-    public class AddedConfirmedMeetingIndex : Migration
+    public class AddedConfirmedMeetingIndex : Microsoft.EntityFrameworkCore.Migrations.Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
         {
