@@ -70,8 +70,7 @@ class Handler(BaseHTTPRequestHandler):
             cookie = dict(c.strip().split("=", 1) for c in self.headers.get("Cookie", "").split(";") if "=" in c)
             login = st.sessions.get(cookie.get("BookingSession"))
             if login is None: return self.reply(401, "Not authenticated")
-            rooms = [r for r in st.resources.values() if r["Type"] == 1]
-            if name == "GetRooms": return self.reply(200, rooms)
+            if name == "GetRooms": return self.reply(200, [r for r in st.resources.values() if r["Type"] == 1])
             if name == "FindResourcesByName": return self.reply(200, [r for r in st.resources.values() if f["searchTerm"].lower() in r["Name"].lower()])
             if name == "GetLocations": return self.reply(200, st.locations)
             if name == "VerifyAuthToken": return self.reply(200 if f.get("authToken") in st.tokens.get(f.get("realm"), []) else 403, None)

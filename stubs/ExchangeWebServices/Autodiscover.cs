@@ -22,7 +22,6 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
         public AutodiscoverErrorCode ErrorCode { get; }
         public string ErrorMessage { get; }
         public IDictionary<UserSettingName, object> Settings { get; }
-        public bool TryGetSettingValue<T>(UserSettingName setting, out T value) { var found = Settings.TryGetValue(setting, out var v) && v is T; value = found ? (T)v : default(T); return found; }
     }
 
     public sealed class GetUserSettingsResponseCollection : IEnumerable<GetUserSettingsResponse>

@@ -29,7 +29,6 @@ namespace Microsoft.Exchange.WebServices.Data
         public Attendee(string smtpAddress) : base(smtpAddress) { }
         public Attendee(string name, string smtpAddress) : base(name, smtpAddress) { }
         public MeetingResponseType? ResponseType { get; internal set; }
-        public DateTime? LastResponseTime { get; internal set; }
     }
 
     public class ComplexPropertyCollection<TComplexProperty> : IEnumerable<TComplexProperty>, IChangeNotifying where TComplexProperty : ComplexProperty
@@ -114,21 +113,10 @@ namespace Microsoft.Exchange.WebServices.Data
         public PersonaPostalAddress(string street, string city, string state, string country, string postalCode, string postOfficeBox, LocationSource locationSource,
             string locationUri, string formattedAddress, double latitude, double longitude, double accuracy, double altitude, double altitudeAccuracy)
         {
-            Street = street; City = city; State = state; Country = country; PostalCode = postalCode; PostOfficeBox = postOfficeBox; LocationSource = locationSource;
-            Uri = locationUri; FormattedAddress = formattedAddress;
+            Uri = locationUri;
             this.latitude = latitude; this.longitude = longitude; this.accuracy = accuracy; this.altitude = altitude; this.altitudeAccuracy = altitudeAccuracy;
         }
-        public string Street { get; set; }
-        public string City { get; set; }
-        public string State { get; set; }
-        public string Country { get; set; }
-        public string PostalCode { get; set; }
-        public string PostOfficeBox { get; set; }
-        public LocationSource LocationSource { get; set; }
         public string Uri { get; set; }
-        public string FormattedAddress { get; set; }
-        public double? Latitude => latitude;
-        public double? Longitude => longitude;
     }
 
     public sealed class EnhancedLocation : ComplexProperty
@@ -176,8 +164,8 @@ namespace Microsoft.Exchange.WebServices.Data
     public sealed class MimeContentUTF8 : MimeContent { public MimeContentUTF8() { } }
     public sealed class StringList : ComplexProperty, IEnumerable<string> { private readonly List<string> _items = new List<string>(); public StringList() { } public void Add(string s) => _items.Add(s); public IEnumerator<string> GetEnumerator() => _items.GetEnumerator(); IEnumerator IEnumerable.GetEnumerator() => GetEnumerator(); }
     public sealed class Flag : ComplexProperty { public Flag() { } }
-    public sealed class ArchiveTag : ComplexProperty { public ArchiveTag(bool isExplicit, Guid retentionId) { IsExplicit = isExplicit; RetentionId = retentionId; } public bool IsExplicit { get; } public Guid RetentionId { get; } }
-    public sealed class PolicyTag : ComplexProperty { public PolicyTag(bool isExplicit, Guid retentionId) { IsExplicit = isExplicit; RetentionId = retentionId; } public bool IsExplicit { get; } public Guid RetentionId { get; } }
+    public sealed class ArchiveTag : ComplexProperty { }
+    public sealed class PolicyTag : ComplexProperty { }
     public sealed class AttachmentCollection : ComplexPropertyCollection<ComplexProperty> { internal AttachmentCollection() { } }
     public sealed class InternetMessageHeaderCollection : ComplexPropertyCollection<ComplexProperty> { internal InternetMessageHeaderCollection() { } }
     public sealed class EntityExtractionResult : ComplexProperty { internal EntityExtractionResult() { } }

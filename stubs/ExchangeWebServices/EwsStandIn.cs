@@ -131,7 +131,14 @@ namespace Microsoft.Exchange.WebServices
                 return Boxes.TryGetValue(parts[1], out var b) && Enum.TryParse(parts[0], out WellKnownFolderName f) ? (b, f) : throw ExchangeService.Error(ServiceError.ErrorFolderNotFound, "The specified folder could not be found in the store.");
             }
             if (id.Mailbox?.Address != null) return Boxes.TryGetValue(id.Mailbox.Address, out var box) ? (box, id.FolderName.Value) : throw ExchangeService.NonExistentMailbox(id.Mailbox.Address);
-            return acting != null ? (acting, id.FolderName.Value) : throw ExchangeService.Error(ServiceError.ErrorMissingEmailAddress, "When making a request as an account that does not have a mailbox, you must specify the mailbox primary SMTP address for any distinguished folder Ids.");
+            return acting != null ? (acting, id.FolderName.Value) : throw ExchangeService.MissingEmailAddress();
+        }
+
+        internal (Box Box, WellKnownFolderName Folder) Resolve(FolderId id, Box acting, EffectiveRights right, ServiceError error)
+        {
+            var resolved = Resolve(id, acting);
+            Require(acting, resolved.Box, right, error);
+            return resolved;
         }
 
         internal EffectiveRights Rights(Box acting, Box target)
@@ -146,11 +153,18 @@ namespace Microsoft.Exchange.WebServices
 
         internal void Require(Box acting, Box target, EffectiveRights right, ServiceError error)
         {
-            if (!Rights(acting, target).HasFlag(right)) throw ExchangeService.Error(error, error == ServiceError.ErrorCreateItemAccessDenied ? "The user account does not have the right to create items." : "Access is denied. Check credentials and try again.");
+            if (!Rights(acting, target).HasFlag(right)) throw error == ServiceError.ErrorCreateItemAccessDenied ? ExchangeService.Error(error, "The user account does not have the right to create items.") : ExchangeService.AccessDenied(error);
         }
 
         internal IEnumerable<Stored> ItemsIn(Box box, WellKnownFolderName folder) => Items.Values.Where(s => s.Box == box && s.Folder == folder);
-        internal Stored Find(ItemId id) => id != null && Items.TryGetValue(id.UniqueId ?? "", out var s) ? s : throw ExchangeService.Error(ServiceError.ErrorItemNotFound, "The specified object was not found in the store.");
+        internal Stored Find(ItemId id) => id != null && Items.TryGetValue(id.UniqueId ?? "", out var s) ? s : throw ExchangeService.ItemNotFound();
+
+        internal Stored Find(ItemId id, Box acting, EffectiveRights right, ServiceError error)
+        {
+            var stored = Find(id);
+            Require(acting, stored.Box, right, error);
+            return stored;
+        }
 
         internal Stored Add(Box box, WellKnownFolderName folder, Type kind, Box acting)
         {
@@ -218,11 +232,11 @@ namespace Microsoft.Exchange.WebServices
         internal void Disconnect(StreamingSubscriptionConnection c) { lock (Sync) _connections.Remove(c); }
         internal bool HasSubscription(string id) { lock (Sync) return id != null && Subscriptions.ContainsKey(id); }
 
-        internal (Box Box, StoredConfiguration Configuration) Configuration(string name, FolderId folderId, Box acting, EffectiveRights right, ServiceError error)
+        internal (Box Box, StoredConfiguration Configuration, string Key) Configuration(string name, FolderId folderId, Box acting, EffectiveRights right, ServiceError error)
         {
-            var (box, folder) = Resolve(folderId, acting);
-            Require(acting, box, right, error);
-            return (box, box.Configurations.TryGetValue(ConfigurationKey(folder, name), out var c) ? c : null);
+            var (box, folder) = Resolve(folderId, acting, right, error);
+            var key = ConfigurationKey(folder, name);
+            return (box, box.Configurations.TryGetValue(key, out var c) ? c : null, key);
         }
 
         internal object UserSetting(Box box, UserSettingName name)
@@ -243,7 +257,7 @@ namespace Microsoft.Exchange.WebServices
         internal static string NewId() => EncodeId(Guid.NewGuid().ToByteArray(), IdFormat.EwsId);
         internal static string ConfigurationKey(WellKnownFolderName folder, string name) => folder + "/" + name;
         internal static string FolderKey(Box box, WellKnownFolderName folder) => Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(folder + "|" + box.Address));
-        private static string[] DecodeFolderKey(string key) { try { var parts = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(key)).Split('|'); if (parts.Length == 2) return parts; } catch (FormatException) { } throw ExchangeService.Error(ServiceError.ErrorInvalidIdMalformed, "Id is malformed."); }
+        private static string[] DecodeFolderKey(string key) { try { var parts = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(key)).Split('|'); if (parts.Length == 2) return parts; } catch (FormatException) { } throw ExchangeService.IdMalformed(); }
 
         // An item's entry id is its 16 bytes; the EWS id adds a 2-byte marker and is base64, the hex entry id is upper-case hex.
         internal static string EncodeId(byte[] entryId, IdFormat format) => format == IdFormat.HexEntryId ? BitConverter.ToString(entryId).Replace("-", "") : Convert.ToBase64String(format == IdFormat.EntryId ? entryId : new byte[] { 0x52, 0x4D }.Concat(entryId).ToArray());
@@ -255,7 +269,7 @@ namespace Microsoft.Exchange.WebServices
                 var bytes = Convert.FromBase64String(id);
                 return format == IdFormat.EntryId ? bytes : bytes.Length > 2 && bytes[0] == 0x52 && bytes[1] == 0x4D ? bytes.Skip(2).ToArray() : throw new FormatException();
             }
-            catch (FormatException) { throw ExchangeService.Error(ServiceError.ErrorInvalidIdMalformed, "Id is malformed."); }
+            catch (FormatException) { throw ExchangeService.IdMalformed(); }
         }
     }
 }

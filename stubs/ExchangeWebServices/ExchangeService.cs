@@ -11,7 +11,6 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         internal static readonly PropertySet AllProperties = new PropertySet(BasePropertySet.FirstClassProperties);
         internal static readonly PropertyDefinition ExtendedPropertiesKey = new PropertyDefinition("ExtendedProperty");
-        private static readonly ServiceError[] NoErrors = new ServiceError[0];
 
         public ExchangeService(ExchangeVersion requestedServerVersion, TimeZoneInfo timeZone) : base(requestedServerVersion) { TimeZone = timeZone ?? TimeZoneInfo.Local; }
         public Uri Url { get; set; }
@@ -21,8 +20,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public FindItemsResults<Appointment> FindAppointments(FolderId parentFolderId, CalendarView calendarView) => Call((x, acting) =>
         {
-            var (box, folder) = x.Resolve(parentFolderId, acting);
-            x.Require(acting, box, EffectiveRights.Read, ServiceError.ErrorAccessDenied);
+            var (box, folder) = x.Resolve(parentFolderId, acting, EffectiveRights.Read, ServiceError.ErrorAccessDenied);
             DateTime start = ToUtc(calendarView.StartDate, TimeZone), end = ToUtc(calendarView.EndDate, TimeZone);
             var found = x.ItemsIn(box, folder).Where(s => s.Kind == typeof(Appointment) && (DateTime)s.Values[AppointmentSchema.Start] < end && (DateTime)s.Values[AppointmentSchema.End] > start)
                 .OrderBy(s => (DateTime)s.Values[AppointmentSchema.Start]).ToList();
@@ -32,8 +30,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public FindItemsResults<Item> FindItems(FolderId parentFolderId, SearchFilter searchFilter, ViewBase view) => Call((x, acting) =>
         {
-            var (box, folder) = x.Resolve(parentFolderId, acting);
-            x.Require(acting, box, EffectiveRights.Read, ServiceError.ErrorAccessDenied);
+            var (box, folder) = x.Resolve(parentFolderId, acting, EffectiveRights.Read, ServiceError.ErrorAccessDenied);
             var found = x.ItemsIn(box, folder).Where(s => searchFilter == null || searchFilter.Matches(Materialize<Item>(x, s, null, acting, true))).ToList();
             var paged = view as PagedView;
             int offset = paged?.Offset ?? 0, size = paged?.PageSize ?? found.Count;
@@ -52,7 +49,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public NameResolutionCollection ResolveName(string nameToResolve) => ResolveName(nameToResolve, ResolveNameSearchLocation.ContactsThenDirectory, false);
         public NameResolutionCollection ResolveName(string nameToResolve, ResolveNameSearchLocation searchScope, bool returnContactDetails) => Call((x, acting) =>
         {
-            if (acting == null && searchScope != ResolveNameSearchLocation.DirectoryOnly) throw Error(ServiceError.ErrorMissingEmailAddress, "When making a request as an account that does not have a mailbox, you must specify the mailbox primary SMTP address for any distinguished folder Ids.");
+            if (acting == null && searchScope != ResolveNameSearchLocation.DirectoryOnly) throw MissingEmailAddress();
             var name = nameToResolve.StartsWith("smtp:", StringComparison.OrdinalIgnoreCase) ? nameToResolve.Substring(5) : nameToResolve;
             var exact = x.Boxes.Values.Where(b => string.Equals(b.Address, name, StringComparison.OrdinalIgnoreCase)).ToList();
             var matches = exact.Count > 0 ? exact : x.Boxes.Values.Where(b => b.Address.StartsWith(name, StringComparison.OrdinalIgnoreCase)
@@ -83,8 +80,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public ChangeCollection<ItemChange> SyncFolderItems(FolderId syncFolderId, PropertySet propertySet, IEnumerable<ItemId> ignoredItemIds, int maxChangesReturned, SyncFolderItemsScope syncScope, string syncState) => Call((x, acting) =>
         {
-            var (box, folder) = x.Resolve(syncFolderId, acting);
-            x.Require(acting, box, EffectiveRights.Read, ServiceError.ErrorAccessDenied);
+            var (box, folder) = x.Resolve(syncFolderId, acting, EffectiveRights.Read, ServiceError.ErrorAccessDenied);
             long since = 0;
             if (!string.IsNullOrEmpty(syncState) && !long.TryParse(syncState, out since)) throw Error(ServiceError.ErrorInvalidSyncStateData, "Synchronization state data is corrupt or otherwise invalid.");
             var ignored = new HashSet<string>((ignoredItemIds ?? Enumerable.Empty<ItemId>()).Select(i => i.UniqueId));
@@ -111,7 +107,7 @@ namespace Microsoft.Exchange.WebServices.Data
             return subscription;
         });
 
-        internal void Unsubscribe(StreamingSubscription subscription) => Call((x, acting) => x.Subscriptions.Remove(subscription.Id ?? "") ? true : throw Error(ServiceError.ErrorSubscriptionNotFound, "The specified subscription was not found."));
+        internal void Unsubscribe(StreamingSubscription subscription) => Call((x, acting) => x.Subscriptions.Remove(subscription.Id ?? "") ? true : throw SubscriptionNotFound());
         internal void CheckConnection() => Call((x, acting) => true);
 
         internal T BindItem<T>(ItemId id, PropertySet propertySet) where T : Item => Call((x, acting) => BindStored(x, id, propertySet, acting) as T
@@ -119,46 +115,40 @@ namespace Microsoft.Exchange.WebServices.Data
 
         internal Appointment BindRecurringMaster(ItemId occurrenceId, PropertySet propertySet) => Call((x, acting) =>
         {
-            var stored = x.Find(occurrenceId);
-            x.Require(acting, stored.Box, EffectiveRights.Read, ServiceError.ErrorAccessDenied);
-            return (AppointmentType)stored.Values[AppointmentSchema.AppointmentType] == AppointmentType.Single ? throw Error(ServiceError.ErrorItemNotFound, "The specified object was not found in the store.") : Materialize<Appointment>(x, stored, propertySet, acting);
+            var stored = x.Find(occurrenceId, acting, EffectiveRights.Read, ServiceError.ErrorAccessDenied);
+            return (AppointmentType)stored.Values[AppointmentSchema.AppointmentType] == AppointmentType.Single ? throw ItemNotFound() : Materialize<Appointment>(x, stored, propertySet, acting);
         });
 
         internal void Reload(Item item, PropertySet propertySet) => Call((x, acting) =>
         {
-            var stored = x.Find(item.Id);
-            item.propertyBag.values.Clear(); item.propertyBag.updated.Clear();
-            Load(item, stored, propertySet, acting, x);
+            Reload(item, x.Find(item.Id), propertySet, x, acting);
             return true;
         });
 
         internal void SaveItem(Item item, FolderId parentFolderId, SendInvitationsMode mode) => Call((x, acting) =>
         {
             if (!item.IsNew) throw new ServiceLocalException("This operation can't be performed because this service object already has an ID. To update this service object, use the Update() method instead.");
-            var (box, folder) = x.Resolve(parentFolderId ?? new FolderId(item.DefaultFolder), acting);
-            x.Require(acting, box, EffectiveRights.CreateContents, ServiceError.ErrorCreateItemAccessDenied);
+            var (box, folder) = x.Resolve(parentFolderId ?? new FolderId(item.DefaultFolder), acting, EffectiveRights.CreateContents, ServiceError.ErrorCreateItemAccessDenied);
             var stored = x.Add(box, folder, item.GetType(), acting);
             Write(item, stored, mode != SendInvitationsMode.SendToNone);
             x.Changed(stored, ChangeType.Create, EventType.Created, null);
-            Reload(item, stored, x, acting);
+            Reload(item, stored, item.propertyBag.requestedPropertySet ?? AllProperties, x, acting);
             return true;
         });
 
         internal void UpdateItem(Item item) => Call((x, acting) =>
         {
             if (item.IsNew) throw new ServiceLocalException("This operation can't be performed because this service object doesn't have an Id.");
-            var stored = x.Find(item.Id);
-            x.Require(acting, stored.Box, EffectiveRights.Modify, ServiceError.ErrorAccessDenied);
+            var stored = x.Find(item.Id, acting, EffectiveRights.Modify, ServiceError.ErrorAccessDenied);
             Write(item, stored, false);
             x.Changed(stored, ChangeType.Update, EventType.Modified, null);
-            Reload(item, stored, x, acting);
+            Reload(item, stored, item.propertyBag.requestedPropertySet ?? AllProperties, x, acting);
             return true;
         });
 
         internal void DeleteItem(ItemId id, DeleteMode mode) => Call((x, acting) =>
         {
-            var stored = x.Find(id);
-            x.Require(acting, stored.Box, EffectiveRights.Delete, ServiceError.ErrorDeleteItemAccessDenied);
+            var stored = x.Find(id, acting, EffectiveRights.Delete, ServiceError.ErrorDeleteItemAccessDenied);
             x.Remove(stored);
             if (mode == DeleteMode.HardDelete || stored.Folder == WellKnownFolderName.DeletedItems) { x.Changed(stored, ChangeType.Delete, EventType.Deleted, null); return true; }
             var moved = x.Copy(stored, stored.Box, WellKnownFolderName.DeletedItems);
@@ -194,7 +184,7 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             var (box, folder) = x.Resolve(id, acting);
             var rights = x.Rights(acting, box);
-            if (rights == EffectiveRights.None) throw Error(ServiceError.ErrorAccessDenied, "Access is denied. Check credentials and try again.");
+            if (rights == EffectiveRights.None) throw AccessDenied(ServiceError.ErrorAccessDenied);
             var result = folder == WellKnownFolderName.Calendar ? new CalendarFolder(this) : new Folder(this);
             result.propertyBag.Load(FolderSchema.Id, new FolderId(InMemoryExchange.FolderKey(box, folder)));
             result.propertyBag.Load(FolderSchema.DisplayName, folder.ToString());
@@ -213,8 +203,8 @@ namespace Microsoft.Exchange.WebServices.Data
 
         internal void LoadUserConfiguration(UserConfiguration configuration, UserConfigurationProperties properties) => Call((x, acting) =>
         {
-            var (box, stored) = x.Configuration(configuration.Name, configuration.ParentFolderId, acting, EffectiveRights.Read, ServiceError.ErrorAccessDenied);
-            if (stored == null) throw Error(ServiceError.ErrorItemNotFound, "The specified object was not found in the store.");
+            var (box, stored, _) = x.Configuration(configuration.Name, configuration.ParentFolderId, acting, EffectiveRights.Read, ServiceError.ErrorAccessDenied);
+            if (stored == null) throw ItemNotFound();
             configuration.ItemId = stored.ItemId;
             configuration.Dictionary.Entries.Clear();
             if (properties.HasFlag(UserConfigurationProperties.Dictionary)) foreach (var kv in stored.Dictionary) configuration.Dictionary.Entries[kv.Key] = kv.Value;
@@ -227,9 +217,9 @@ namespace Microsoft.Exchange.WebServices.Data
         internal void SaveUserConfiguration(UserConfiguration configuration, string name, FolderId parentFolderId) => Call((x, acting) =>
         {
             var isNew = configuration.ItemId == null;
-            var (box, stored) = x.Configuration(name, parentFolderId, acting, isNew ? EffectiveRights.CreateContents : EffectiveRights.Modify, isNew ? ServiceError.ErrorCreateItemAccessDenied : ServiceError.ErrorAccessDenied);
-            if (!isNew && stored == null) throw Error(ServiceError.ErrorItemNotFound, "The specified object was not found in the store.");
-            stored = stored ?? (box.Configurations[InMemoryExchange.ConfigurationKey(x.Resolve(parentFolderId, acting).Folder, name)] = new InMemoryExchange.StoredConfiguration { ItemId = new ItemId(InMemoryExchange.NewId()) });
+            var (box, stored, key) = x.Configuration(name, parentFolderId, acting, isNew ? EffectiveRights.CreateContents : EffectiveRights.Modify, isNew ? ServiceError.ErrorCreateItemAccessDenied : ServiceError.ErrorAccessDenied);
+            if (!isNew && stored == null) throw ItemNotFound();
+            stored = stored ?? (box.Configurations[key] = new InMemoryExchange.StoredConfiguration { ItemId = new ItemId(InMemoryExchange.NewId()) });
             stored.Dictionary = new Dictionary<object, object>(configuration.Dictionary.Entries);
             stored.XmlData = configuration.XmlData;
             stored.BinaryData = configuration.BinaryData;
@@ -239,14 +229,19 @@ namespace Microsoft.Exchange.WebServices.Data
 
         internal void DeleteUserConfiguration(UserConfiguration configuration) => Call((x, acting) =>
         {
-            var (box, stored) = x.Configuration(configuration.Name, configuration.ParentFolderId, acting, EffectiveRights.Delete, ServiceError.ErrorAccessDenied);
-            if (stored == null) throw Error(ServiceError.ErrorItemNotFound, "The specified object was not found in the store.");
-            box.Configurations.Remove(InMemoryExchange.ConfigurationKey(x.Resolve(configuration.ParentFolderId, acting).Folder, configuration.Name));
+            var (box, stored, key) = x.Configuration(configuration.Name, configuration.ParentFolderId, acting, EffectiveRights.Delete, ServiceError.ErrorAccessDenied);
+            if (stored == null) throw ItemNotFound();
+            box.Configurations.Remove(key);
             return true;
         });
 
         internal static ServiceResponseException Error(ServiceError error, string message, IDictionary<string, string> details = null) => new ServiceResponseException(new ServiceResponse(new SoapFaultDetails(error, message, details)));
         internal static ServiceResponseException NonExistentMailbox(string address) => Error(ServiceError.ErrorNonExistentMailbox, "The SMTP address has no mailbox associated with it.", new Dictionary<string, string> { { "SmtpAddress", address } });
+        internal static ServiceResponseException ItemNotFound() => Error(ServiceError.ErrorItemNotFound, "The specified object was not found in the store.");
+        internal static ServiceResponseException IdMalformed() => Error(ServiceError.ErrorInvalidIdMalformed, "Id is malformed.");
+        internal static ServiceResponseException MissingEmailAddress() => Error(ServiceError.ErrorMissingEmailAddress, "When making a request as an account that does not have a mailbox, you must specify the mailbox primary SMTP address for any distinguished folder Ids.");
+        internal static ServiceResponseException SubscriptionNotFound() => Error(ServiceError.ErrorSubscriptionNotFound, "The specified subscription was not found.");
+        internal static ServiceResponseException AccessDenied(ServiceError error) => Error(error, "Access is denied. Check credentials and try again.");
 
         private T Call<T>(Func<InMemoryExchange, InMemoryExchange.Box, T> operation)
         {
@@ -257,8 +252,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         private Item BindStored(InMemoryExchange x, ItemId id, PropertySet propertySet, InMemoryExchange.Box acting)
         {
-            var stored = x.Find(id);
-            x.Require(acting, stored.Box, EffectiveRights.Read, ServiceError.ErrorAccessDenied);
+            var stored = x.Find(id, acting, EffectiveRights.Read, ServiceError.ErrorAccessDenied);
             if (id is AppointmentOccurrenceId) throw Error(ServiceError.ErrorCalendarOccurrenceIndexIsOutOfRecurrenceRange, "Occurrence index is out of recurrence range.");
             return Materialize<Item>(x, stored, propertySet, acting);
         }
@@ -270,11 +264,10 @@ namespace Microsoft.Exchange.WebServices.Data
             return (T)item;
         }
 
-        private void Reload(Item item, InMemoryExchange.Stored stored, InMemoryExchange x, InMemoryExchange.Box acting)
+        private void Reload(Item item, InMemoryExchange.Stored stored, PropertySet propertySet, InMemoryExchange x, InMemoryExchange.Box acting)
         {
-            var requested = item.propertyBag.requestedPropertySet ?? AllProperties;
             item.propertyBag.values.Clear(); item.propertyBag.updated.Clear();
-            Load(item, stored, requested, acting, x);
+            Load(item, stored, propertySet, acting, x);
         }
 
         private void Load(Item item, InMemoryExchange.Stored stored, PropertySet propertySet, InMemoryExchange.Box acting, InMemoryExchange x, bool withExtended = false)

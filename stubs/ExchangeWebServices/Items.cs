@@ -10,7 +10,7 @@ namespace Microsoft.Exchange.WebServices.Data
     public abstract class ServiceObject
     {
         internal readonly PropertyBag propertyBag;
-        internal ServiceObject(ExchangeService service) { Service = service ?? throw new ArgumentNullException(nameof(service)); propertyBag = new PropertyBag(this); }
+        internal ServiceObject(ExchangeService service) { Service = service ?? throw new ArgumentNullException(nameof(service)); propertyBag = new PropertyBag(); }
         public ExchangeService Service { get; }
         public abstract ServiceObjectSchema Schema { get; }
         internal abstract ServiceId ObjectId { get; }
@@ -152,11 +152,11 @@ namespace Microsoft.Exchange.WebServices.Data
     }
 
     public sealed class CalendarActionResults { internal CalendarActionResults(Appointment appointment) { Appointment = appointment; } public Appointment Appointment { get; } }
-    public class ResponseMessage { internal ResponseMessage(Item reference) { ReferenceItem = reference; } internal Item ReferenceItem { get; } }
-    public abstract class CalendarResponseMessage<TMessage> where TMessage : EmailMessage { internal CalendarResponseMessage(Item reference) { ReferenceItem = reference; } internal Item ReferenceItem { get; } }
-    public sealed class AcceptMeetingInvitationMessage : CalendarResponseMessage<MeetingResponse> { internal AcceptMeetingInvitationMessage(Item reference) : base(reference) { } }
-    public sealed class DeclineMeetingInvitationMessage : CalendarResponseMessage<MeetingResponse> { internal DeclineMeetingInvitationMessage(Item reference) : base(reference) { } }
-    public sealed class CancelMeetingMessage { internal CancelMeetingMessage(Item reference) { ReferenceItem = reference; } internal Item ReferenceItem { get; } }
+    public class ResponseMessage { internal ResponseMessage() { } }
+    public abstract class CalendarResponseMessage<TMessage> where TMessage : EmailMessage { internal CalendarResponseMessage() { } }
+    public sealed class AcceptMeetingInvitationMessage : CalendarResponseMessage<MeetingResponse> { internal AcceptMeetingInvitationMessage() { } }
+    public sealed class DeclineMeetingInvitationMessage : CalendarResponseMessage<MeetingResponse> { internal DeclineMeetingInvitationMessage() { } }
+    public sealed class CancelMeetingMessage { internal CancelMeetingMessage() { } }
 
     public class Appointment : Item
     {
@@ -226,11 +226,11 @@ namespace Microsoft.Exchange.WebServices.Data
         public CalendarActionResults Decline(bool sendResponse) { Service.DeleteItem(Id, DeleteMode.MoveToDeletedItems); return new CalendarActionResults(this); }
         public CalendarActionResults CancelMeeting() => CancelMeeting(null);
         public CalendarActionResults CancelMeeting(string cancellationMessageText) { Set(AppointmentSchema.IsCancelled, true); Service.UpdateItem(this); Service.DeleteItem(Id, DeleteMode.MoveToDeletedItems); return new CalendarActionResults(this); }
-        public AcceptMeetingInvitationMessage CreateAcceptMessage(bool tentative) => new AcceptMeetingInvitationMessage(this);
-        public CancelMeetingMessage CreateCancelMeetingMessage() => new CancelMeetingMessage(this);
-        public DeclineMeetingInvitationMessage CreateDeclineMessage() => new DeclineMeetingInvitationMessage(this);
-        public ResponseMessage CreateForward() => new ResponseMessage(this);
-        public ResponseMessage CreateReply(bool replyAll) => new ResponseMessage(this);
+        public AcceptMeetingInvitationMessage CreateAcceptMessage(bool tentative) => new AcceptMeetingInvitationMessage();
+        public CancelMeetingMessage CreateCancelMeetingMessage() => new CancelMeetingMessage();
+        public DeclineMeetingInvitationMessage CreateDeclineMessage() => new DeclineMeetingInvitationMessage();
+        public ResponseMessage CreateForward() => new ResponseMessage();
+        public ResponseMessage CreateReply(bool replyAll) => new ResponseMessage();
         public void Forward(MessageBody bodyPrefix, params EmailAddress[] toRecipients) => Forward(bodyPrefix, (IEnumerable<EmailAddress>)toRecipients);
         public void Forward(MessageBody bodyPrefix, IEnumerable<EmailAddress> toRecipients) => Service.SendCopy(this, "FW: ", bodyPrefix, toRecipients);
         public void Reply(MessageBody bodyPrefix, bool replyAll) => Service.SendCopy(this, "RE: ", bodyPrefix, new[] { Organizer });

@@ -79,7 +79,7 @@ namespace Microsoft.Exchange.WebServices.Data
             EwsStandIn.Exchange.Connect(this);
             _timer = new Timer(_ => Disconnect(null), null, TimeSpan.FromMinutes(_lifetime), System.Threading.Timeout.InfiniteTimeSpan);
             foreach (var s in CurrentSubscriptions.Where(s => !EwsStandIn.Exchange.HasSubscription(s.Id)))
-                Raise(() => OnSubscriptionError?.Invoke(this, new SubscriptionErrorEventArgs(s, ExchangeService.Error(ServiceError.ErrorSubscriptionNotFound, "The specified subscription was not found."))));
+                Raise(() => OnSubscriptionError?.Invoke(this, new SubscriptionErrorEventArgs(s, ExchangeService.SubscriptionNotFound())));
         }
         public void Close() => Disconnect(null);
         public void Dispose() { if (IsOpen) Close(); }

@@ -2,8 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
 
 namespace Microsoft.Exchange.WebServices.Data
 {
@@ -64,8 +62,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class ServiceObjectSchema
     {
-        internal ServiceObjectSchema() { Properties = GetType().GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).Select(f => f.GetValue(null)).OfType<PropertyDefinition>().ToList(); }
-        internal List<PropertyDefinition> Properties { get; }
+        internal ServiceObjectSchema() { }
     }
 
     public class ItemSchema : ServiceObjectSchema
@@ -117,8 +114,6 @@ namespace Microsoft.Exchange.WebServices.Data
         internal readonly Dictionary<PropertyDefinitionBase, object> values = new Dictionary<PropertyDefinitionBase, object>();
         internal readonly HashSet<PropertyDefinitionBase> updated = new HashSet<PropertyDefinitionBase>();
         internal PropertySet requestedPropertySet;
-        internal readonly ServiceObject owner;
-        internal PropertyBag(ServiceObject owner) { this.owner = owner; }
         internal bool IsPropertyLoaded(PropertyDefinitionBase property) => values.ContainsKey(property);
         internal bool IsRequestedProperty(PropertyDefinitionBase property) => requestedPropertySet != null && requestedPropertySet.Includes(property);
         internal bool IsPropertyUpdated(PropertyDefinitionBase property) => updated.Contains(property);

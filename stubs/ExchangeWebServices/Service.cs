@@ -34,12 +34,6 @@ namespace Microsoft.Exchange.WebServices.Data
         public bool SendClientLatencies { get; set; } = true;
         public ExchangeVersion RequestedServerVersion { get; }
         public ExchangeServerInfo ServerInfo { get; internal set; }
-        internal void Trace(TraceFlags flag, string tag, string body)
-        {
-            if (TraceEnabled && TraceListener != null && (TraceFlags & flag) == flag)
-                TraceListener.Trace(flag.ToString(), $"<Trace Tag=\"{flag}\" Tid=\"{System.Threading.Thread.CurrentThread.ManagedThreadId}\" Time=\"{DateTime.UtcNow:o}\">\n{body}\n</Trace>");
-        }
-        internal void RaiseResponseHeaders() { HttpResponseHeaders["X-BackEndOverrideCookie"] = "standin"; OnResponseHeadersCaptured?.Invoke(new WebHeaderCollection()); }
     }
 
     public abstract class ExchangeCredentials { public static implicit operator ExchangeCredentials(NetworkCredential credentials) => new WebCredentials(credentials); }
@@ -55,17 +49,15 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         private readonly string token;
         public OAuthCredentials(string token) { if (string.IsNullOrEmpty(token)) throw new ArgumentNullException(nameof(token)); this.token = token.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? token : "Bearer " + token; }
-        internal string Token => token;
     }
 
     public sealed class ExchangeServerInfo
     {
-        internal ExchangeServerInfo(Version v) { MajorVersion = v.Major; MinorVersion = v.Minor; MajorBuildNumber = v.Build; MinorBuildNumber = v.Revision; VersionString = "V2_" + v.Major; }
+        internal ExchangeServerInfo(Version v) { MajorVersion = v.Major; MinorVersion = v.Minor; MajorBuildNumber = v.Build; MinorBuildNumber = v.Revision; }
         public int MajorVersion { get; }
         public int MinorVersion { get; }
         public int MajorBuildNumber { get; }
         public int MinorBuildNumber { get; }
-        public string VersionString { get; }
         public override string ToString() => $"{MajorVersion:00}.{MinorVersion:00}.{MajorBuildNumber:0000}.{MinorBuildNumber:000}";
     }
 
@@ -194,7 +186,6 @@ namespace Microsoft.Exchange.WebServices.Data
         internal ExpandGroupResults(IEnumerable<EmailAddress> members) { Members = new Collection<EmailAddress>(members.ToList()); }
         public Collection<EmailAddress> Members { get; }
         public int Count => Members.Count;
-        public bool IncludesAllMembers => true;
         public IEnumerator<EmailAddress> GetEnumerator() => Members.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

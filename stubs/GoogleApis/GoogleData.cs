@@ -36,9 +36,9 @@ namespace Google.Apis.StandIn
         internal static GoogleApiException Error(string service, HttpStatusCode status, string message) =>
             new GoogleApiException(service, $"Google.Apis.Requests.RequestError\r\n{message} [{(int)status}]") { HttpStatusCode = status };
 
-        internal static void Authorize(BaseClientService.Initializer initializer, string service)
+        internal static void Authorize(BaseClientService service)
         {
-            if (initializer?.HttpClientInitializer == null) throw Error(service, HttpStatusCode.Unauthorized, "Login Required.");
+            if (service.HttpClientInitializer == null) throw Error(service.Name, HttpStatusCode.Unauthorized, "Login Required.");
         }
     }
 }

@@ -18,11 +18,8 @@ namespace Google.Apis.Admin.Directory.directory_v1
             public const string AdminDirectoryResourceCalendarReadonly = "https://www.googleapis.com/auth/admin.directory.resource.calendar.readonly";
         }
 
-        internal readonly Initializer Init;
-
         public DirectoryService(Initializer initializer) : base(initializer)
         {
-            Init = initializer;
             Resources = new ResourcesResource(this);
         }
 
@@ -77,7 +74,7 @@ namespace Google.Apis.Admin.Directory.directory_v1
 
                 public T Execute()
                 {
-                    GoogleData.Authorize(_service.Init, _service.Name);
+                    GoogleData.Authorize(_service);
                     if (string.IsNullOrEmpty(_customer)) throw Error(HttpStatusCode.BadRequest, "Bad Request");
                     lock (ResourceStore.All) return GoogleData.Copy(Run(ResourceStore.All.Value));
                 }

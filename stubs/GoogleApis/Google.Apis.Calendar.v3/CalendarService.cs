@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
-using System.Threading.Tasks;
 using Google.Apis.Calendar.v3.Data;
 using Google.Apis.Services;
 using Google.Apis.StandIn;
@@ -19,11 +18,8 @@ namespace Google.Apis.Calendar.v3
             public const string Calendar = "https://www.googleapis.com/auth/calendar";
         }
 
-        internal readonly Initializer Init;
-
         public CalendarService(Initializer initializer) : base(initializer)
         {
-            Init = initializer;
             Events = new EventsResource(this);
             Calendars = new CalendarsResource(this);
             CalendarList = new CalendarListResource(this);
@@ -86,7 +82,7 @@ namespace Google.Apis.Calendar.v3
 
         internal static T Run<T>(CalendarService service, string calendarId, Func<StoredCalendar, T> work)
         {
-            GoogleData.Authorize(service.Init, service.Name);
+            GoogleData.Authorize(service);
             lock (Calendars)
             {
                 if (calendarId == null || !Calendars.Value.TryGetValue(calendarId, out var calendar))
@@ -118,8 +114,6 @@ namespace Google.Apis.Calendar.v3
         internal abstract T Run(CalendarStore.StoredCalendar calendar);
 
         public T Execute() => GoogleData.Copy(CalendarStore.Run(_service, _calendarId, Run));
-
-        public Task<T> ExecuteAsync() => Task.Run(() => Execute());
 
         internal Exception Error(HttpStatusCode status, string message) => GoogleData.Error(_service.Name, status, message);
 
