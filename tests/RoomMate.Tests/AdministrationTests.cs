@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
@@ -140,9 +139,9 @@ namespace RoomMate.Tests
             var images = TestSite.Controller<ImageController>(tenant);
             var folder = (string)Paths.GetImagesPath(tenant);
 
-            Assert.Equal("{\"success\":true}", ((StringResult)images.Upload(new PostedFile("room.png", "image/png"))).Content);
+            Assert.Equal("{\"success\":true}", ((StringResult)images.Upload(new Upload("room.png", new byte[] { 1, 2, 3 }, "image/png"))).Content);
             Assert.True(File.Exists(Path.Combine(folder, "room.png")));
-            Assert.Equal("{\"success\":false}", ((StringResult)images.Upload(new PostedFile("notes.txt", "text/plain"))).Content);
+            Assert.Equal("{\"success\":false}", ((StringResult)images.Upload(new Upload("notes.txt", new byte[] { 1, 2, 3 }, "text/plain"))).Content);
             Assert.False(File.Exists(Path.Combine(folder, "notes.txt")));
 
             Post(images, new NameValueCollection { ["imageName"] = "room.png" });
@@ -196,33 +195,9 @@ namespace RoomMate.Tests
         // the form posted as the controller's Request.Form; the model's fields among it also as its ModelState (what the bulk edit reads)
         private static void Post(Controller controller, NameValueCollection form, params string[] modelFields)
         {
-            controller.ControllerContext = new ControllerContext(new RequestContext(new FormContext(form), new RouteData()), controller);
+            controller.ControllerContext = new ControllerContext(new RequestContext(new TestContext(new TestRequest(form)), new RouteData()), controller);
             foreach (var key in modelFields)
                 controller.ModelState.SetModelValue(key, new ValueProviderResult(form.GetValues(key), form[key], CultureInfo.InvariantCulture));
-        }
-
-        private class FormContext : HttpContextBase
-        {
-            private readonly HttpRequestBase _request;
-            public FormContext(NameValueCollection form) => _request = new FormRequest(form);
-            public override HttpRequestBase Request => _request;
-            public override IDictionary Items { get; } = new Hashtable();
-        }
-
-        private class FormRequest : HttpRequestBase
-        {
-            public FormRequest(NameValueCollection form) => Form = form;
-            public override NameValueCollection Form { get; }
-            public override NameValueCollection QueryString { get; } = new NameValueCollection();
-        }
-
-        private class PostedFile : HttpPostedFileBase
-        {
-            public PostedFile(string name, string type) { FileName = name; ContentType = type; }
-            public override string FileName { get; }
-            public override string ContentType { get; }
-            public override int ContentLength => 3;
-            public override void SaveAs(string filename) => File.WriteAllBytes(filename, new byte[] { 1, 2, 3 });
         }
     }
 }

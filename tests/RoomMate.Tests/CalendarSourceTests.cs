@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -96,15 +95,6 @@ namespace RoomMate.Tests
             Assert.Equal(ServiceErrorType.AuthenticationFailed, new ServiceErrorInterpretation(wrong, tenant.GetDataSource()).ErrorType);
         });
 
-        private class Request : HttpRequestBase
-        {
-            public override NameValueCollection Headers { get; } = new NameValueCollection();
-        }
-        private class Context : HttpContextBase
-        {
-            public override HttpRequestBase Request { get; } = new Request();
-        }
-
         [Fact]
         public Task InsightsDataIsGivenForATokenTheBookingServiceKnowsAndRefusedOtherwise() => With("BookingApi/booking_api.py", 9392, async () =>
         {
@@ -112,7 +102,7 @@ namespace RoomMate.Tests
             tenant.UpdateDataSourceConfiguration(Booking(tenant, "Booking-2024"));
             ActionResult Authorize(string token)
             {
-                var context = new AuthorizationContext { HttpContext = new Context() };
+                var context = new AuthorizationContext { HttpContext = new TestContext() };
                 context.HttpContext.Request.Headers["InsightsToken"] = token;
                 new RequireInsightsTokenAttribute(tenant).OnAuthorization(context);
                 return context.Result;

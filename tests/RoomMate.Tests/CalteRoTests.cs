@@ -15,11 +15,7 @@ namespace RoomMate.Tests
         private static readonly TimeZoneInfo Berlin = TimeZoneInfo.FindSystemTimeZoneById("Europe/Berlin");
 
         private static EnhancedExchangeServiceWrapper Service(ExchangeVersion version, TimeZoneInfo zone, ExchangeCredentials credentials = null) =>
-            new EnhancedExchangeServiceWrapper(new ExchangeService(version, zone)
-            {
-                Url = new Uri("https://exchange.contoso.example/EWS/Exchange.asmx"),
-                Credentials = credentials ?? new WebCredentials("roommate@contoso.example", "RoomMate-2024")
-            });
+            new EnhancedExchangeServiceWrapper(TestSite.Ews(version, zone, credentials));
 
         private static void Book(ExchangeBaseService service, string subject, DateTime startUtc, double hours)
         {

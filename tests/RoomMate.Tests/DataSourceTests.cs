@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Threading.Tasks;
-using System.Web;
 using ExchangeWebServicesAbstractions;
 using Microsoft.Exchange.WebServices.Data;
 using RoomMate.Web.DataSources.Exchange;
@@ -16,25 +14,9 @@ namespace RoomMate.Tests
     /// <summary>What each calendar data source offers, and how the errors of the Exchange service are read.</summary>
     public class DataSourceTests
     {
-        // Site folders below the test's folder, mapped without System.Web's hosting (under Mono that replaces the app's configuration)
-        private class TestServer : HttpServerUtilityBase
-        {
-            public override string MapPath(string path) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.TrimStart('~', '/'));
-        }
-
-        private class TestTenant : Tenant
-        {
-            public TestTenant() : base("datasourcetests") { }
-        }
-
-        static DataSourceTests()
-        {
-            RoomMate.Web.Paths.Server = RoomMate.Web.Paths.Server ?? new TestServer();
-        }
-
         private class TestExchangeConfiguration : ExchangeConfiguration
         {
-            public TestExchangeConfiguration(string password) : base(new TestTenant())
+            public TestExchangeConfiguration(string password) : base(TestSite.NewTenant())
             {
                 EwsUrl = "https://exchange.contoso.example/EWS/Exchange.asmx";
                 EwsUserName = "roommate@contoso.example";
@@ -75,13 +57,11 @@ namespace RoomMate.Tests
         [Fact]
         public void UnknownMailboxIsReadFromTheServiceResponse()
         {
-            var service = new ExchangeServiceWrapper(new ExchangeService(ExchangeVersion.Exchange2013_SP1, TimeZoneInfo.Utc)
-            {
-                Url = new Uri("https://exchange.contoso.example/EWS/Exchange.asmx"),
-                Credentials = new WebCredentials("roommate@contoso.example", "RoomMate-2024")
-            });
+            var service = new ExchangeServiceWrapper(TestSite.Ews());
             var room = new ExchangeRoom { Address = "nobody@contoso.example" };
             var error = Assert.Throws<ServiceResponseException>(() => service.FindAppointments(room.ExchangeFolderId, new CalendarView(DateTime.UtcNow, DateTime.UtcNow.AddHours(1))));
+            Assert.Equal(ServiceError.ErrorNonExistentMailbox, error.ErrorCode);
+            Assert.True(error.TryGetErrorDetail("SmtpAddress", out var address) && address == "nobody@contoso.example");
 
             var interpretation = new ServiceErrorInterpretation(error, new ExchangeDataSource());
 

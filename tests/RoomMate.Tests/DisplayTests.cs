@@ -27,25 +27,10 @@ namespace RoomMate.Tests
 
         public void Dispose() => SystemTime.Reset();
 
-        private class Request : HttpRequestBase
-        {
-            public override string ApplicationPath => "/";
-            public override string AppRelativeCurrentExecutionFilePath => "~/";
-            public override string PathInfo => "";
-        }
-        private class Response : HttpResponseBase { public override string ApplyAppPathModifier(string virtualPath) => virtualPath; }
-        private class Context : HttpContextBase
-        {
-            public override HttpRequestBase Request { get; } = new Request();
-            public override HttpResponseBase Response { get; } = new Response();
-            public override System.Collections.IDictionary Items { get; } = new System.Collections.Hashtable();
-            public override object GetService(Type serviceType) => null;
-        }
-
         private static DisplayController Display(Tenant tenant)
         {
             var controller = TestSite.Controller<DisplayController>(tenant);
-            var context = new Context();
+            var context = new TestContext();
             controller.ControllerContext = new ControllerContext(context, new RouteData(), controller);
             controller.Url = new UrlHelper(new RequestContext(context, new RouteData()), RouteTable.Routes);
             return controller;

@@ -49,7 +49,7 @@ namespace RoomMate.Tests
             Assert.Equal(ExchangeVersion.Exchange2013_SP1, ((ExchangeConfiguration)tenant.DataSourceConfiguration).EwsVersion);
 
             var room = new ExchangeRoom { Address = "borealis@contoso.example" };
-            var ews = new ExchangeService(ExchangeVersion.Exchange2013_SP1, TimeZoneInfo.Utc) { Url = new Uri(Url), Credentials = new WebCredentials("roommate@contoso.example", "RoomMate-2024") };
+            var ews = TestSite.Ews();
             var meeting = new Appointment(ews) { Subject = "Sprint review", Start = DateTime.UtcNow.Date.AddHours(13), End = DateTime.UtcNow.Date.AddHours(14) };
             meeting.Save(room.ExchangeFolderId, SendInvitationsMode.SendToNone);
 

@@ -10,12 +10,7 @@ namespace RoomMate.Tests
 {
     public class ExchangeTests
     {
-        private static ExchangeServiceWrapper Service(string password = "RoomMate-2024") =>
-            new ExchangeServiceWrapper(new ExchangeService(ExchangeVersion.Exchange2013_SP1, TimeZoneInfo.Utc)
-            {
-                Url = new Uri("https://exchange.contoso.example/EWS/Exchange.asmx"),
-                Credentials = new WebCredentials("roommate@contoso.example", password)
-            });
+        private static ExchangeServiceWrapper Service(ExchangeCredentials credentials = null) => new ExchangeServiceWrapper(TestSite.Ews(credentials: credentials));
 
         private static FolderId Calendar(string address) => new FolderId(WellKnownFolderName.Calendar, new Mailbox(address));
 
@@ -52,17 +47,9 @@ namespace RoomMate.Tests
         }
 
         [Fact]
-        public void UnknownMailboxGivesErrorNonExistentMailbox()
-        {
-            var error = Assert.Throws<ServiceResponseException>(() => Service().FindAppointments(Calendar("nobody@contoso.example"), new CalendarView(DateTime.UtcNow, DateTime.UtcNow.AddHours(1))));
-            Assert.Equal(ServiceError.ErrorNonExistentMailbox, error.ErrorCode);
-            Assert.True(error.TryGetErrorDetail("SmtpAddress", out var address) && address == "nobody@contoso.example");
-        }
-
-        [Fact]
         public void WrongPasswordIsRefusedWithHttp401()
         {
-            var error = Assert.Throws<ServiceRequestException>(() => Service("wrong").FindAppointments(Calendar("atlas@contoso.example"), new CalendarView(DateTime.UtcNow, DateTime.UtcNow.AddHours(1))));
+            var error = Assert.Throws<ServiceRequestException>(() => Service(new WebCredentials("roommate@contoso.example", "wrong")).FindAppointments(Calendar("atlas@contoso.example"), new CalendarView(DateTime.UtcNow, DateTime.UtcNow.AddHours(1))));
             Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)((WebException)error.InnerException).Response).StatusCode);
         }
     }

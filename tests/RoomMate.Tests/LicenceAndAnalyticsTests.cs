@@ -32,49 +32,10 @@ namespace RoomMate.Tests
     // Analytics, mail settings and the message read the current tenant, which outside hosting is the single (default) tenant.
     public class AdminToolsTests
     {
-        private class Request : HttpRequestBase
-        {
-            public bool Authenticated, Ajax;
-            public override bool IsAuthenticated => Authenticated;
-            public override string this[string key] => key == "X-Requested-With" && Ajax ? "XMLHttpRequest" : null;
-            public override NameValueCollection Headers { get; } = new NameValueCollection();
-            public override HttpCookieCollection Cookies { get; } = new HttpCookieCollection();
-        }
-        private class Response : HttpResponseBase
-        {
-            public readonly StringWriter Body = new StringWriter();
-            public override string ContentType { get; set; }
-            public override void Clear() { }
-            public override void AppendHeader(string name, string value) { }
-            public override void Write(string s) => Body.Write(s);
-            public override void End() { }
-        }
-        private class Session : HttpSessionStateBase
-        {
-            private readonly Dictionary<string, object> _items = new Dictionary<string, object>();
-            public override object this[string name] { get => _items.TryGetValue(name, out var v) ? v : null; set => _items[name] = value; }
-            public override void Remove(string name) => _items.Remove(name);
-        }
-        private class Context : HttpContextBase
-        {
-            public override HttpRequestBase Request { get; } = new Request();
-            public override HttpResponseBase Response { get; } = new Response();
-            public override HttpSessionStateBase Session { get; } = new Session();
-            public override System.Collections.IDictionary Items { get; } = new System.Collections.Hashtable();
-        }
-        private class Upload : HttpPostedFileBase
-        {
-            private readonly byte[] _bytes;
-            public Upload(string name, byte[] bytes) { FileName = name; _bytes = bytes; }
-            public override string FileName { get; }
-            public override int ContentLength => _bytes.Length;
-            public override Stream InputStream => new MemoryStream(_bytes);
-        }
-
         private static T Controller<T>(Tenant tenant, params (string, string)[] query) where T : Controller
         {
             var controller = TestSite.Controller<T>(tenant);
-            controller.ControllerContext = new ControllerContext(new Context(), new RouteData(), controller);
+            controller.ControllerContext = new ControllerContext(new TestContext(), new RouteData(), controller);
             var values = new NameValueCollection();
             foreach (var (key, value) in query) values[key] = value;
             controller.ValueProvider = new NameValueCollectionValueProvider(values, CultureInfo.InvariantCulture);
@@ -111,7 +72,7 @@ namespace RoomMate.Tests
             // the two days: the Tuesday's booking counts too, over 20 working hours
             var controller = Controller<AnalyticsController>(tenant, ("StartDate", "2030-01-07"), ("EndDate", "2030-01-08"), ("StartTimeOfDay", "800"), ("EndTimeOfDay", "1800"), ("TimeZoneId", "UTC"), ("RawData", "true"));
             controller.ShowReport();
-            var csv = ((Response)controller.Response).Body.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            var csv = ((TestResponse)controller.Response).Body.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             Assert.StartsWith("DisplayId;DisplayName;AppointmentId;StartTime;", csv[0]);
             Assert.Contains(room.Address + ";1;0;1;1;2;2.5;20;", Assert.Single(csv.Skip(1)).Replace(",", "."));
         }
@@ -189,9 +150,9 @@ namespace RoomMate.Tests
             // the single tenant of the test site has no Tallerel.lic
             ActionResult Gate(string action, Type controllerType, bool authenticated = true, bool ajax = false)
             {
-                var context = new Context();
-                ((Request)context.Request).Authenticated = authenticated;
-                ((Request)context.Request).Ajax = ajax;
+                var context = new TestContext();
+                ((TestRequest)context.Request).Authenticated = authenticated;
+                ((TestRequest)context.Request).Ajax = ajax;
                 var descriptor = new ReflectedActionDescriptor(controllerType.GetMethods().First(m => m.Name == action), action, new ReflectedControllerDescriptor(controllerType));
                 var filterContext = new ActionExecutingContext(new ControllerContext(context, new RouteData(), new SmtpController(null, null)), descriptor, new Dictionary<string, object>());
                 new CheckLicenseAttribute().OnActionExecuting(filterContext);

@@ -18,10 +18,6 @@ namespace RoomMate.Tests
 
         public void Dispose() => _root.Delete();
 
-        private const string Languages = "<LanguageCollection><Language><Id>1</Id><name>English</name><language_code>en-US</language_code></Language></LanguageCollection>";
-        private const string Configuration = "<RawConfigurationCollection><RawConfiguration><TimeZone>UTC</TimeZone></RawConfiguration></RawConfigurationCollection>";
-        private const string BoardRoomScreen = "<DisplayScreen type=\"RoomDisplayScreen\"><Id>1</Id><IsActive>true</IsActive><Style>Default</Style><RoomAtDisplay><Name>Board Room</Name><Address>boardroom@company.example</Address></RoomAtDisplay></DisplayScreen>";
-
         private DirectoryPath Folder(string name, params (string collection, string xml)[] collections)
         {
             var folder = _root.Combine(name);
@@ -45,7 +41,7 @@ namespace RoomMate.Tests
         [Fact]
         public void ConsoleMigratesTenantFolderOfFirstSchemaToNewestThenFindsNothingToDo()
         {
-            var tenant = Folder("tenant_acme", ("Language", Languages), ("RawConfiguration", Configuration), ("DisplayScreen", "<DisplayScreenCollection>" + BoardRoomScreen + "</DisplayScreenCollection>"));
+            var tenant = Folder("tenant_acme", ("Language", TestSite.Languages), ("RawConfiguration", TestSite.Configuration), ("DisplayScreen", "<DisplayScreenCollection>" + TestSite.BoardRoomScreen + "</DisplayScreenCollection>"));
 
             Assert.Contains("acme: Data migration completed successfully.", RunConsole());
 
@@ -68,8 +64,8 @@ namespace RoomMate.Tests
         {
             // Migration 4 adds RoomId to the first screen, then fails on the second, which has no RoomAtDisplay
             var tenant = Folder("tenant_broken", ("Migration", "<MigrationCollection><Migration><Version>3</Version></Migration></MigrationCollection>"),
-                ("Language", Languages), ("RawConfiguration", Configuration),
-                ("DisplayScreen", "<DisplayScreenCollection>" + BoardRoomScreen + "<DisplayScreen type=\"RoomDisplayScreen\"><Id>2</Id></DisplayScreen></DisplayScreenCollection>"));
+                ("Language", TestSite.Languages), ("RawConfiguration", TestSite.Configuration),
+                ("DisplayScreen", "<DisplayScreenCollection>" + TestSite.BoardRoomScreen + "<DisplayScreen type=\"RoomDisplayScreen\"><Id>2</Id></DisplayScreen></DisplayScreenCollection>"));
             var before = tenant.GetFiles("*.xml").ToDictionary(x => x.FileName, x => x.ReadAllText());
 
             Assert.ThrowsAny<Exception>(() => new Migrator(tenant) { UseTransactions = true }.Migrate());
@@ -80,10 +76,10 @@ namespace RoomMate.Tests
         [Fact]
         public void LegacyTenantFolderMovesIntoDatabase()
         {
-            var tenant = Folder("tenant_old", ("Language", Languages), ("RawConfiguration", Configuration),
-                ("AppUser", "<AppUserCollection><AppUser><Email>admin@company.example</Email><Password>x</Password></AppUser></AppUserCollection>"),
+            var tenant = Folder("tenant_old", ("Language", TestSite.Languages), ("RawConfiguration", TestSite.Configuration),
+                ("AppUser", TestSite.AppUsers),
                 ("DefectOption", "<DefectOptionCollection><DefectOption><Id>7</Id><Name>Beamer</Name><DisplayName>Beamer</DisplayName><Email>fix@company.example</Email></DefectOption></DefectOptionCollection>"),
-                ("DisplayScreen", "<DisplayScreenCollection>" + BoardRoomScreen.Replace("<Style>", "<RoomDefectOptions><RoomDefectOption><DefectOptionId>7</DefectOptionId></RoomDefectOption></RoomDefectOptions><Style>") + "</DisplayScreenCollection>"));
+                ("DisplayScreen", "<DisplayScreenCollection>" + TestSite.BoardRoomScreen.Replace("<Style>", "<RoomDefectOptions><RoomDefectOption><DefectOptionId>7</DefectOptionId></RoomDefectOption></RoomDefectOptions><Style>") + "</DisplayScreenCollection>"));
             var connectionString = "Data Source=" + _root.GetFile("legacy.db").Path;
             using (var context = (DbContext)Activator.CreateInstance(typeof(LegacyMigrationHelper).Assembly.GetType("Display.Migrations.Legacy.LegacyCompatibleStorageContext"), connectionString))
                 context.Database.EnsureCreated();

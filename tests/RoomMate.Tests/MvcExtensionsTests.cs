@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Web;
 using System.Web.Mvc;
 using SyreTor.ActionResults;
 using Xunit;
@@ -9,28 +7,11 @@ namespace RoomMate.Tests
 {
     public class MvcExtensionsTests
     {
-        private class FakeResponse : HttpResponseBase
+        private static TestResponse Execute(ActionResult result)
         {
-            public readonly StringWriter Body = new StringWriter();
-            public override TextWriter Output { get => Body; set { } }
-            public override string ContentType { get; set; }
-            public override int StatusCode { get; set; }
-            public override bool TrySkipIisCustomErrors { get; set; }
-            public override bool SuppressFormsAuthenticationRedirect { get; set; }
-            public override void Write(string s) => Body.Write(s);
-        }
-
-        private class FakeContext : HttpContextBase
-        {
-            public readonly FakeResponse FakeResponse = new FakeResponse();
-            public override HttpResponseBase Response => FakeResponse;
-        }
-
-        private static FakeResponse Execute(ActionResult result)
-        {
-            var context = new FakeContext();
+            var context = new TestContext();
             result.ExecuteResult(new ControllerContext { HttpContext = context });
-            return context.FakeResponse;
+            return (TestResponse)context.Response;
         }
 
         [Fact]

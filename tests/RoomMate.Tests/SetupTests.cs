@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
-using Microsoft.Data.Sqlite;
 using RoomMate.Web.Controllers;
 using RoomMate.Web.Models;
 using RoomMate.Web.Tenancy;
@@ -41,15 +40,10 @@ namespace RoomMate.Tests
             public IIdentity GetActiveIdentity() => null;
         }
 
-        private class Context : HttpContextBase
-        {
-            public override System.Collections.IDictionary Items { get; } = new System.Collections.Hashtable();
-        }
-
         private static AccountController Account(Tenant tenant, SignIns signIns)
         {
             var controller = ObjectFactory.Container.With<ITenantContext>(new TenantOf(tenant)).With<IAuthenticationService>(signIns).GetInstance<AccountController>();
-            controller.ControllerContext = new ControllerContext(new Context(), new RouteData(), controller);
+            controller.ControllerContext = new ControllerContext(new TestContext(), new RouteData(), controller);
             return controller;
         }
 
@@ -139,26 +133,12 @@ namespace RoomMate.Tests
             await Create(tenant, Account(tenant, signIns), "Email=demo@display.example&Password=Secret1&RepeatPassword=Secret1&DataSource=Exchange&EULA=true");
             Assert.True(tenant.IsDemoTenant);
             Assert.Contains(tenant.GetScreens(), x => x.Name == "Reception");
-            var id = Query("SELECT Id FROM Tenant WHERE Name = '" + tenant.Name + "'").Single();
+            var id = TestSite.Query("SELECT Id FROM Tenant WHERE Name = '" + tenant.Name + "'").Single();
 
             Assert.Equal("LogOut", ((RedirectToRouteResult)Account(tenant, signIns).ResetDemoAccount()).RouteValues["action"]);
             Assert.True(tenant.IsUninhabited); // the factory sends the site to Setup again
-            Assert.Empty(Query("SELECT Id FROM AppUser WHERE TenantId = " + id + " UNION ALL SELECT Id FROM DisplayScreen WHERE TenantId = " + id));
+            Assert.Empty(TestSite.Query("SELECT Id FROM AppUser WHERE TenantId = " + id + " UNION ALL SELECT Id FROM DisplayScreen WHERE TenantId = " + id));
         }
 
-        private static List<string> Query(string sql)
-        {
-            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(TestSite.AppData, "storage.db")))
-            {
-                connection.Open();
-                var command = connection.CreateCommand();
-                command.CommandText = sql;
-                var result = new List<string>();
-                using (var reader = command.ExecuteReader())
-                    while (reader.Read())
-                        result.Add(Convert.ToString(reader.GetValue(0), CultureInfo.InvariantCulture));
-                return result;
-            }
-        }
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
-using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using RoomMate.Web;
 using SyreTor.Controllers;
@@ -32,12 +31,12 @@ namespace RoomMate.Tests
             TestSite.Start();
             var appData = TestSite.AppData;
 
-            var tables = Query(appData, "SELECT name FROM sqlite_master WHERE type = 'table'");
+            var tables = TestSite.Query("SELECT name FROM sqlite_master WHERE type = 'table'");
             Assert.Subset(new HashSet<string>(tables), new HashSet<string> { "__EFMigrationsHistory", "Tenant", "AppUser", "DisplayScreen", "RoomAtDisplay", "RawConfiguration", "ConfirmedMeetings" });
             using (var context = new RoomMate.Web.Data.StorageContext("Data Source=" + Path.Combine(appData, "storage.db")))
-                Assert.Equal(context.Database.GetMigrations(), Query(appData, "SELECT MigrationId FROM __EFMigrationsHistory ORDER BY MigrationId"));
-            Assert.Equal(new[] { "admin@company.example" }, Query(appData, "SELECT Email FROM AppUser JOIN Tenant ON Tenant.Id = AppUser.TenantId WHERE Tenant.Name = ''"));
-            Assert.Contains("Board Room", Query(appData, "SELECT NameInDataSource FROM RoomAtDisplay"));
+                Assert.Equal(context.Database.GetMigrations(), TestSite.Query("SELECT MigrationId FROM __EFMigrationsHistory ORDER BY MigrationId"));
+            Assert.Equal(new[] { "admin@company.example" }, TestSite.Query("SELECT Email FROM AppUser JOIN Tenant ON Tenant.Id = AppUser.TenantId WHERE Tenant.Name = ''"));
+            Assert.Contains("Board Room", TestSite.Query("SELECT NameInDataSource FROM RoomAtDisplay"));
             Assert.Empty(Directory.GetFiles(appData, "*.xml"));
 
             var controllerTypes = typeof(BootStrapper).Assembly.GetTypes().Where(x => typeof(IController).IsAssignableFrom(x) && !x.IsAbstract).ToList();
@@ -49,19 +48,5 @@ namespace RoomMate.Tests
             Assert.Equal("42", System.Configuration.ConfigurationManager.AppSettings["Tests.Number"]); // the test's configuration stays for the tests after it
         }
 
-        private static List<string> Query(string appData, string sql)
-        {
-            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(appData, "storage.db")))
-            {
-                connection.Open();
-                var command = connection.CreateCommand();
-                command.CommandText = sql;
-                var result = new List<string>();
-                using (var reader = command.ExecuteReader())
-                    while (reader.Read())
-                        result.Add(reader.GetString(0));
-                return result;
-            }
-        }
     }
 }

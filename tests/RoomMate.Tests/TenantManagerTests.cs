@@ -18,6 +18,7 @@ using RoomMate.Web.Models;
 using RoomMate.Web.Tenancy;
 using SyreTor.Models;
 using Tallerel;
+using Tallerel.Security;
 using Tallerel.Web;
 using Xunit;
 
@@ -39,14 +40,7 @@ namespace RoomMate.Tests
                 context.ApplyInitialMigrations();
                 context.ApplyPendingMigrations();
             }
-            return new Restore(() => { settings.Remove("IsMultiTenantHostingEnvironment"); settings.Remove("DatabaseConnectionString"); });
-        }
-
-        private class Restore : IDisposable
-        {
-            private readonly Action _action;
-            public Restore(Action action) => _action = action;
-            public void Dispose() => _action();
+            return new Disposable(() => { settings.Remove("IsMultiTenantHostingEnvironment"); settings.Remove("DatabaseConnectionString"); });
         }
 
         private static TenantManagerController Manager() => TestSite.Controller<TenantManagerController>(TestSite.NewTenant());
@@ -110,17 +104,17 @@ namespace RoomMate.Tests
                 Assert.Contains("already exists", manager.TempData["alert"].ToString());
 
                 var filter = new AccessibleFromAdminSubdomainOnlyAttribute();
-                var onTenant = new ActionExecutingContext { HttpContext = new Context("http://" + a + ".screenhost.example/TenantManager/List") };
+                var onTenant = new ActionExecutingContext { HttpContext = new TestContext(new TestRequest(url: "http://" + a + ".screenhost.example/TenantManager/List")) };
                 filter.OnActionExecuting(onTenant);
                 Assert.Equal(404, ((HttpStatusCodeResult)onTenant.Result).StatusCode);
-                var onAdmin = new ActionExecutingContext { HttpContext = new Context("http://admin.screenhost.example/TenantManager/List") };
+                var onAdmin = new ActionExecutingContext { HttpContext = new TestContext(new TestRequest(url: "http://admin.screenhost.example/TenantManager/List")) };
                 filter.OnActionExecuting(onAdmin);
                 Assert.Null(onAdmin.Result);
 
                 // the operator's cookie names admin@company.example; a tenant administrator's "<tenant>/<email>" has no TenantAdmin role
-                var operatorContext = new Context("http://admin.screenhost.example/") { User = new TenantPrincipal(new GenericIdentity(AppUser.TenantAdmin.Email), AppUser.TenantAdmin) };
+                var operatorContext = new TestContext(new TestRequest(url: "http://admin.screenhost.example/")) { User = new TenantPrincipal(new GenericIdentity(AppUser.TenantAdmin.Email), AppUser.TenantAdmin) };
                 Assert.True(new RequireTenantAdmin().Authorizes(operatorContext));
-                var tenantContext = new Context("http://admin.screenhost.example/") { User = new TenantPrincipal(new GenericIdentity(a + "/" + tenantA.Administrator.Email), tenantA.Administrator) };
+                var tenantContext = new TestContext(new TestRequest(url: "http://admin.screenhost.example/")) { User = new TenantPrincipal(new GenericIdentity(a + "/" + tenantA.Administrator.Email), tenantA.Administrator) };
                 Assert.False(new RequireTenantAdmin().Authorizes(tenantContext));
             }
         }
@@ -181,9 +175,8 @@ namespace RoomMate.Tests
                 using (var zip = new ZipArchive(package, ZipArchiveMode.Create, true))
                 using (var writer = new StreamWriter(zip.CreateEntry("1920x1080/Room/Acme/Base/css/style.css").Open()))
                     writer.Write("body { color: red; }");
-                package.Position = 0;
 
-                manager.UploadCustomDesigns(name, new PostedFile("designs.zip", package));
+                manager.UploadCustomDesigns(name, new Upload("designs.zip", package.ToArray()));
                 Assert.Equal("Package was succesfully uploaded to Tenant: " + name, manager.TempData["alert"].ToString());
                 Assert.Contains(Tenant.GetTenantByName(name).GetDesignStyles(DisplayScreenType.Room), x => x.StyleId == "Acme");
             }
@@ -192,30 +185,6 @@ namespace RoomMate.Tests
         private class RequireTenantAdmin : RequireTenantAdminAttribute
         {
             public bool Authorizes(HttpContextBase context) => AuthorizeCore(context);
-        }
-
-        private class Context : HttpContextBase
-        {
-            private readonly HttpRequestBase _request;
-            public Context(string url) => _request = new Request(new Uri(url));
-            public override HttpRequestBase Request => _request;
-            public override IPrincipal User { get; set; }
-        }
-
-        private class Request : HttpRequestBase
-        {
-            private readonly Uri _url;
-            public Request(Uri url) => _url = url;
-            public override Uri Url => _url;
-        }
-
-        private class PostedFile : HttpPostedFileBase
-        {
-            private readonly string _name;
-            private readonly Stream _stream;
-            public PostedFile(string name, Stream stream) { _name = name; _stream = stream; }
-            public override string FileName => _name;
-            public override Stream InputStream => _stream;
         }
     }
 }

@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Web;
 using System.Web.Mvc;
+using Microsoft.Data.Sqlite;
+using Microsoft.Exchange.WebServices.Data;
 using RoomMate.Web;
 using RoomMate.Web.Data.Caching;
 using RoomMate.Web.Tenancy;
@@ -19,12 +23,18 @@ namespace RoomMate.Tests
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "RoomMateTests-" + Guid.NewGuid());
         public static readonly string AppData = Directory.CreateDirectory(Path.Combine(Root, "App_Data")).FullName;
 
+        // XML storage of the first schema, as an old version left it (also MigrationTests')
+        internal const string Languages = "<LanguageCollection><Language><Id>1</Id><name>English</name><language_code>en-US</language_code></Language></LanguageCollection>";
+        internal const string Configuration = "<RawConfigurationCollection><RawConfiguration><TimeZone>UTC</TimeZone></RawConfiguration></RawConfigurationCollection>";
+        internal const string AppUsers = "<AppUserCollection><AppUser><Email>admin@company.example</Email><Password>x</Password></AppUser></AppUserCollection>";
+        internal const string BoardRoomScreen = "<DisplayScreen type=\"RoomDisplayScreen\"><Id>1</Id><IsActive>true</IsActive><Style>Default</Style><RoomAtDisplay><Name>Board Room</Name><Address>boardroom@company.example</Address></RoomAtDisplay></DisplayScreen>";
+
         static TestSite()
         {
-            File.WriteAllText(Path.Combine(AppData, "LanguageCollection.xml"), "<LanguageCollection><Language><Id>1</Id><name>English</name><language_code>en-US</language_code></Language></LanguageCollection>");
-            File.WriteAllText(Path.Combine(AppData, "RawConfigurationCollection.xml"), "<RawConfigurationCollection><RawConfiguration><TimeZone>UTC</TimeZone></RawConfiguration></RawConfigurationCollection>");
-            File.WriteAllText(Path.Combine(AppData, "AppUserCollection.xml"), "<AppUserCollection><AppUser><Email>admin@company.example</Email><Password>x</Password></AppUser></AppUserCollection>");
-            File.WriteAllText(Path.Combine(AppData, "DisplayScreenCollection.xml"), "<DisplayScreenCollection><DisplayScreen type=\"RoomDisplayScreen\"><Id>1</Id><IsActive>true</IsActive><Style>Default</Style><RoomAtDisplay><Name>Board Room</Name><Address>boardroom@company.example</Address></RoomAtDisplay></DisplayScreen></DisplayScreenCollection>");
+            File.WriteAllText(Path.Combine(AppData, "LanguageCollection.xml"), Languages);
+            File.WriteAllText(Path.Combine(AppData, "RawConfigurationCollection.xml"), Configuration);
+            File.WriteAllText(Path.Combine(AppData, "AppUserCollection.xml"), AppUsers);
+            File.WriteAllText(Path.Combine(AppData, "DisplayScreenCollection.xml"), "<DisplayScreenCollection>" + BoardRoomScreen + "</DisplayScreenCollection>");
             Paths.Server = new TempServer(Root);
             Directory.CreateDirectory(Path.Combine(Root, "Content", "SampleImages", "Default")); // what a new tenant's images start from
             Directory.CreateDirectory(Path.Combine(Root, "Content", "SampleImages", "Demo")); // and a demo tenant's
@@ -44,7 +54,6 @@ namespace RoomMate.Tests
         /// <summary>A tenant of its own (folder tenant_&lt;name&gt;), not yet set up.</summary>
         public static Tenant NewTenant()
         {
-            Start();
             return new TestTenant("t" + Guid.NewGuid().ToString("N").Substring(0, 10));
         }
 
@@ -59,6 +68,30 @@ namespace RoomMate.Tests
 
         /// <summary>A controller built by the application's container for that tenant.</summary>
         public static T Controller<T>(Tenant tenant) where T : IController => ObjectFactory.Container.With(tenant).GetInstance<T>();
+
+        /// <summary>The first column of the rows the query gives on the site's database.</summary>
+        public static List<string> Query(string sql)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(AppData, "storage.db")))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = sql;
+                var result = new List<string>();
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                        result.Add(Convert.ToString(reader.GetValue(0), CultureInfo.InvariantCulture));
+                return result;
+            }
+        }
+
+        /// <summary>A service of the EWS stand-in (stubs/ExchangeWebServices), as its service account by default.</summary>
+        public static ExchangeService Ews(ExchangeVersion version = ExchangeVersion.Exchange2013_SP1, TimeZoneInfo zone = null, ExchangeCredentials credentials = null) =>
+            new ExchangeService(version, zone ?? TimeZoneInfo.Utc)
+            {
+                Url = new Uri("https://exchange.contoso.example/EWS/Exchange.asmx"),
+                Credentials = credentials ?? new WebCredentials("roommate@contoso.example", "RoomMate-2024")
+            };
 
         private class TestTenant : Tenant
         {

@@ -1,10 +1,7 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
 using RoomMate.Web.Helpers;
@@ -53,7 +50,7 @@ namespace RoomMate.Tests
         {
             var routes = new RouteCollection();
             routes.MapRoute("Default", "{controller}/{action}/{page}", new { controller = "Home", action = "Index", page = UrlParameter.Optional });
-            var context = new SampleHttpContext();
+            var context = new TestContext();
             return new UrlHelper(new RequestContext(context, routes.GetRouteData(context) ?? new RouteData()), routes);
         }
 
@@ -107,39 +104,6 @@ namespace RoomMate.Tests
                     };
                 }
             }
-        }
-
-        private class SampleHttpContext : HttpContextBase
-        {
-            private readonly IDictionary _items = new Hashtable();
-            private readonly HttpRequestBase _request = new SampleRequest();
-            private readonly HttpResponseBase _response = new SampleResponse();
-
-            public override IDictionary Items => _items;
-
-            public override HttpRequestBase Request => _request;
-
-            public override HttpResponseBase Response => _response;
-
-            public override object GetService(Type serviceType) => null;
-        }
-
-        private class SampleRequest : HttpRequestBase
-        {
-            public override string ApplicationPath => "/";
-
-            public override string AppRelativeCurrentExecutionFilePath => "~/";
-
-            public override string PathInfo => string.Empty;
-
-            public override NameValueCollection ServerVariables { get; } = new NameValueCollection();
-
-            public override NameValueCollection Headers { get; } = new NameValueCollection();
-        }
-
-        private class SampleResponse : HttpResponseBase
-        {
-            public override string ApplyAppPathModifier(string virtualPath) => virtualPath;
         }
     }
 }
