@@ -6,7 +6,6 @@ namespace ExchangeWebServicesAbstractions
         EWSMaxConcurrency = 1,
         EwsMaxSubscriptions = 2,
         EWSFindCountLimit = 3,
-        HangingConnectionLimit = 4,
-        FindItemsRestrictedToWellKnownLargeItemCount = 5
+        HangingConnectionLimit = 4
     }
 }

@@ -15,7 +15,8 @@ namespace Display.Migrations.Legacy
         {
             config.CreateMap<DateTime, DateTimeOffset>().ConstructUsing(x => ToDateTimeOffset(x));
 
-            config.CreateMap<LegacyRoomAtDisplay, RoomAtDisplayEntity>();
+            config.CreateMap<LegacyRoomAtDisplay, RoomAtDisplayEntity>()
+                .ForMember(x => x.Id, x => x.Ignore());
 
             config.CreateMap<LegacyRawConfiguration, List<RawConfigurationEntity>>().ConvertUsing<LegacyRawConfigurationConverter>();
 

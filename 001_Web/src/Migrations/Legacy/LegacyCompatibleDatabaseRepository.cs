@@ -27,7 +27,6 @@ namespace Display.Migrations.Legacy
 
             // Rooms get new database ids; screens, included rooms and analytics refer to them through their navigations
             var rooms = data.RoomAtDisplays.ToDictionary(x => x.Id, x => _mapper.Map<RoomAtDisplayEntity>(x));
-            foreach (var room in rooms.Values) room.Id = 0;
             foreach (var analytics in data.RoomAnalytics)
             {
                 var room = rooms[analytics.RoomId];

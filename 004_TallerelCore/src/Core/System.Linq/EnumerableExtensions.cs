@@ -37,19 +37,14 @@ namespace System.Linq
         /// <summary>The first element of each group of elements with equal keys, in order.</summary>
         public static IEnumerable<TSource> DistinctBy<TSource, TKey>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector)
         {
-            return DistinctBy(source, keySelector, null);
-        }
-
-        public static IEnumerable<TSource> DistinctBy<TSource, TKey>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector, IEqualityComparer<TKey> comparer)
-        {
             if (source == null) throw new ArgumentNullException(nameof(source));
             if (keySelector == null) throw new ArgumentNullException(nameof(keySelector));
-            return DistinctByIterator(source, keySelector, comparer);
+            return DistinctByIterator(source, keySelector);
         }
 
-        private static IEnumerable<TSource> DistinctByIterator<TSource, TKey>(IEnumerable<TSource> source, Func<TSource, TKey> keySelector, IEqualityComparer<TKey> comparer)
+        private static IEnumerable<TSource> DistinctByIterator<TSource, TKey>(IEnumerable<TSource> source, Func<TSource, TKey> keySelector)
         {
-            var seen = new HashSet<TKey>(comparer);
+            var seen = new HashSet<TKey>();
             foreach (var item in source)
             {
                 if (seen.Add(keySelector(item)))

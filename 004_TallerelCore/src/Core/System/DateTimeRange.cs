@@ -90,21 +90,16 @@ namespace System
         /// </summary>
         public IList<DateTime> GetDayList()
         {
-            return GetDayList(Start, End);
-        }
-
-        internal static IList<DateTime> GetDayList(DateTime start, DateTime end)
-        {
             var days = new List<DateTime>();
-            var lastDay = end > start && end.TimeOfDay == TimeSpan.Zero ? end.Date.AddDays(-1) : end.Date;
-            for (var day = start.Date; day <= lastDay; day = day.AddDays(1))
+            var lastDay = End > Start && End.TimeOfDay == TimeSpan.Zero ? End.Date.AddDays(-1) : End.Date;
+            for (var day = Start.Date; day <= lastDay; day = day.AddDays(1))
             {
                 days.Add(day);
             }
 
             if (days.Count == 0)
             {
-                days.Add(start.Date);
+                days.Add(Start.Date);
             }
 
             return days;
@@ -113,14 +108,9 @@ namespace System
         /// <summary>"2024-03-01 10:00 - 11:00", or with both dates where the range spans days.</summary>
         public string ToTimeString()
         {
-            return FormatTimes(Start, End);
-        }
-
-        internal static string FormatTimes(DateTime start, DateTime end)
-        {
-            var endFormat = GetDayList(start, end).Count > 1 ? "yyyy-MM-dd HH:mm" : "HH:mm";
-            return start.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) + " - " +
-                   end.ToString(endFormat, CultureInfo.InvariantCulture);
+            var endFormat = GetDayList().Count > 1 ? "yyyy-MM-dd HH:mm" : "HH:mm";
+            return Start.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture) + " - " +
+                   End.ToString(endFormat, CultureInfo.InvariantCulture);
         }
 
         public bool Equals(DateTimeRange other)

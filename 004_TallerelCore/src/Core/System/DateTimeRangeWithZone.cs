@@ -113,7 +113,7 @@ namespace System
         public bool SpansDays() => GetDayList().Count > 1;
 
         /// <summary>"2024-03-01 10:00 - 11:00" in the range's zone (both dates where it spans days).</summary>
-        public string ToTimeString() => DateTimeRange.FormatTimes(Start, End);
+        public string ToTimeString() => ToLocalRange().ToTimeString();
 
         /// <summary>"10:00 - 11:00" with the short time pattern of <paramref name="culture"/>.</summary>
         public string ToJustTimeString(CultureInfo culture)
@@ -121,15 +121,9 @@ namespace System
             return ToJustStartTimeString(culture) + " - " + ToJustEndTimeString(culture);
         }
 
-        public string ToJustStartTimeString(CultureInfo culture) => FormatTime(Start, culture);
+        public string ToJustStartTimeString(CultureInfo culture) => Tallerel.SystemTime.GetTime(Start, culture);
 
-        public string ToJustEndTimeString(CultureInfo culture) => FormatTime(End, culture);
-
-        private static string FormatTime(DateTime value, CultureInfo culture)
-        {
-            culture = culture ?? CultureInfo.CurrentCulture;
-            return value.ToString(culture.DateTimeFormat.ShortTimePattern, culture);
-        }
+        public string ToJustEndTimeString(CultureInfo culture) => Tallerel.SystemTime.GetTime(End, culture);
 
         private static DateTimeRange CheckRange(DateTimeRange range)
         {

@@ -6,30 +6,18 @@ using Newtonsoft.Json;
 namespace Tallerel.Security
 {
     /// <summary>
-    /// A JSON Web Token read from its compact form (header.payload.signature). The signature is kept, not checked:
+    /// A JSON Web Token read from its compact form (header.payload.signature). The signature is not checked:
     /// this is for reading the claims of a token that the program was given, e.g. the "appid" of an OAuth token.
     /// </summary>
     public class JsonWebToken
     {
-        private JsonWebToken(IDictionary<string, object> header, IDictionary<string, object> payload, string signature)
+        private JsonWebToken(IDictionary<string, object> payload)
         {
-            Header = header;
             Payload = payload;
-            Signature = signature;
         }
-
-        public IDictionary<string, object> Header { get; }
 
         /// <summary>The claims: strings, numbers (long/double), booleans, or nested JSON.</summary>
         public IDictionary<string, object> Payload { get; }
-
-        /// <summary>The signature part as it was (base64url).</summary>
-        public string Signature { get; }
-
-        public static JsonWebToken Parse(string token)
-        {
-            return TryParse(token, out var result) ? result : throw new FormatException("The value is not a JSON Web Token.");
-        }
 
         public static bool TryParse(string token, out JsonWebToken result)
         {
@@ -49,7 +37,7 @@ namespace Tallerel.Security
                     return false;
                 }
 
-                result = new JsonWebToken(header, payload, parts[2]);
+                result = new JsonWebToken(payload);
                 return true;
             }
             catch (Exception e) when (e is FormatException || e is JsonException || e is ArgumentException)

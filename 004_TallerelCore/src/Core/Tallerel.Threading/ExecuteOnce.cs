@@ -14,8 +14,6 @@ namespace Tallerel.Threading
             _action = action ?? throw new ArgumentNullException(nameof(action));
         }
 
-        public bool HasExecuted => Volatile.Read(ref _executed) == 1;
-
         /// <summary>Runs the action if no call has run it yet; returns whether this call ran it.</summary>
         public bool Execute()
         {

@@ -11,9 +11,5 @@ namespace Tallerel.Utils
 
         /// <summary>A number from <paramref name="minValue"/> up to, not including, <paramref name="maxValue"/>.</summary>
         public static int NextInt(int minValue, int maxValue) => Random.Value.Next(minValue, maxValue);
-
-        public static int NextInt(int maxValue) => Random.Value.Next(maxValue);
-
-        public static double NextDouble() => Random.Value.NextDouble();
     }
 }

@@ -20,7 +20,6 @@ namespace Tallerel
             if (culture == null) throw new ArgumentNullException(nameof(culture));
 
             ShortDatePattern = culture.DateTimeFormat.ShortDatePattern;
-            Separator = culture.DateTimeFormat.DateSeparator;
 
             var positions = new Dictionary<DatePart, int>
             {
@@ -34,8 +33,6 @@ namespace Tallerel
         }
 
         public string ShortDatePattern { get; }
-
-        public string Separator { get; }
 
         /// <summary>Day, month and year in the order the pattern writes them.</summary>
         public IList<DatePart> Parts { get; }

@@ -11,11 +11,12 @@ namespace Tallerel
     /// <summary>
     /// Finds the machine's time zones by id, Windows or IANA alike (a setting written on Windows names
     /// "W. Europe Standard Time", Linux knows it as "Europe/Berlin"), or by the display name that Exchange gives.
-    /// Found zones are kept, as looking one up reads the zone files on Mono.
+    /// Found zones are kept (and for names also the misses), as looking one up reads the zone files on Mono.
     /// </summary>
     public static class TimeZoneInfoHelper
     {
         private static readonly ConcurrentDictionary<string, TimeZoneInfo> FoundById = new ConcurrentDictionary<string, TimeZoneInfo>(StringComparer.OrdinalIgnoreCase);
+        private static readonly ConcurrentDictionary<string, TimeZoneInfo> FoundByIdOrDisplayName = new ConcurrentDictionary<string, TimeZoneInfo>(StringComparer.Ordinal);
         private static readonly Lazy<ReadOnlyCollection<TimeZoneInfo>> SystemTimeZones = new Lazy<ReadOnlyCollection<TimeZoneInfo>>(TimeZoneInfo.GetSystemTimeZones);
         private static readonly Lazy<TimeZoneInfo> LocalZone = new Lazy<TimeZoneInfo>(FindLocal);
         private static readonly Regex DisplayNamePattern = new Regex(@"^\s*\((?:UTC|GMT)(?:(?<sign>[+-])(?<hours>\d{1,2}):(?<minutes>\d{2}))?\)\s*(?<names>.*)$", RegexOptions.Compiled);
@@ -72,7 +73,12 @@ namespace Tallerel
                 return null;
             }
 
-            var name = idOrDisplayName.Trim();
+            // misses are kept as null too: a display name would otherwise be looked up (and thrown on) at every call
+            return FoundByIdOrDisplayName.GetOrAdd(idOrDisplayName.Trim(), FindByIdOrDisplayName);
+        }
+
+        private static TimeZoneInfo FindByIdOrDisplayName(string name)
+        {
             if (TryFindSystemTimeZoneById(name, out var timeZone))
             {
                 return timeZone;

@@ -39,8 +39,7 @@ namespace Tallerel.Net
             catch (WebException ex) when (ex.Response is HttpWebResponse response)
             {
                 // the response stays undisposed: error interpretation reads its status and address from the exception
-                using (var reader = new System.IO.StreamReader(response.GetResponseStream(), HttpClient.GetEncoding(response)))
-                    Result = new WebRequestResult(response.StatusCode, reader.ReadToEnd(), ex);
+                Result = new WebRequestResult(response.StatusCode, HttpClient.ReadContent(response), ex);
                 throw;
             }
             catch (Exception ex)

@@ -37,6 +37,12 @@ namespace Tallerel.Net
         public static string ReadResponse(HttpWebResponse response)
         {
             using (response)
+                return ReadContent(response);
+        }
+
+        /// <summary>Reads the body of <paramref name="response"/> in its character set, leaving the response undisposed.</summary>
+        internal static string ReadContent(HttpWebResponse response)
+        {
             using (var reader = new StreamReader(response.GetResponseStream(), GetEncoding(response)))
                 return reader.ReadToEnd();
         }

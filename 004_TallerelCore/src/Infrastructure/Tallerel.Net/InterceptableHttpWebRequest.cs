@@ -11,7 +11,7 @@ namespace Tallerel.Net
 
         public InterceptableHttpWebRequest(Uri uri, IHttpWebResponseTransformer transformer)
         {
-            _request = (HttpWebRequest)Create(uri);
+            _request = (HttpWebRequest)CreateDefault(uri); // by scheme: not through a creator registered for this uri's prefix
             _transformer = transformer;
         }
 
@@ -41,9 +41,7 @@ namespace Tallerel.Net
         {
             var response = (HttpWebResponse)_request.GetResponse();
             var encoding = HttpClient.GetEncoding(response);
-            string content;
-            using (var reader = new StreamReader(response.GetResponseStream(), encoding))
-                content = reader.ReadToEnd();
+            var content = HttpClient.ReadContent(response);
 
             return new TransformedWebResponse(response, encoding.GetBytes(_transformer.TransformResponse(response, content)));
         }

@@ -24,22 +24,7 @@ namespace RoomMate.Web.DataSources.Exchange
 
         private class DuplicateTimeZoneRemovingRequestCreator : IWebRequestCreate
         {
-            [ThreadStatic] private static bool _creating;
-
-            public WebRequest Create(Uri uri)
-            {
-                // the intercepting request creates its inner request through WebRequest.Create as well
-                if (_creating) return WebRequest.CreateDefault(uri);
-                _creating = true;
-                try
-                {
-                    return new DuplicateTimeZoneRemovingInterceptableHttpWebRequest(uri);
-                }
-                finally
-                {
-                    _creating = false;
-                }
-            }
+            public WebRequest Create(Uri uri) => new DuplicateTimeZoneRemovingInterceptableHttpWebRequest(uri);
         }
     }
 }

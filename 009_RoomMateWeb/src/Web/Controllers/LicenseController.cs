@@ -80,7 +80,6 @@ namespace RoomMate.Web.Controllers
                         feedback = UserFeedback.Success(Localize(Messages.SiteMessagesLicenseSaved));
                         // Flush application license in cache
                         ApplicationLicense.Current = null;
-                        System.Runtime.Caching.MemoryCache.Default.Remove(_tenant.GetFilePath(fileName)); // LicenseManager's file monitor is not signalled under Mono when inotify instances run out
                     }
                     else
                     {

@@ -648,7 +648,9 @@ namespace RoomMate.Web.Tenancy
         {
             try
             {
-                GetFilePath(fileName).Save(fileStream);
+                var filePath = GetFilePath(fileName);
+                filePath.Save(fileStream);
+                System.Runtime.Caching.MemoryCache.Default.Remove(filePath); // e.g. the licence LicenseManager.Load cached by this path: its file monitor is not signalled under Mono when inotify instances run out
                 return true;
             }
             catch (Exception)
