@@ -47,7 +47,7 @@ namespace RoomMate.Web.DataSources.Booking
         {
             configuration.EwsUrl = ServiceUrl;
             configuration.EwsUserName = ServiceAccountLogin;
-            configuration.EwsPassword = ServiceAccountPassword == null ? null : TallerelEncryption.Encrypt(ServiceAccountPassword);
+            configuration.EwsPassword = TallerelEncryption.Encrypt(ServiceAccountPassword);
             configuration.EwsDomain = Domain;
         }
 

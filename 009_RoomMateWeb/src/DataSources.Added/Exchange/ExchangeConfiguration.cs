@@ -56,14 +56,14 @@ namespace RoomMate.Web.DataSources.Exchange
         {
             configuration.EwsUrl = EwsUrl;
             configuration.EwsUserName = EwsUserName;
-            configuration.EwsPassword = EwsPassword == null ? null : TallerelEncryption.Encrypt(EwsPassword);
+            configuration.EwsPassword = TallerelEncryption.Encrypt(EwsPassword);
             configuration.EwsDomain = EwsDomain;
             configuration.EwsVersion = EwsVersion?.ToString();
             configuration.EwsUseImpersonation = EwsUseImpersonation;
             configuration.EwsOAuthClientId = EwsOAuthClientId;
             configuration.EwsOAuthTenantId = EwsOAuthTenantId;
             configuration.EwsOAuthCertificate = EwsOAuthCertificate;
-            configuration.EwsOAuthCertificatePassword = EwsOAuthCertificatePassword == null ? null : TallerelEncryption.Encrypt(EwsOAuthCertificatePassword);
+            configuration.EwsOAuthCertificatePassword = TallerelEncryption.Encrypt(EwsOAuthCertificatePassword);
         }
 
         public override DataSourceConfiguration GetTrialDefaults()

@@ -25,18 +25,17 @@ namespace RoomMate.Web.DataSources.Exchange
             {
                 EwsUrl = tenant.GetConfigurationValue(cfg => cfg.EwsUrl),
                 EwsUserName = tenant.GetConfigurationValue(cfg => cfg.EwsUserName),
-                EwsPassword = Decrypt(tenant.GetConfigurationValue(cfg => cfg.EwsPassword)),
+                EwsPassword = TallerelEncryption.Decrypt(tenant.GetConfigurationValue(cfg => cfg.EwsPassword)),
                 EwsDomain = tenant.GetConfigurationValue(cfg => cfg.EwsDomain),
                 EwsVersion = ExchangeVersionParser.Parse(tenant.GetConfigurationValue(cfg => cfg.EwsVersion)),
                 EwsUseImpersonation = tenant.GetConfigurationValue(cfg => cfg.EwsUseImpersonation) ?? false,
                 EwsOAuthClientId = tenant.GetConfigurationValue(cfg => cfg.EwsOAuthClientId),
                 EwsOAuthTenantId = tenant.GetConfigurationValue(cfg => cfg.EwsOAuthTenantId),
                 EwsOAuthCertificate = tenant.GetConfigurationValue(cfg => cfg.EwsOAuthCertificate),
-                EwsOAuthCertificatePassword = Decrypt(tenant.GetConfigurationValue(cfg => cfg.EwsOAuthCertificatePassword))
+                EwsOAuthCertificatePassword = TallerelEncryption.Decrypt(tenant.GetConfigurationValue(cfg => cfg.EwsOAuthCertificatePassword))
             };
         }
 
-        private static string Decrypt(string value) => value == null ? null : TallerelEncryption.Decrypt(value);
 
         public RoomAtDisplay CreateRoom()
         {

@@ -21,8 +21,6 @@ namespace RoomMate.Web.Helpers
 
         public int PageSize { get; }
 
-        public int TotalItemCount => _items.Count;
-
         public int NumberOfPages => Math.Max(1, (_items.Count + PageSize - 1) / PageSize);
 
         /// <summary>The items of page <paramref name="pageNumber"/>; a number out of range gives the nearest page.</summary>

@@ -19,35 +19,31 @@ namespace SyreTor.Services.Impl
 
         public bool SendEmail(string to, string subject, string body, EmailPriority priority, EmailLogInfo logInfo)
         {
-            EmailConfiguration configuration;
-            try
-            {
-                configuration = _configurationProvider.GetEmailConfiguration();
-            }
-            catch (Exception ex)
-            {
-                Log.Error(EmailLogEvents.SendFailed, "No SMTP configuration to send a mail to " + to, logInfo?.ToString(), ex);
-                return false;
-            }
-
-            return Send(configuration, to, subject, body, priority, logInfo);
+            return TryGetConfiguration(to, logInfo, out var configuration) && Send(configuration, to, subject, body, priority, logInfo);
         }
 
         public Task<bool> SendEmailAsync(string to, string subject, string body, EmailPriority priority, EmailLogInfo logInfo)
         {
             // the configuration is read here, in the request (it depends on the current tenant); the sending runs apart from it
-            EmailConfiguration configuration;
+            if (!TryGetConfiguration(to, logInfo, out var configuration))
+                return Task.FromResult(false);
+
+            return Task.Run(() => Send(configuration, to, subject, body, priority, logInfo));
+        }
+
+        private bool TryGetConfiguration(string to, EmailLogInfo logInfo, out EmailConfiguration configuration)
+        {
             try
             {
                 configuration = _configurationProvider.GetEmailConfiguration();
+                return true;
             }
             catch (Exception ex)
             {
                 Log.Error(EmailLogEvents.SendFailed, "No SMTP configuration to send a mail to " + to, logInfo?.ToString(), ex);
-                return Task.FromResult(false);
+                configuration = null;
+                return false;
             }
-
-            return Task.Run(() => Send(configuration, to, subject, body, priority, logInfo));
         }
 
         private static bool Send(EmailConfiguration configuration, string to, string subject, string body, EmailPriority priority, EmailLogInfo logInfo)

@@ -23,10 +23,6 @@ namespace SyreTor.Helpers
 
         public RouteValueDictionary RouteValues { get; }
 
-        public string ControllerName => (string)RouteValues["controller"];
-
-        public string ActionName => (string)RouteValues["action"];
-
         public string GetUrl(UrlHelper url) => ActionExpression.GetUrl(url, RouteValues);
     }
 

@@ -13,8 +13,6 @@ namespace SyreTor.Helpers
             _builders[tab] = builder;
         }
 
-        public bool HasTreeMenu(TTab tab) => _builders.ContainsKey(tab);
-
         /// <summary>The tab's menu with the item of <paramref name="treeLocation"/> selected; null for a tab without a menu.</summary>
         public TopMenu CreateTreeMenu(TTab tab, string treeLocation)
         {

@@ -19,8 +19,6 @@ namespace SyreTor.ViewData
         {
         }
 
-        public string NameHeader { get; set; } = "Name";
-
         public Func<TEntity, string> NameFormatter { get; set; } = entity => Convert.ToString(entity);
 
         public Func<TEntity, string> ImagePathProvider { get; set; } = entity => null;
@@ -47,7 +45,7 @@ namespace SyreTor.ViewData
             {
                 new EntityTableColumn<TEntity>
                 {
-                    Header = NameHeader,
+                    Header = "Name",
                     ValueFormatter = (html, entity) =>
                     {
                         var name = HttpUtility.HtmlEncode(NameFormatter(entity));
