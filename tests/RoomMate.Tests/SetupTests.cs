@@ -126,11 +126,11 @@ namespace RoomMate.Tests
         }
 
         [Fact]
-        public async Task ADemoAccountGetsDemoScreensAndItsResetRemovesAllItsData()
+        public async Task ADemoAccountGetsDemoScreensAlsoWithoutRoomDiscoveryAndItsResetLeavesTheSiteToANewSetUp()
         {
             var tenant = TestSite.NewTenant();
             var signIns = new SignIns();
-            await Create(tenant, Account(tenant, signIns), "Email=demo@display.example&Password=Secret1&RepeatPassword=Secret1&DataSource=Exchange&EULA=true");
+            await Create(tenant, Account(tenant, signIns), "Email=demo@display.example&Password=Secret1&RepeatPassword=Secret1&DataSource=Xml&EULA=true");
             Assert.True(tenant.IsDemoTenant);
             Assert.Contains(tenant.GetScreens(), x => x.Name == "Reception");
             var id = TestSite.Query("SELECT Id FROM Tenant WHERE Name = '" + tenant.Name + "'").Single();
@@ -138,6 +138,9 @@ namespace RoomMate.Tests
             Assert.Equal("LogOut", ((RedirectToRouteResult)Account(tenant, signIns).ResetDemoAccount()).RouteValues["action"]);
             Assert.True(tenant.IsUninhabited); // the factory sends the site to Setup again
             Assert.Empty(TestSite.Query("SELECT Id FROM AppUser WHERE TenantId = " + id + " UNION ALL SELECT Id FROM DisplayScreen WHERE TenantId = " + id));
+
+            AssertRedirectHome(await Create(tenant, Account(tenant, signIns), "Email=admin@acme.example&Password=Secret1&RepeatPassword=Secret1&DataSource=Xml&EULA=true"));
+            Assert.True(tenant.License.IsTrial && !tenant.License.IsExpired);
         }
 
     }

@@ -169,7 +169,7 @@ namespace RoomMate.Web.Demo
             tenant.UpdateDataSourceConfiguration(tenant.DataSourceConfiguration.GetTrialDefaults());
             tenant.UpdateConfigurationValue(cfg => cfg.EwsVersion, ExchangeVersion.Exchange2013_SP1.ToString());
 
-            tenant.ImportRooms(await this.GetAllRooms(tenant));
+            tenant.ImportRooms((await GetRooms()).Select(x => tenant.GetDataSource().ConvertToRoom(x))); // every data source's demo rooms, also where it has no room discovery
 
             foreach (RoomDisplayScreen screen in tenant.GetScreens().OfType<RoomDisplayScreen>())
             {

@@ -777,6 +777,7 @@ namespace RoomMate.Web.Tenancy
             {
                 Paths.GetImagesPath(this).Delete();
                 Paths.GetCustomDesignPath(this).Delete();
+                GetFilePath("Tallerel.lic").Delete(); // as the tenant folder's in multi-tenancy: a new setup generates its trial
             }
             
             Tenant ignore;
