@@ -16,6 +16,7 @@ using RoomMate.Web.Controllers;
 using RoomMate.Web.Data;
 using RoomMate.Web.Models;
 using RoomMate.Web.Tenancy;
+using SyreTor.ActionResults;
 using SyreTor.Models;
 using Tallerel;
 using Tallerel.Security;
@@ -46,6 +47,15 @@ namespace RoomMate.Tests
         private static TenantManagerController Manager() => TestSite.Controller<TenantManagerController>(TestSite.NewTenant());
 
         private static string NewName() => TestSite.NewTenant().Name;
+
+        private static ActionResult Design(Tenant tenant, string relativePath)
+        {
+            var design = TestSite.Controller<DesignController>(tenant);
+            var request = new TestRequest();
+            request.QueryString["relativePath"] = relativePath;
+            design.ControllerContext = new ControllerContext(new TestContext(request), new RouteData(), design);
+            return design.Get(relativePath);
+        }
 
         private static List<Tenant> List(TenantManagerController manager, TenantListFilter filter) =>
             ((TenantManagementViewModel)((ViewResult)manager.List(filter)).Model).Tenants;
@@ -173,12 +183,17 @@ namespace RoomMate.Tests
                 await manager.CreateTrial(name, "Exchange", null);
                 var package = new MemoryStream();
                 using (var zip = new ZipArchive(package, ZipArchiveMode.Create, true))
-                using (var writer = new StreamWriter(zip.CreateEntry("1920x1080/Room/Acme/Base/css/style.css").Open()))
-                    writer.Write("body { color: red; }");
+                    foreach (var (entry, text) in new[] { ("css/style.css", "body { color: red; }"), ("js/screen.js", "var acme = 1;") })
+                        using (var writer = new StreamWriter(zip.CreateEntry("1920x1080/Room/Acme/Base/" + entry).Open()))
+                            writer.Write(text);
 
                 manager.UploadCustomDesigns(name, new Upload("designs.zip", package.ToArray()));
                 Assert.Equal("Package was succesfully uploaded to Tenant: " + name, manager.TempData["alert"].ToString());
                 Assert.Contains(Tenant.GetTenantByName(name).GetDesignStyles(DisplayScreenType.Room), x => x.StyleId == "Acme");
+
+                // its files are its own: another tenant asking first for the same path neither gets them nor hides them
+                Assert.Same(HttpStatusCodeActionResult.NotFound, Design(TestSite.NewTenant(), "Room/Acme/Base/js/screen.js"));
+                Assert.Equal("var acme = 1;", new StreamReader(new MemoryStream(((FileContentResult)Design(Tenant.GetTenantByName(name), "Room/Acme/Base/js/screen.js")).FileContents)).ReadToEnd());
             }
         }
 

@@ -51,6 +51,14 @@ namespace RoomMate.Tests
         public override void Clear() { }
         public override void AppendHeader(string name, string value) { }
         public override void End() { }
+        public override HttpCachePolicyBase Cache { get; } = new TestCachePolicy();
+    }
+
+    /// <summary>The response's caching headers, kept nowhere.</summary>
+    internal class TestCachePolicy : HttpCachePolicyBase
+    {
+        public override void SetMaxAge(TimeSpan delta) { }
+        public override void SetCacheability(HttpCacheability cacheability) { }
     }
 
     internal class TestSession : HttpSessionStateBase

@@ -35,7 +35,7 @@ namespace RoomMate.Web.Controllers
             Response.Cache.SetMaxAge(hasFileHash == null || string.IsNullOrEmpty(hasFileHash) ? _unhashedCacheDuration : _hashedCacheDuration);
             Response.Cache.SetCacheability(HttpCacheability.Public);
 
-            return _memoryCache.GetOrCreate(relativePath, entry =>
+            return _memoryCache.GetOrCreate(_tenant.Name + "/" + relativePath, entry => // one memory cache serves every tenant
             {
                 entry.SetAbsoluteExpiration(hasFileHash == null || string.IsNullOrEmpty(hasFileHash) ? _unhashedCacheDuration : _hashedCacheDuration);
                 return GetContent(relativePath);
