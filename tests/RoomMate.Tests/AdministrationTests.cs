@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.ComponentModel.DataAnnotations;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -13,6 +15,7 @@ using RoomMate.Web.Models;
 using RoomMate.Web.Tenancy;
 using RoomMate.Web.Validation;
 using SyreTor.ActionResults;
+using SyreTor.Controllers;
 using SyreTor.Controllers.AdminControllers;
 using SyreTor.Models;
 using SyreTor.Services;
@@ -36,6 +39,7 @@ namespace RoomMate.Tests
             rooms.Update(new RoomEditViewModel { Address = "hall@company.example", NameInDataSource = "Hall" });
             var board = tenant.GetRooms().Single(x => x.Address == "board@company.example");
             Assert.Equal(board.Id, tenant.GetScreens().OfType<RoomDisplayScreen>().Single(x => x.RoomId == board.Id).RoomId);
+            Assert.IsType<MobileDisplayScreen>(TestSite.Controller<DisplayController>(tenant).Mobile().Model);
 
             Assert.Equal("There already exists a room with this display name.", Error(rooms.UpdateDisplayName(board.Id, "HALL")));
             Assert.IsType<EmptyResult>(rooms.UpdateDisplayName(board.Id, "Boardroom"));
@@ -74,6 +78,13 @@ namespace RoomMate.Tests
             Assert.False(addresses.IsUnique(new RoomEditViewModel(), "B@COMPANY.EXAMPLE"));
             Assert.True(addresses.IsUnique(new RoomEditViewModel { Id = alpha.Id }, "a@company.example"));
             Assert.Equal("There already exists a room with this ID.", addresses.ErrorMessage);
+
+            // the keys they mark may not be empty: the form comes back with the message, nothing is saved
+            var empty = new RoomEditViewModel { NameInDataSource = "Nameless" };
+            var results = new List<ValidationResult>();
+            Assert.False(Validator.TryValidateObject(empty, new ValidationContext(empty), results, true));
+            Assert.Equal(new[] { "Address", "DisplayName" }, results.SelectMany(x => x.MemberNames));
+            Assert.Equal(2, tenant.GetRooms().Count());
         }
 
         [Fact]
@@ -116,7 +127,7 @@ namespace RoomMate.Tests
             var design = Directory.CreateDirectory(Path.Combine((string)Paths.GetCustomDesignPath(tenant), "Room", "Orion", "Dark"));
             File.WriteAllText(Path.Combine(design.FullName, "info.xml"), "<Design><Name>Orion dark</Name></Design>");
             Directory.CreateDirectory(Path.Combine(design.Parent.FullName, "Base"));
-            var id = tenant.GetScreens().Single().Id;
+            var id = tenant.GetScreens().OfType<RoomDisplayScreen>().Single().Id;
             var screens = TestSite.Controller<DisplayConfigurationController>(tenant);
 
             var model = (EditExchangeRoomScreenViewModel)((ViewResult)screens.Edit(new[] { id })).Model;
@@ -164,7 +175,7 @@ namespace RoomMate.Tests
             Assert.True(tenant.GetDefectOptionById(option.Id).AllowCommentAtScreen);
 
             var screens = TestSite.Controller<DisplayConfigurationController>(tenant);
-            var id = tenant.GetScreens().Single().Id;
+            var id = tenant.GetScreens().OfType<RoomDisplayScreen>().Single().Id;
             var model = (EditExchangeRoomScreenViewModel)((ViewResult)screens.Edit(new[] { id })).Model;
             Post(screens, new NameValueCollection { { "DefectOption" + option.Id, "true" }, { "DefectOption" + option.Id, "false" } });
             screens.UpdateRoomScreen(model, null);

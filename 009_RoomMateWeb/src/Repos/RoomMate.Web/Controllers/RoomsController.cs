@@ -263,6 +263,7 @@ namespace RoomMate.Web.Controllers
             roomToEdit.Capacity = room.Capacity;
             roomToEdit.ImagePath = room.ImagePath;
             _tenant.SaveRoom(roomToEdit);
+            _tenant.CreateMobileDisplayScreen(); // as Resolve and ImportRooms do: a room made by hand is shown on the mobile screen too
             return RedirectToAction("Index");
         }
 
