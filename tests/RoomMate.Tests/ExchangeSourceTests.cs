@@ -10,6 +10,8 @@ using RoomMate.Web.Domain;
 using RoomMate.Web.Models;
 using RoomMate.Web.Tenancy;
 using SyreTor.ActionResults;
+using SyreTor.Controllers;
+using SyreTor.Models;
 using Xunit;
 
 namespace RoomMate.Tests
@@ -67,6 +69,21 @@ namespace RoomMate.Tests
             Assert.Equal("The server responded, however Microsoft Exchange Web Services could not be found at the specified Url. Please verify that the Url is correct.",
                 await TestConnection(controller, Settings("https://exchange.contoso.example/EWS/Other.asmx")));
             Assert.Equal("Please specify the password of the service account", await TestConnection(controller, new ExchangeConfigurationViewModel { EwsUrl = Url, EwsUserName = "roommate" }));
+        }
+
+        [Fact]
+        public async Task ARoomScreenSaysWhatTheServiceAccountMayNotDoInTheRoom()
+        {
+            var (tenant, controller) = await ExchangeSite();
+            var settings = Settings();
+            settings.EwsUseImpersonation = false;
+            controller.UpdateExchangeServiceConfiguration(settings);
+            await TestConnection(controller, settings);
+            tenant.SaveRoom(new ExchangeRoom { Address = "cobalt@contoso.example", NameInDataSource = "Cobalt" }); // the service account is Reviewer there
+
+            var screen = tenant.GetScreens().OfType<RoomDisplayScreen>().Single();
+            var warning = await TestSite.Controller<DisplayController>(tenant).DisplayInteractivityAuthorizationWarning(screen.Id);
+            Assert.StartsWith("1) Your service account is not authorized to create bookings of this room.", ((MessageModel)warning.Model).Message);
         }
     }
 }
