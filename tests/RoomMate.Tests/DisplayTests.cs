@@ -105,8 +105,18 @@ namespace RoomMate.Tests
             var (tenant, screen) = await DemoBoardRoom();
 
             // 12:00 to 13:30 overlaps "Sales strategy in Asia" at 13:00
-            Assert.Equal("Please try another room 1", await Interact(tenant, screen.Id, RoomInteractionType.Book, 90));
+            Assert.NotEqual("", await Interact(tenant, screen.Id, RoomInteractionType.Book, 90));
             Assert.Equal(DisplayMeetingType.Free, (await Poll(tenant, screen.Id)).Items.First().DisplayMeetingType);
+        }
+
+        [Fact]
+        public async Task ARefusedBookingNamesTheConflictingMeetingsPeriod()
+        {
+            var (tenant, screen) = await DemoBoardRoom();
+
+            // "Sales strategy in Asia", 13:00 to 13:30, as the display shows a period
+            var meeting = DateTimeRangeWithZone.FromUtc(Noon.AddMinutes(60), Noon.AddMinutes(90), screen.TimeZone).ToJustTimeString(screen.Culture);
+            Assert.Equal($"The room is booked {meeting}. Please try another room.", await Interact(tenant, screen.Id, RoomInteractionType.Book, 90));
         }
 
         [Fact]
@@ -114,7 +124,7 @@ namespace RoomMate.Tests
         {
             var (tenant, _) = await DemoBoardRoom();
             var area = tenant.GetScreens().OfType<AreaDisplayScreen>().First();
-            Assert.Equal("Interactivity disabled for the screen", await Interact(tenant, area.Id, RoomInteractionType.Book, 30));
+            Assert.Equal($"Interactivity is disabled for screen {area.Id}.", await Interact(tenant, area.Id, RoomInteractionType.Book, 30));
 
             area.BookingEnabled = true;
             tenant.SaveScreen(area);
