@@ -31,7 +31,7 @@ namespace RoomMate.Tests
         public void TextComesFromTheSourceDefaultOrTheKeyAndTakesArguments()
         {
             Assert.Equal("Welcome to Oslo", Localizer.Localize(Emails.Welcome, "Oslo"));
-            Assert.Equal("The field is required", Localizer.Localize(Messages.TheFieldIsRequired));
+            Assert.Equal("The field Email is required.", Localizer.Localize(Messages.TheFieldIsRequired, "Email"));
             Assert.Equal("days", Localizer.Localize(Labels.days));
         }
 

@@ -104,8 +104,8 @@ namespace RoomMate.Tests
             var signIns = new SignIns();
             foreach (var (form, field, message) in new[]
             {
-                ("Email=&Password=Secret1&RepeatPassword=Secret1&DataSource=Xml&EULA=true", "Email", "The field is required"),
-                ("Email=admin@company.example&Password=Secret1&RepeatPassword=Secret2&DataSource=Xml&EULA=true", "", "Password mismatch"),
+                ("Email=&Password=Secret1&RepeatPassword=Secret1&DataSource=Xml&EULA=true", "Email", "The field Email is required."),
+                ("Email=admin@company.example&Password=Secret1&RepeatPassword=Secret2&DataSource=Xml&EULA=true", "", "The fields Password and RepeatPassword do not match."),
                 ("Email=admin@company.example&Password=Secret1&RepeatPassword=Secret1&DataSource=Xml&EULA=false", "EULA", "The field EULA is invalid."),
             })
             {
