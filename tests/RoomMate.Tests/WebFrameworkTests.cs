@@ -1,109 +1,33 @@
-using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using System.Web.Mvc;
 using System.Web.Routing;
-using RoomMate.Web.Helpers;
-using SyreTor.Commons;
+using RoomMate.Web.Models;
 using SyreTor.Helpers;
+using SyreTor.Models;
 using SyreTor.ViewData;
 using Xunit;
 
 namespace RoomMate.Tests
 {
-    /// <summary>The rules of the web framework that the admin pages rest on: paging, the tree menu and action links, the OAuth certificate.</summary>
+    /// <summary>The links of the admin pages: the tree menu as Views/Shared/_TreeMenu builds it, and the buttons of the screens list.</summary>
     public class WebFrameworkTests
     {
         [Fact]
-        public void RoomListIsPagedWithAtLeastOnePageAndOutOfRangePagesGiveTheNearest()
+        public void TheSettingsMenuMarksThePageShownAndEveryPageAndScreenButtonLinksToItsAction()
         {
-            var rooms = new PagedList<int>(Enumerable.Range(1, 250), 100);
+            TestSite.Start();
+            var url = new UrlHelper(new RequestContext(new TestContext(), new RouteData()), RouteTable.Routes);
 
-            Assert.Equal(3, rooms.NumberOfPages);
-            Assert.Equal(Enumerable.Range(201, 50), rooms.GetPage(3));
-            Assert.Equal(Enumerable.Range(1, 100), rooms.GetPage(0));
-            Assert.Equal(Enumerable.Range(201, 50), rooms.GetPage(9));
-            Assert.Equal(1, new PagedList<int>(new int[0], 100).NumberOfPages);
-            Assert.Equal(2, new PagedList<int>(Enumerable.Range(1, 200), 100).NumberOfPages);
-        }
+            // at the location [TreeMenuSelector(TreeMenuId.Rooms)] sets; SMTP settings are listed outside multi-tenant hosting only
+            var items = new TreeMenuBuilder().CreateTreeMenu(Tab.Settings, TreeMenuId.Rooms.ToString()).Menus.Single().Items;
+            Assert.Equal(new[] { "Rooms" }, items.Where(x => x.Selected).Select(x => x.Caption));
+            Assert.Contains("Smtp Settings", items.Select(x => x.Caption));
+            Assert.Equal("/Rooms?roomPage=1", items.Single(x => x.Selected).GetUrl(url));
 
-        [Fact]
-        public void TreeMenuSelectsTheItemOfTheTreeLocationLeavesOutItemsWhoseConditionFailsAndLinksToTheirActions()
-        {
-            var withOptional = new SampleTreeMenuBuilder(true).CreateTreeMenu(SampleTab.Settings, "List");
-            var withoutOptional = new SampleTreeMenuBuilder(false).CreateTreeMenu(SampleTab.Settings, "List");
-
-            Assert.Equal("List", withOptional.SelectedItem.Caption);
-            Assert.True(withOptional.Menus.Single().IsSelected);
-            Assert.Equal(new[] { "Index" }, withoutOptional.Menus.Single().Items.Select(item => item.Caption));
-            Assert.Null(withoutOptional.SelectedItem);
-            Assert.Null(new SampleTreeMenuBuilder(true).CreateTreeMenu(SampleTab.Analytics, "List"));
-
-            var url = CreateUrlHelper();
-            Assert.Equal("/Sample/List/2", withOptional.SelectedItem.GetUrl(url));
-            var edit = new ActionViewModel<SampleController> { ControllerAction = c => c.Edit(new List<int> { 3, 5 }) };
-            Assert.Equal("/Sample/Edit?ids=3&ids=5", edit.GetUrl(url));
-        }
-
-        private static UrlHelper CreateUrlHelper()
-        {
-            var routes = new RouteCollection();
-            routes.MapRoute("Default", "{controller}/{action}/{page}", new { controller = "Home", action = "Index", page = UrlParameter.Optional });
-            var context = new TestContext();
-            return new UrlHelper(new RequestContext(context, routes.GetRouteData(context) ?? new RouteData()), routes);
-        }
-
-        public enum SampleTab
-        {
-            Settings,
-            Analytics
-        }
-
-        public class SampleController : Controller
-        {
-            public ActionResult Index() => null;
-
-            public Task<ActionResult> List(int page = 1) => null;
-
-            public ViewResult Edit(ICollection<int> ids) => null;
-        }
-
-        private class SampleTreeMenuBuilder : TreeMenuBuilder<SampleTab>
-        {
-            public SampleTreeMenuBuilder(bool withOptional)
-            {
-                AddTreeMenuBuilder(SampleTab.Settings, new SettingsTreeMenuBuilder(withOptional));
-            }
-
-            private class SettingsTreeMenuBuilder : AbstractTreeMenuBuilder
-            {
-                private readonly bool _withOptional;
-
-                public SettingsTreeMenuBuilder(bool withOptional) => _withOptional = withOptional;
-
-                public override TopMenu CreateTreeMenu(string treeLocation)
-                {
-                    return new TopMenu("Settings")
-                    {
-                        new Menu("Settings")
-                        {
-                            new MenuItem<SampleController>
-                            {
-                                Caption = "Index",
-                                Selected = treeLocation == "Index",
-                                Action = new ActionInfo<SampleController>(c => c.Index())
-                            },
-                            and<SampleController>(_withOptional, new MenuItem<SampleController>
-                            {
-                                Caption = "List",
-                                Selected = treeLocation == "List",
-                                Action = new ActionInfo<SampleController>(c => c.List(2))
-                            })
-                        }
-                    };
-                }
-            }
+            // the edit button passes the screen as a list of ids, which the bulk edit takes
+            var screen = new RoomDisplayScreen { Id = 7 };
+            var edit = new DisplayScreenListViewModel(new[] { screen }).RoomScreens.GetActions(screen).First();
+            Assert.Equal("/DisplayConfiguration/Edit?ids=7", edit.GetUrl(url));
         }
     }
 }

@@ -1,20 +1,16 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace RoomMate.Web.Helpers
 {
     /// <summary>A list shown in pages of <see cref="PageSize"/> items; pages are numbered from 1, and there is always at least one.</summary>
-    public class PagedList<T> : IEnumerable<T>
+    public class PagedList<T>
     {
         private readonly List<T> _items;
 
         public PagedList(IEnumerable<T> items, int pageSize)
         {
-            if (pageSize <= 0)
-                throw new ArgumentOutOfRangeException(nameof(pageSize), "A page holds at least one item");
-
             _items = (items ?? Enumerable.Empty<T>()).ToList();
             PageSize = pageSize;
         }
@@ -29,9 +25,5 @@ namespace RoomMate.Web.Helpers
             var page = Math.Min(Math.Max(pageNumber, 1), NumberOfPages);
             return _items.Skip((page - 1) * PageSize).Take(PageSize).ToList();
         }
-
-        public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

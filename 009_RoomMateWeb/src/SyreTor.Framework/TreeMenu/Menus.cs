@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using System.Web.Mvc;
 
 namespace SyreTor.Helpers
@@ -9,10 +8,6 @@ namespace SyreTor.Helpers
     public class TopMenu : IEnumerable<Menu>
     {
         private readonly List<Menu> _menus = new List<Menu>();
-
-        public TopMenu()
-        {
-        }
 
         public TopMenu(string caption)
         {
@@ -30,8 +25,6 @@ namespace SyreTor.Helpers
                 _menus.Add(menu);
         }
 
-        public MenuItem SelectedItem => _menus.SelectMany(menu => menu.Items).FirstOrDefault(item => item.Selected);
-
         public IEnumerator<Menu> GetEnumerator() => _menus.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -42,10 +35,6 @@ namespace SyreTor.Helpers
     {
         private readonly List<MenuItem> _items = new List<MenuItem>();
 
-        public Menu()
-        {
-        }
-
         public Menu(string caption)
         {
             Caption = caption;
@@ -54,9 +43,6 @@ namespace SyreTor.Helpers
         public string Caption { get; set; }
 
         public IReadOnlyList<MenuItem> Items => _items;
-
-        /// <summary>Whether the page shown is one of this menu's items.</summary>
-        public bool IsSelected => _items.Any(item => item.Selected);
 
         /// <summary>Adds an item; a null item (one left out by a condition, see <c>and</c>) is skipped.</summary>
         public void Add(MenuItem item)
