@@ -5,7 +5,7 @@ namespace Tallerel
 {
     /// <summary>A calendar day without time or zone.</summary>
     [Serializable]
-    public struct Date : IEquatable<Date>, IComparable<Date>, IComparable
+    public struct Date : IEquatable<Date>
     {
         private readonly DateTime _value;
 
@@ -19,24 +19,11 @@ namespace Tallerel
         {
         }
 
-        /// <summary>Today in the machine's local zone (<see cref="SystemTime.Now"/>).</summary>
-        public static Date Today => new Date(SystemTime.Now);
-
-        public int Year => _value.Year;
-
-        public int Month => _value.Month;
-
-        public int Day => _value.Day;
-
-        public DayOfWeek DayOfWeek => _value.DayOfWeek;
-
         /// <summary>Midnight at the start of the day.</summary>
         public DateTime ToDateTime() => _value;
 
         /// <summary>The last moment of the day.</summary>
         public DateTime ToEndOfDayDateTime() => _value.EndOfDay();
-
-        public Date AddDays(int days) => new Date(_value.AddDays(days));
 
         /// <summary>Reads a date in the culture's forms (short date pattern first) or as yyyy-MM-dd.</summary>
         public static bool TryParse(string value, IFormatProvider provider, out Date date)
@@ -67,15 +54,6 @@ namespace Tallerel
 
         public override int GetHashCode() => _value.GetHashCode();
 
-        public int CompareTo(Date other) => _value.CompareTo(other._value);
-
-        int IComparable.CompareTo(object obj)
-        {
-            if (obj == null) return 1;
-            if (!(obj is Date other)) throw new ArgumentException("Object must be of type Date.", nameof(obj));
-            return CompareTo(other);
-        }
-
         public static bool operator ==(Date left, Date right) => left.Equals(right);
 
         public static bool operator !=(Date left, Date right) => !left.Equals(right);
@@ -83,10 +61,6 @@ namespace Tallerel
         public static bool operator <(Date left, Date right) => left._value < right._value;
 
         public static bool operator >(Date left, Date right) => left._value > right._value;
-
-        public static bool operator <=(Date left, Date right) => left._value <= right._value;
-
-        public static bool operator >=(Date left, Date right) => left._value >= right._value;
 
         /// <summary>yyyy-MM-dd</summary>
         public override string ToString() => _value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
