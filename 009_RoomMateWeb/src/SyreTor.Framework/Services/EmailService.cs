@@ -19,19 +19,19 @@ namespace SyreTor.Services.Impl
 
         public bool SendEmail(string to, string subject, string body, EmailPriority priority, EmailLogInfo logInfo)
         {
-            return TryGetConfiguration(to, logInfo, out var configuration) && Send(configuration, to, subject, body, priority, logInfo);
+            return TryGetConfiguration(to, out var configuration) && Send(configuration, to, subject, body, priority);
         }
 
         public Task<bool> SendEmailAsync(string to, string subject, string body, EmailPriority priority, EmailLogInfo logInfo)
         {
             // the configuration is read here, in the request (it depends on the current tenant); the sending runs apart from it
-            if (!TryGetConfiguration(to, logInfo, out var configuration))
+            if (!TryGetConfiguration(to, out var configuration))
                 return Task.FromResult(false);
 
-            return Task.Run(() => Send(configuration, to, subject, body, priority, logInfo));
+            return Task.Run(() => Send(configuration, to, subject, body, priority));
         }
 
-        private bool TryGetConfiguration(string to, EmailLogInfo logInfo, out EmailConfiguration configuration)
+        private bool TryGetConfiguration(string to, out EmailConfiguration configuration)
         {
             try
             {
@@ -40,13 +40,13 @@ namespace SyreTor.Services.Impl
             }
             catch (Exception ex)
             {
-                Log.Error(EmailLogEvents.SendFailed, "No SMTP configuration to send a mail to " + to, logInfo?.ToString(), ex);
+                Log.Error(EmailLogEvents.SendFailed, "No SMTP configuration to send a mail to " + to, ex);
                 configuration = null;
                 return false;
             }
         }
 
-        private static bool Send(EmailConfiguration configuration, string to, string subject, string body, EmailPriority priority, EmailLogInfo logInfo)
+        private static bool Send(EmailConfiguration configuration, string to, string subject, string body, EmailPriority priority)
         {
             try
             {
@@ -56,12 +56,12 @@ namespace SyreTor.Services.Impl
                     client.Send(message);
                 }
 
-                Log.Info(EmailLogEvents.Sent, "Mail sent to " + to + ": " + subject, logInfo?.ToString());
+                Log.Info(EmailLogEvents.Sent, "Mail sent to " + to + ": " + subject);
                 return true;
             }
             catch (Exception ex)
             {
-                Log.Error(EmailLogEvents.SendFailed, "Could not send a mail to " + to + " through " + configuration.SmtpServer + ":" + configuration.Port, logInfo?.ToString(), ex);
+                Log.Error(EmailLogEvents.SendFailed, "Could not send a mail to " + to + " through " + configuration.SmtpServer + ":" + configuration.Port, ex);
                 return false;
             }
         }

@@ -18,14 +18,10 @@ namespace SyreTor.Services
         High
     }
 
-    /// <summary>What a mail is about, for the log lines its sending writes.</summary>
+    /// <summary>What a mail is about; the senders pass it empty, and the sending logs none.</summary>
     public class EmailLogInfo
     {
         public static EmailLogInfo None => new EmailLogInfo();
-
-        public string Context { get; set; }
-
-        public override string ToString() => Context ?? string.Empty;
     }
 
     public interface IEmailConfigurationProvider
