@@ -15,14 +15,12 @@ namespace Microsoft.Exchange.WebServices
     // The mailbox data file is named by the appSettings key "EwsStandIn.MailboxFile" or the environment variable EWS_STANDIN_MAILBOX_FILE (relative paths: from the application folder or its bin); default ews-mailboxes.xml.
     public static class EwsStandIn
     {
-        public const string MailboxFileSetting = "EwsStandIn.MailboxFile";
-        public const string MailboxFileVariable = "EWS_STANDIN_MAILBOX_FILE";
         private static readonly Lazy<InMemoryExchange> _exchange = new Lazy<InMemoryExchange>(() => InMemoryExchange.Load(MailboxFile()));
         internal static InMemoryExchange Exchange => _exchange.Value;
 
         private static string MailboxFile()
         {
-            var path = ConfigurationManager.AppSettings[MailboxFileSetting] ?? Environment.GetEnvironmentVariable(MailboxFileVariable) ?? "ews-mailboxes.xml";
+            var path = ConfigurationManager.AppSettings["EwsStandIn.MailboxFile"] ?? Environment.GetEnvironmentVariable("EWS_STANDIN_MAILBOX_FILE") ?? "ews-mailboxes.xml";
             var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
             return new[] { path, Path.Combine(baseDirectory, path), Path.Combine(baseDirectory, "bin", path), Path.Combine(Path.GetDirectoryName(typeof(EwsStandIn).Assembly.Location), path) }.FirstOrDefault(File.Exists)
                 ?? throw new FileNotFoundException("The EWS stand-in's mailbox data file was not found.", path);

@@ -1,4 +1,4 @@
-// Stand-in for ManagedEsent's Microsoft.Isam.Esent.Collections.Generic.PersistentDictionary: a key-ordered dictionary written through to one file in its folder.
+// Stand-in for ManagedEsent's Microsoft.Isam.Esent.Collections.Generic.PersistentDictionary: a key-ordered dictionary read from one file in its folder; the program only reads it, so changing it is not supported.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,24 +24,16 @@ namespace Microsoft.Isam.Esent.Collections.Generic
                 foreach (var pair in (Dictionary<TKey, TValue>)Serializer.ReadObject(stream)) _items.Add(pair.Key, pair.Value);
         }
 
-        private void Save()
-        {
-            var temp = _file + ".tmp";
-            using (var stream = File.Create(temp)) Serializer.WriteObject(stream, new Dictionary<TKey, TValue>(_items));
-            if (File.Exists(_file)) File.Delete(_file);
-            File.Move(temp, _file);
-        }
-
         public TValue this[TKey key]
         {
             get => _items[key];
-            set { _items[key] = value; Save(); }
+            set => throw new NotSupportedException();
         }
 
         public ICollection<TKey> Keys => _items.Keys;
         public ICollection<TValue> Values => _items.Values;
         public int Count => _items.Count;
-        public bool IsReadOnly => false;
+        public bool IsReadOnly => true;
         public bool ContainsKey(TKey key) => _items.ContainsKey(key);
         public bool Contains(KeyValuePair<TKey, TValue> item) => ((ICollection<KeyValuePair<TKey, TValue>>)_items).Contains(item);
         public bool TryGetValue(TKey key, out TValue value) => _items.TryGetValue(key, out value);
@@ -49,11 +41,11 @@ namespace Microsoft.Isam.Esent.Collections.Generic
         public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        public void Add(TKey key, TValue value) { _items.Add(key, value); Save(); }
-        public void Add(KeyValuePair<TKey, TValue> item) => Add(item.Key, item.Value);
-        public bool Remove(TKey key) { var removed = _items.Remove(key); if (removed) Save(); return removed; }
-        public bool Remove(KeyValuePair<TKey, TValue> item) => Contains(item) && Remove(item.Key);
-        public void Clear() { _items.Clear(); Save(); }
+        public void Add(TKey key, TValue value) => throw new NotSupportedException();
+        public void Add(KeyValuePair<TKey, TValue> item) => throw new NotSupportedException();
+        public bool Remove(TKey key) => throw new NotSupportedException();
+        public bool Remove(KeyValuePair<TKey, TValue> item) => throw new NotSupportedException();
+        public void Clear() => throw new NotSupportedException();
 
         public void Dispose() { }
     }
