@@ -34,32 +34,12 @@ namespace RoomMate.Tests
             new DisplayItemBuilder(new AreaDisplayScreen { TimeZoneId = "UTC" }, Now, room).Build(meetings).ToList();
 
         [Fact]
-        public void MeetingInProgressIsBusyWithTheTimeLeft()
-        {
-            var item = Meeting(-30, 30).ToDisplayItem(_localization);
-
-            Assert.Equal(DisplayMeetingType.Busy, item.DisplayMeetingType);
-            Assert.Equal(DateTimeType.Current.ToString(), item.DateTimeType);
-            Assert.Equal(30, item.MinutesPast);
-            Assert.Equal("30", item.MinutesLeft);
-        }
-
-        [Fact]
         public void UpcomingMeetingThatMayNotBeAnnouncedIsHidden()
         {
             var item = Meeting(45, 90, announced: false).ToDisplayItem(_localization);
 
             Assert.Equal(DisplayMeetingType.FutureHidden, item.DisplayMeetingType);
             Assert.Equal(45, item.MinutesToStart);
-        }
-
-        [Fact]
-        public void RoomIsAvailableUntilTheNextMeeting()
-        {
-            var items = Build(new RoomDescription(1), Meeting(60, 120));
-
-            Assert.Equal(new[] { DisplayMeetingType.Free, DisplayMeetingType.Future }, items.Select(x => x.DisplayMeetingType).ToArray());
-            Assert.Equal(61, items[0].MaxDurationMinutes);
         }
 
         [Fact]

@@ -72,6 +72,7 @@ namespace RoomMate.Tests
             Assert.Equal(DisplayMeetingType.Busy, now.DisplayMeetingType);
             Assert.EndsWith("Sprint review", now.Title);
             Assert.Equal("Ann Lee", now.Owner);
+            Assert.Equal("30", now.MinutesLeft);
             Assert.EndsWith("Budget", now.NextTitle);
         }
 
@@ -89,7 +90,8 @@ namespace RoomMate.Tests
         {
             var (tenant, screen) = await DemoBoardRoom();
 
-            Assert.Equal(DisplayMeetingType.Free, (await Poll(tenant, screen.Id)).Items.First().DisplayMeetingType);
+            var free = (await Poll(tenant, screen.Id)).Items.First();
+            Assert.Equal((DisplayMeetingType.Free, 61), (free.DisplayMeetingType, free.MaxDurationMinutes)); // bookable until the next meeting, at 13:00
             Assert.Equal("", await Interact(tenant, screen.Id, RoomInteractionType.Book, 30));
 
             var now = (await Poll(tenant, screen.Id)).Items.First();
