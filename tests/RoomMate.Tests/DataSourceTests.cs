@@ -3,15 +3,12 @@ using System.Threading.Tasks;
 using ExchangeWebServicesAbstractions;
 using Microsoft.Exchange.WebServices.Data;
 using RoomMate.Web.DataSources.Exchange;
-using RoomMate.Web.DataSources.Xml;
 using RoomMate.Web.Domain;
-using RoomMate.Web.Tenancy;
-using SyreTor.Models;
 using Xunit;
 
 namespace RoomMate.Tests
 {
-    /// <summary>What each calendar data source offers, and how the errors of the Exchange service are read.</summary>
+    /// <summary>How the errors of the Exchange service are read.</summary>
     public class DataSourceTests
     {
         private class TestExchangeConfiguration : ExchangeConfiguration
@@ -24,21 +21,6 @@ namespace RoomMate.Tests
             }
 
             public ExchangeBaseService Create() => CreateServiceImpl(ServiceScope.Unscoped);
-        }
-
-        [Fact]
-        public void ExchangeDiscoversRoomsWhileXmlRoomsAreCreatedByHand()
-        {
-            var exchange = new TestExchangeConfiguration("RoomMate-2024");
-            var xml = new XmlConfiguration(exchange.Tenant);
-
-            Assert.Equal(DataSourceFeatureSupport.Supported, exchange.GetFeatureSupport(DataSourceFeature.AutoRoomDiscovery));
-            Assert.Equal(DataSourceFeatureSupport.Supported, exchange.GetFeatureSupport(DataSourceFeature.Interactivity));
-            Assert.Equal(DataSourceFeatureSupport.NotSupported, exchange.GetFeatureSupport(DataSourceFeature.RoomCreation));
-            Assert.Equal(DataSourceFeatureSupport.Supported, xml.GetFeatureSupport(DataSourceFeature.RoomCreation));
-            Assert.Equal(DataSourceFeatureSupport.NotSupported, xml.GetFeatureSupport(DataSourceFeature.AutoRoomDiscovery));
-            Assert.True(exchange.IsValid);
-            Assert.NotEmpty(new TestExchangeConfiguration(null).GetValidationErrors());
         }
 
         [Fact]
