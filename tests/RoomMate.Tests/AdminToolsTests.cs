@@ -168,6 +168,24 @@ namespace RoomMate.Tests
         }
 
         [Fact]
+        public void ItemLicenseLimitsFollowUsageAndZeroLicensesIsTrial()
+        {
+            var used = 9;
+            var license = new ItemLicense(10, () => used);
+            Assert.True(license.IsLicensed);
+            Assert.Equal(90.0M, license.UsagePercent);
+            Assert.False(license.LimitReached);
+            used = 10;
+            Assert.True(license.LimitReached);
+            Assert.Equal(0, license.RemainingLicenses);
+
+            var trial = new ItemLicense(0, () => 0);
+            Assert.True(trial.IsTrial);
+            Assert.Equal(100.0M, trial.UsagePercent);
+            Assert.True(trial.LimitReached);
+        }
+
+        [Fact]
         public async Task SmtpSettingsAreSavedWithTheirPasswordEncryptedAndMailGoesThroughThem()
         {
             var tenant = Tenant.GetCurrentTenant();
