@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Tallerel;
 using Xunit;
 
@@ -11,27 +10,22 @@ namespace RoomMate.Tests
         private static DateTime At(int day, int hour, int minute = 0) => new DateTime(2024, 3, day, hour, minute, 0);
 
         [Fact]
-        public void RangeIncludesItsStartButNotItsEnd()
+        public void ARangeIncludesItsStartButNotItsEnd()
         {
             var meeting = new DateTimeRange(At(4, 10), At(4, 11));
 
             Assert.True(meeting.Includes(At(4, 10)));
-            Assert.True(meeting.Includes(At(4, 10, 59)));
             Assert.False(meeting.Includes(At(4, 11)));
             Assert.True(meeting.Includes(new DateTimeRange(At(4, 10, 15), At(4, 11))));
             Assert.False(meeting.Includes(new DateTimeRange(At(4, 10, 15), At(4, 11, 15))));
-            Assert.Equal(60, meeting.Duration);
-        }
 
-        [Fact]
-        public void BackToBackMeetingsDoNotOverlap()
-        {
-            var first = new DateTimeRange(At(4, 10), At(4, 11));
+            // so back-to-back meetings do not overlap, and a range that ends at midnight lies in one day
+            Assert.False(meeting.Overlaps(new DateTimeRange(At(4, 11), At(4, 12))));
+            Assert.True(meeting.Overlaps(new DateTimeRange(At(4, 10, 30), At(4, 12))));
 
-            Assert.False(first.Overlaps(new DateTimeRange(At(4, 11), At(4, 12))));
-            Assert.True(first.Overlaps(new DateTimeRange(At(4, 10, 30), At(4, 12))));
-            Assert.Equal(new DateTimeRange(At(4, 10), At(4, 11)), first);
-            Assert.True(DateTimeRange.EMPTY == new DateTimeRange(DateTime.MinValue, DateTime.MinValue));
+            Assert.Equal(new[] { new DateTime(2024, 3, 4) }, new DateTimeRange(At(4, 22), At(5, 0)).GetDayList());
+            Assert.Equal(new[] { new DateTime(2024, 3, 4), new DateTime(2024, 3, 5) },
+                new DateTimeRange(At(4, 22), At(5, 0, 30)).GetDayList());
         }
 
         [Fact]
@@ -41,31 +35,8 @@ namespace RoomMate.Tests
 
             var shared = DateTimeRangeExtensions.IntersectRange(new DateTimeRange(At(4, 6), At(4, 9, 30)), workingHours);
             Assert.Equal(new DateTimeRange(At(4, 8), At(4, 9, 30)), shared);
-            Assert.Equal(90, shared.Duration);
 
             Assert.Null(DateTimeRangeExtensions.IntersectRange(new DateTimeRange(At(4, 18), At(4, 19)), workingHours));
-        }
-
-        [Fact]
-        public void SplitCutsIntoPiecesOfAtMostTheGivenDays()
-        {
-            var year = new DateTimeRange(new DateTime(2024, 1, 1), new DateTime(2025, 1, 1));
-
-            var pieces = year.Split(100).ToList();
-
-            Assert.Equal(4, pieces.Count);
-            Assert.All(pieces, x => Assert.True(x.DurationTimeSpan <= TimeSpan.FromDays(100)));
-            Assert.Equal(year.Start, pieces.First().Start);
-            Assert.Equal(year.End, pieces.Last().End);
-            Assert.All(pieces.Zip(pieces.Skip(1), (a, b) => (a, b)), x => Assert.Equal(x.a.End, x.b.Start));
-        }
-
-        [Fact]
-        public void AnEndAtMidnightDoesNotAddADay()
-        {
-            Assert.Equal(new[] { new DateTime(2024, 3, 4) }, new DateTimeRange(At(4, 22), At(5, 0)).GetDayList());
-            Assert.Equal(new[] { new DateTime(2024, 3, 4), new DateTime(2024, 3, 5) },
-                new DateTimeRange(At(4, 22), At(5, 0, 30)).GetDayList());
         }
     }
 

@@ -15,7 +15,7 @@ namespace RoomMate.Tests
         public void Dispose() => _root.Delete();
 
         [Fact]
-        public void ZipFileRoundTripKeepsContentsAndFolders()
+        public void ArchivesKeepFilesUnderTheirFoldersAndLeaveOutMissingPaths()
         {
             var source = _root.Combine("source");
             source.GetFile("a.txt").WriteAllText("first");
@@ -29,10 +29,16 @@ namespace RoomMate.Tests
 
             Assert.Equal("first", _root.Combine("target").GetFile("a.txt").ReadAllText());
             Assert.Equal("second", _root.Combine("target", "sub").GetFile("b.txt").ReadAllText());
+
+            // as the legacy migration backs a folder up: relative to the folder, what is not there left out
+            var backup = _root.GetFile("backup.zip");
+            ZipFileHelper.CreateZip(_root, backup, new[] { source.GetFile("a.txt").Path, _root.Combine("target").Path, _root.Combine("missing").Path });
+            using (var archive = System.IO.Compression.ZipFile.OpenRead(backup))
+                Assert.Equal(new[] { "source/a.txt", "target/a.txt", "target/sub/b.txt" }, archive.Entries.Select(x => x.FullName).OrderBy(x => x));
         }
 
         [Fact]
-        public void CopyToCopiesSubfolders()
+        public void CopyToCopiesSubfoldersAndOpenWriteOverwritesOnlyWhenAsked()
         {
             _root.Combine("from", "inner").GetFile("c.txt").WriteAllText("deep");
 
@@ -40,30 +46,12 @@ namespace RoomMate.Tests
 
             Assert.Equal("deep", _root.Combine("to", "inner").GetFile("c.txt").ReadAllText());
             Assert.Equal(new[] { "inner" }, _root.Combine("to").GetDirectories().Select(x => x.Name));
-        }
 
-        [Fact]
-        public void OpenWriteRefusesToOverwriteUnlessAsked()
-        {
             var file = _root.GetFile("existing.txt");
             file.WriteAllText("old");
-
             Assert.Throws<IOException>(() => file.OpenWrite().Dispose());
             file.OpenWrite(overwrite: true).Dispose();
             Assert.Equal("", file.ReadAllText());
-        }
-
-        [Fact]
-        public void CreateZipStoresFilesRelativeToBaseAndSkipsMissingPaths()
-        {
-            _root.GetFile("data.xml").WriteAllText("<x/>");
-            _root.Combine("Analytics", "Rooms").GetFile("2020.xml").WriteAllText("<y/>");
-            var zipPath = _root.GetFile("backup.zip");
-
-            ZipFileHelper.CreateZip(_root, zipPath, new[] { _root.GetFile("data.xml").Path, _root.Combine("Analytics").Path, _root.Combine("Missing").Path });
-
-            using (var archive = System.IO.Compression.ZipFile.OpenRead(zipPath))
-                Assert.Equal(new[] { "Analytics/Rooms/2020.xml", "data.xml" }, archive.Entries.Select(x => x.FullName).OrderBy(x => x));
         }
     }
 }

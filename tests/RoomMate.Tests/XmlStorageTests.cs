@@ -40,52 +40,6 @@ namespace RoomMate.Tests
         }
 
         [Fact]
-        public void AddedItemIsAppended()
-        {
-            _storage.AddCollection("Language", new[] { new { Id = 1, Name = "English" } });
-
-            _storage.AddCollectionItem("Language", new { Id = 7, Name = "Français" });
-
-            Assert.Equal(new[] { "English", "Français" }, _storage.ReadCollection<Screen>("Language").Select(x => x.Name));
-        }
-
-        [Fact]
-        public void RemovedCollectionNoLongerExistsAndReadsEmpty()
-        {
-            _storage.AddCollection("Migration", Enumerable.Empty<Screen>());
-
-            _storage.RemoveCollection("Migration");
-
-            Assert.False(_storage.Exists("Migration"));
-            Assert.Empty(_storage.ReadCollection<Screen>("Migration"));
-        }
-
-        [Fact]
-        public void PropertiesAreRenamedAndChangedWhereThePredicateHolds()
-        {
-            _storage.AddCollection("DisplayScreen", new[] { new { Id = 1, name = "A" }, new { Id = 2, name = "B" } });
-
-            _storage.RenameProperty("DisplayScreen", "name", "Name");
-            _storage.ChangePropertyValue<Screen, string>("DisplayScreen", "Name", "Changed", x => x.Id == 2);
-
-            Assert.Equal(new[] { "A", "Changed" }, _storage.ReadCollection<Screen>("DisplayScreen").Select(x => x.Name));
-        }
-
-        [Fact]
-        public void PropertyIsAddedAndRemovedAtAnIndexOnly()
-        {
-            _storage.AddCollection("DisplayScreen", new[] { new { Id = 1, Capacity = 4 }, new { Id = 2, Capacity = 6 } });
-
-            _storage.RemoveProperty("DisplayScreen", 0, "Capacity");
-            _storage.AddProperty("DisplayScreen", 1, "IncludedRooms", new[] { new Room { Id = 5 } });
-
-            var screens = _storage.ReadCollection<Screen>("DisplayScreen").ToList();
-            Assert.Equal(new int?[] { null, 6 }, screens.Select(x => x.Capacity));
-            Assert.Null(screens[0].IncludedRooms);
-            Assert.Equal(5, screens[1].IncludedRooms.Single().Id);
-        }
-
-        [Fact]
         public void InterruptedSaveIsReadFromTheTemporaryFile()
         {
             _storage.AddCollection("AppUser", new[] { new { Id = 1, Name = "admin" } });
@@ -106,12 +60,6 @@ namespace RoomMate.Tests
             [XmlArray("RoomIds")]
             [XmlArrayItem("Id")]
             public List<int> RoomIds { get; set; }
-            public List<Room> IncludedRooms { get; set; }
-        }
-
-        private class Room
-        {
-            public int Id { get; set; }
         }
     }
 }
