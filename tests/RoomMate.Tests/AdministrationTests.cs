@@ -79,12 +79,14 @@ namespace RoomMate.Tests
             Assert.True(addresses.IsUnique(new RoomEditViewModel { Id = alpha.Id }, "a@company.example"));
             Assert.Equal("There already exists a room with this ID.", addresses.ErrorMessage);
 
-            // the keys they mark may not be empty: the form comes back with the message, nothing is saved
+            // the room ID is required, the display name is not: the room is then listed under its name in the data source
             var empty = new RoomEditViewModel { NameInDataSource = "Nameless" };
             var results = new List<ValidationResult>();
             Assert.False(Validator.TryValidateObject(empty, new ValidationContext(empty), results, true));
-            Assert.Equal(new[] { "Address", "DisplayName" }, results.SelectMany(x => x.MemberNames));
+            Assert.Equal(new[] { "Address" }, results.SelectMany(x => x.MemberNames));
             Assert.Equal(2, tenant.GetRooms().Count());
+            rooms.Update(new RoomEditViewModel { Address = "c@company.example", NameInDataSource = "Gamma" });
+            Assert.Contains(tenant.GetRooms(), x => x.DisplayName == "Gamma");
         }
 
         [Fact]

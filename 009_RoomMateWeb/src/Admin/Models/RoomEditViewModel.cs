@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using SyreTor.Helpers;
+using SyreTor.Localization;
 using SyreTor.Models;
 using SyreTor.MvcExtensions.Validation;
 using SyreTor.ViewData;
@@ -12,6 +13,7 @@ namespace RoomMate.Web.Models
         public int Id { get; set; }
         
         [DisplayName("ID")]
+        [RequiredLocalized]
         [Unique(typeof(UniqueRoomAddressValidator))]
         public string Address { get; set; }
 

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using SyreTor.Localization;
 
 namespace SyreTor.MvcExtensions.Validation
 {
@@ -26,9 +25,8 @@ namespace SyreTor.MvcExtensions.Validation
 
         protected override ValidationResult IsValid(object value, ValidationContext validationContext)
         {
-            var members = validationContext.MemberName == null ? null : new[] { validationContext.MemberName };
-            if (value == null || value is string text && text.Length == 0) // the fields it marks are keys: none may be empty
-                return new ValidationResult(Localizer.Localize(Messages.TheFieldIsRequired, validationContext.DisplayName), members);
+            if (value == null || value is string text && text.Length == 0)
+                return ValidationResult.Success;
 
             var validator = (IUniqueValidator)Activator.CreateInstance(Validator);
             if (validator.IsUnique(validationContext.ObjectInstance, value))
@@ -37,7 +35,7 @@ namespace SyreTor.MvcExtensions.Validation
             var message = string.IsNullOrEmpty(ErrorMessage) && ErrorMessageResourceType == null
                 ? validator.ErrorMessage
                 : FormatErrorMessage(validationContext.DisplayName);
-            return new ValidationResult(message, members);
+            return new ValidationResult(message, validationContext.MemberName == null ? null : new[] { validationContext.MemberName });
         }
     }
 }
