@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
-using RoomMate.Web.ActionFilters;
 using RoomMate.Web.Analytics;
 using RoomMate.Web.Controllers;
 using RoomMate.Web.Data;
@@ -148,23 +147,12 @@ namespace RoomMate.Tests
         public void TheLicenceGateSendsSignedInAdminPagesToTheLicencePageWhenThereIsNoLicence()
         {
             // the single tenant of the test site has no Tallerel.lic
-            ActionResult Gate(string action, Type controllerType, bool authenticated = true, bool ajax = false)
-            {
-                var context = new TestContext();
-                ((TestRequest)context.Request).Authenticated = authenticated;
-                ((TestRequest)context.Request).Ajax = ajax;
-                var descriptor = new ReflectedActionDescriptor(controllerType.GetMethods().First(m => m.Name == action), action, new ReflectedControllerDescriptor(controllerType));
-                var filterContext = new ActionExecutingContext(new ControllerContext(context, new RouteData(), new SmtpController(null, null)), descriptor, new Dictionary<string, object>());
-                new CheckLicenseAttribute().OnActionExecuting(filterContext);
-                return filterContext.Result;
-            }
-
-            var redirect = (RedirectToRouteResult)Gate("Index", typeof(SmtpController));
+            var redirect = (RedirectToRouteResult)TestSite.LicenceGate("Index", typeof(SmtpController));
             Assert.Equal(("Index", "License"), (redirect.RouteValues["action"], redirect.RouteValues["controller"]));
-            Assert.Null(Gate("Index", typeof(LicenseController)));
-            Assert.Null(Gate("UploadLicense", typeof(LicenseController)));
-            Assert.Null(Gate("Index", typeof(SmtpController), authenticated: false));
-            Assert.Null(Gate("Index", typeof(SmtpController), ajax: true));
+            Assert.Null(TestSite.LicenceGate("Index", typeof(LicenseController)));
+            Assert.Null(TestSite.LicenceGate("UploadLicense", typeof(LicenseController)));
+            Assert.Null(TestSite.LicenceGate("Index", typeof(SmtpController), authenticated: false));
+            Assert.Null(TestSite.LicenceGate("Index", typeof(SmtpController), ajax: true));
         }
 
         [Fact]

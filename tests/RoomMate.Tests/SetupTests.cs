@@ -138,6 +138,10 @@ namespace RoomMate.Tests
             Assert.Equal("LogOut", ((RedirectToRouteResult)Account(tenant, signIns).ResetDemoAccount()).RouteValues["action"]);
             Assert.True(tenant.IsUninhabited); // the factory sends the site to Setup again
             Assert.Empty(TestSite.Query("SELECT Id FROM AppUser WHERE TenantId = " + id + " UNION ALL SELECT Id FROM DisplayScreen WHERE TenantId = " + id));
+            // the browser is still signed in and the licence is gone (as the test site's own tenant has none): the factory's Setup/Index
+            // and the form's Account/Create pass the licence gate
+            Assert.Null(TestSite.LicenceGate("Index", typeof(SetupController)));
+            Assert.Null(TestSite.LicenceGate("Create", typeof(AccountController)));
 
             AssertRedirectHome(await Create(tenant, Account(tenant, signIns), "Email=admin@acme.example&Password=Secret1&RepeatPassword=Secret1&DataSource=Xml&EULA=true"));
             Assert.True(tenant.License.IsTrial && !tenant.License.IsExpired);

@@ -2,11 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Web;
 using System.Web.Mvc;
+using System.Web.Routing;
 using Microsoft.Data.Sqlite;
 using Microsoft.Exchange.WebServices.Data;
 using RoomMate.Web;
+using RoomMate.Web.ActionFilters;
+using RoomMate.Web.Controllers;
 using RoomMate.Web.Data.Caching;
 using RoomMate.Web.Tenancy;
 using Tallerel.InversionOfControl;
@@ -68,6 +72,16 @@ namespace RoomMate.Tests
 
         /// <summary>A controller built by the application's container for that tenant.</summary>
         public static T Controller<T>(Tenant tenant) where T : IController => ObjectFactory.Container.With(tenant).GetInstance<T>();
+
+        /// <summary>What the licence gate (CheckLicenseAttribute, run for every action) does with a request to that action: null lets it through.</summary>
+        public static ActionResult LicenceGate(string action, Type controllerType, bool authenticated = true, bool ajax = false)
+        {
+            var context = new TestContext(new TestRequest { Authenticated = authenticated, Ajax = ajax });
+            var descriptor = new ReflectedActionDescriptor(controllerType.GetMethods().First(m => m.Name == action), action, new ReflectedControllerDescriptor(controllerType));
+            var filterContext = new ActionExecutingContext(new ControllerContext(context, new RouteData(), new SetupController()), descriptor, new Dictionary<string, object>());
+            new CheckLicenseAttribute().OnActionExecuting(filterContext);
+            return filterContext.Result;
+        }
 
         /// <summary>The first column of the rows the query gives on the site's database.</summary>
         public static List<string> Query(string sql)

@@ -4,6 +4,7 @@ using RoomMate.Web.Models;
 
 namespace RoomMate.Web.Controllers
 {
+    [SkipCheckLicense]
     public class SetupController : Controller
     {
         public SetupController()

@@ -159,6 +159,7 @@ namespace RoomMate.Web.Controllers
         }
 
         [HttpPost]
+        [SkipCheckLicense]
         public async Task<ActionResult> Create(CreateAccountViewModel model)
         {
             var tenant = _tenantContext.GetTenant();
