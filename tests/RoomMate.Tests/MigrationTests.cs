@@ -84,6 +84,9 @@ namespace RoomMate.Tests
             using (var context = (DbContext)Activator.CreateInstance(typeof(LegacyMigrationHelper).Assembly.GetType("Display.Migrations.Legacy.LegacyCompatibleStorageContext"), connectionString))
                 context.Database.EnsureCreated();
             Assert.True(LegacyMigrationHelper.IsLegacy(tenant));
+            // the screen's recorded interactions: a booking of a free room names no appointment
+            tenant.Combine("Analytics", "Displays", "1").GetFile("2020-01-06-analytics-interactivity.xml").WriteAllText(
+                "<Interactions><Interaction recordedAt=\"2020-01-06T09:00:00Z\" roomAddress=\"boardroom@company.example\" commandType=\"Book\" duration=\"30\" /></Interactions>");
 
             LegacyMigrationHelper.Migrate(tenant, DatabaseProvider.Sqlite, connectionString);
 

@@ -45,9 +45,9 @@ namespace Display.Migrations.Legacy
                     allInteractivity.AddRange(document.Descendants("Interaction").Select(e => new LegacyInteractivityRecord
                     {
                         RecordedAt = DateTimeOffset.Parse(e.Attribute("recordedAt").Value).UtcDateTime,
-                        RoomAddress = e.Attribute("roomAddress").Value,
-                        CommandType = e.Attribute("commandType").Value,
-                        AppointmentId = e.Attribute("appointmentId").Value,
+                        RoomAddress = (string)e.Attribute("roomAddress"),
+                        CommandType = (string)e.Attribute("commandType"),
+                        AppointmentId = (string)e.Attribute("appointmentId"),
                         Duration = int.Parse(e.Attribute("duration").Value)
                     }));
                 }
