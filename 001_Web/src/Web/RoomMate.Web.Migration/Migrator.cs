@@ -32,7 +32,11 @@ namespace RoomMate.Web.Migration
         public int LastAppliedMigration()
         {
             if (GetStorageTransformer().Exists("Migration"))
-                return GetStorageTransformer().ReadCollection<MigrationData>("Migration").Max(data => data.Version);
+            {
+                var versions = GetStorageTransformer().ReadCollection<MigrationData>("Migration").Select(data => data.Version).ToList();
+                if (versions.Count > 0)
+                    return versions.Max();
+            }
 
             if (GetStorageTransformer().Exists("RawConfiguration"))
                 return 1;
