@@ -204,8 +204,8 @@ namespace ExchangeWebServicesAbstractions
 
             // Exception (A modified Occurrence) or maybe a weird/buggy orphaned recurrence.
             var error =
-                "Cannot determine OriginalOccurrenceStartTime for " +
-                appointment.ToSummary(true) + ". " +
+                "Cannot determine OriginalOccurrenceStartTime for [" +
+                appointment.AppointmentType + ": '" + (appointment.Subject ?? "<NULL>") + "', EwsID=" + appointment.Id.ToDebugString() + "]. " +
                 "Use AppointmentBase.Bind directly to load the appointment.";
 
             throw new InvalidOperationException(error);
