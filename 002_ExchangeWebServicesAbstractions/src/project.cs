@@ -966,9 +966,16 @@ namespace ExchangeWebServicesAbstractions
 			violation = null;
 			if (exception.IsServiceError(ServiceError.ErrorServerBusy))
 			{
-				var policy = exception.Response.ErrorDetails["Policy"];
-				var limit = Int32.Parse(exception.Response.ErrorDetails["MaxConcurrencyLimit"]);
-				var message = exception.Response.ErrorDetails["ErrorMessage"];
+				string policy;
+				string limitValue;
+				string message;
+				if (!exception.Response.ErrorDetails.TryGetValue("Policy", out policy) ||
+					!exception.Response.ErrorDetails.TryGetValue("MaxConcurrencyLimit", out limitValue))
+				{
+					return false;
+				}
+				var limit = Int32.Parse(limitValue);
+				exception.Response.ErrorDetails.TryGetValue("ErrorMessage", out message);
 				switch (policy)
 				{
 					case "MaxConcurrency":
