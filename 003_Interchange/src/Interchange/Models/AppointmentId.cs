@@ -51,7 +51,8 @@ namespace QuabeLio.Descriptors
                 return false;
             }
 
-            if (   !String.IsNullOrEmpty(GlobalAppointmentId) ? GlobalAppointmentId == other.GlobalAppointmentId : ApplicationGuid == other.ApplicationGuid)
+            if (   String.IsNullOrEmpty(GlobalAppointmentId) == String.IsNullOrEmpty(other.GlobalAppointmentId)
+                && (!String.IsNullOrEmpty(GlobalAppointmentId) ? GlobalAppointmentId == other.GlobalAppointmentId : ApplicationGuid == other.ApplicationGuid))
             {
                 var p = OriginalOccurrenceStartTime;
                 var q = other.OriginalOccurrenceStartTime;
