@@ -131,8 +131,8 @@ namespace QuabeLio.Descriptors
 
         public int GetHashCode(ParticipantDescriptor obj)
         {
-            return (obj.ExchangeAddress ?? "").GetHashCode()
-                   ^ (obj.SmtpAddress ?? "").GetHashCode();
+            // Equality may rest on either address alone, so neither address can feed the hash.
+            return 0;
         }
     }
 }
