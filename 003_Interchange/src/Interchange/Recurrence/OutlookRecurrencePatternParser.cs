@@ -96,7 +96,7 @@ namespace SyreTor.Outlook
                 case RecurrenceType.RecursWeekly:
 
                     const DaysOfWeek weekdays = DaysOfWeek.Monday | DaysOfWeek.Tuesday | DaysOfWeek.Wednesday | DaysOfWeek.Thursday | DaysOfWeek.Friday;
-                    if (pattern.DayOfWeekMask == weekdays)
+                    if (pattern.DayOfWeekMask == weekdays && pattern.Interval <= 1)
                     {
                         return new DailyWeekdayRecurrencePattern();
                     }
