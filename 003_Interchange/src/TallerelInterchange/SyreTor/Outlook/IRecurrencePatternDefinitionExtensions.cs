@@ -219,7 +219,7 @@ namespace Tallerel.Interchange
                         }
                     }
 
-                    if (date.AddDays(7).Month != date.Month)
+                    if (date.AddDays(date.DayOfWeek == DayOfWeek.Sunday ? 6 : 7).Month != date.Month)
                     {
                         return 5;
                     }
@@ -333,7 +333,7 @@ namespace Tallerel.Interchange
 
             DateTime GetWeekStartDate(DateTime dateTime)
             {
-                var deltaDays = GetWeekDayNumber(dateTime.DayOfWeek) - GetWeekDayNumber(FirstDayOfWeek);
+                var deltaDays = ((int)dateTime.DayOfWeek - (int)FirstDayOfWeek + 7) % 7;
                 var monday = dateTime.AddDays(-deltaDays);
 
                 return monday;
