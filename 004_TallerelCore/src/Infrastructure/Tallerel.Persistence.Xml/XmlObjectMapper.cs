@@ -98,6 +98,8 @@ namespace Tallerel.Persistence.Xml
                     return XmlConvert.ToString(dateTime, XmlDateTimeSerializationMode.RoundtripKind);
                 case bool boolean:
                     return XmlConvert.ToString(boolean);
+                case DateTimeOffset dateTimeOffset:
+                    return dateTimeOffset.ToString("o", CultureInfo.InvariantCulture);
                 case IFormattable formattable:
                     return formattable.ToString(null, CultureInfo.InvariantCulture);
                 default:
