@@ -103,10 +103,11 @@ namespace CalteRo
                     var scanner = new CalendarChangeScanner(_service, _mailBoxId, IdOnlyAppointmentPropertySet, _initialSyncStart);
                     var result = scanner.GetItemChanges(syncState);
                     nextSyncState = result.SyncState;
-                    foreach (var change in result.Changes.Skip(changes.Count))
+                    foreach (var change in result.Changes.Where(c => !changes.Any(x => x.ItemId.UniqueId == c.ItemId.UniqueId)).ToList())
                     {
-                        AppointmentBase appointment;
-                        if (TryBindAppointment(change.ItemId, out appointment))
+                        AppointmentBase appointment = null;
+                        if (change.ChangeType == ChangeType.Delete
+                            || (TryBindAppointment(change.ItemId, out appointment) && !(isColdStart && IsOutsideInitialSyncRange(appointment))))
                         {
                             changes.Add(new ItemChangeWrapper(change.ChangeType, change.IsRead, appointment, change.ItemId));
                         }
@@ -138,6 +139,24 @@ namespace CalteRo
                     Logger.Debug(this, "Attempt did not succeed!");
                 }
                 appointment = null;
+                return false;
+            }
+        }
+
+        private bool IsOutsideInitialSyncRange(AppointmentBase appointment)
+        {
+            try
+            {
+                if (!appointment.IsRecurrence()) { return false; }
+                if (appointment.AppointmentType == AppointmentType.RecurringMaster)
+                {
+                    return appointment.LastOccurrence != null && appointment.LastOccurrence.End < _initialSyncStart;
+                }
+                return appointment.End < _initialSyncStart;
+            }
+            catch (Exception e)
+            {
+                Logger.Error(this, "Exception when determining if recurring item is within filter", e);
                 return false;
             }
         }
