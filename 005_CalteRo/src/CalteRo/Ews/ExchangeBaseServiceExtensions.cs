@@ -35,7 +35,7 @@ namespace CalteRo
                 catch (ServiceResponseException serviceException)
                 {
                     // This is the expected exception it signals successfully connecting and authenticating
-                    if (serviceException.ErrorCode != ServiceError.ErrorInvalidIdMalformed || !isOAuth)
+                    if (serviceException.ErrorCode != ServiceError.ErrorInvalidIdMalformed)
                         throw;
                 }
             }
