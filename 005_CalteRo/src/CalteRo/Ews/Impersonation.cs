@@ -31,14 +31,8 @@ namespace CalteRo
 
         public void Dispose()
         {
-            if (_previousImpersonatedUser != null)
-            {
-                _service.ImpersonatedUserId = _previousImpersonatedUser;
-            }
-            if (_previousAnchorMailboxHeader != null)
-            {
-                _service.SetAnchorMailbox(_previousAnchorMailboxHeader);
-            }
+            _service.ImpersonatedUserId = _previousImpersonatedUser;
+            _service.SetAnchorMailbox(_previousAnchorMailboxHeader);
         }
     }
 }
