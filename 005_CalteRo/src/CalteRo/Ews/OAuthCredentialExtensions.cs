@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
+using System.Linq;
 using System.Net;
 using System.Runtime.Caching;
 using System.Security.Cryptography.X509Certificates;
@@ -141,8 +142,8 @@ namespace CalteRo
             {
                 // Server is overloaded Back off - https://docs.microsoft.com/en-us/azure/architecture/best-practices/transient-faults
                 var retryAfter = e.Headers.RetryAfter;
-                var retryInSeconds = retryAfter.Delta ??
-                                     (retryAfter.Date.HasValue ? retryAfter.Date.Value.Offset : TimeSpan.FromSeconds(3));
+                var retryInSeconds = retryAfter?.Delta ??
+                                     (retryAfter?.Date != null ? (retryAfter.Date.Value > DateTimeOffset.UtcNow ? retryAfter.Date.Value - DateTimeOffset.UtcNow : TimeSpan.Zero) : TimeSpan.FromSeconds(3));
 
                 return retryInSeconds;
             }
@@ -196,7 +197,8 @@ namespace CalteRo
             if (Configuration.UseOAuth != newConfig.UseOAuth
                 || Configuration.ClientId != newConfig.ClientId
                 || Configuration.TenantId != newConfig.TenantId
-                || Configuration.CertificatePassword != newConfig.CertificatePassword)
+                || Configuration.CertificatePassword != newConfig.CertificatePassword
+                || !Configuration.Certificate.SequenceEqual(newConfig.Certificate))
             {
                 return false;
             }
