@@ -160,6 +160,10 @@ namespace CalteRo
                 if (batch != null)
                 {
                     batch.RemoveUser(user);
+                    if (batch.Users.Count == 0)
+                    {
+                        _batches.Remove(batch);
+                    }
                 }
             }
         }
@@ -467,7 +471,11 @@ namespace CalteRo
 
             private void OnSubscriptionError(object sender, SubscriptionErrorEventArgs args)
             {
-                UserAccount userAccount = _accounts.Single(x => x.SubscriptionId == args.Subscription.Id);
+                UserAccount userAccount = _accounts.SingleOrDefault(x => x.SubscriptionId == args.Subscription.Id);
+                if (userAccount == null)
+                {
+                    return;
+                }
                 userAccount.SubscriptionId = null;
 
                 var serviceResponseException = args.Exception as ServiceRemoteException as ServiceResponseException;
