@@ -82,7 +82,7 @@ namespace CalteRo
 
       private static string GetDeclaringTypeName(MethodCallExpression node)
       {
-        var type = node.Object.Type;
+        var type = node.Object != null ? node.Object.Type : node.Method.DeclaringType;
 
         if (type.DeclaringType != null)
         {
