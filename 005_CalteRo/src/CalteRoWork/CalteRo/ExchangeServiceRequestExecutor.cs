@@ -81,6 +81,7 @@ namespace CalteRo
                 }
 
                 var exchangeVersion = this._exchangeVersionsToRetry.First();
+                this._exchangeVersionsToRetry.Remove(exchangeVersion);
                 var versionedExchangeService = this.GetVersionedExchangeService(exchangeVersion);
                 this._exchangeServiceRequestExecutionContext.UpdateExchangeService(versionedExchangeService);
                 return this.ExecuteInternal(action, calledMethodName);
@@ -100,13 +101,14 @@ namespace CalteRo
                 {
                     if (serviceRemoteException.IsServiceError(ServiceError.ErrorExceededConnectionCount))
                     {
-                        var compatibleExchangeVersions = ExchangeVersionHelper.AvailableVersions.Where(v => v < this._service.RequestedServerVersion).ToList();
+                        var compatibleExchangeVersions = this._exchangeVersionsToRetry.Where(v => v < this._service.RequestedServerVersion).ToList();
                         if (compatibleExchangeVersions.Count == 0)
                         {
                             throw;
                         }
 
                         this._determinedServerVersion = this.ObtainExchangeVersionFromServerResponse();
+                        this._exchangeVersionsToRetry.Remove(compatibleExchangeVersions.First());
                         var versionedExchangeService = this.GetVersionedExchangeService(compatibleExchangeVersions.First());
                         this._exchangeServiceRequestExecutionContext.UpdateExchangeService(versionedExchangeService);
                         return this.ExecuteInternal(action, calledMethodName);
