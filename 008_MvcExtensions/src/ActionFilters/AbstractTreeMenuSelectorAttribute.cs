@@ -13,13 +13,14 @@ namespace SyreTor.ActionFilters
 
         public override void OnActionExecuting( ActionExecutingContext filterContext )
         {
-            if ( SelectedMenu == null )
+            string selectedMenu = SelectedMenu;
+            if ( selectedMenu == null )
             {
                 // Assume they want to use the controller name.
-                SelectedMenu = filterContext.RouteData.Values["Controller"] as string;
+                selectedMenu = filterContext.RouteData.Values["Controller"] as string;
             }
 
-            filterContext.Controller.TempData["TreeLocation"] = SelectedMenu;
+            filterContext.Controller.TempData["TreeLocation"] = selectedMenu;
             base.OnActionExecuting( filterContext );
         }
     }
