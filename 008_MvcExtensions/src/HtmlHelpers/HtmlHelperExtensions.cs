@@ -87,7 +87,6 @@ namespace System.Web.Mvc.Html
 
         private static MvcHtmlString FormTableNumericTextBoxCol<TModel, TProperty>(this HtmlHelper<TModel> htmlHelper, Expression<Func<TModel, TProperty>> expression, object value)
         {
-            MemberExpression memberExpression = (MemberExpression)expression.Body;
             var td = new TagBuilder("td");
             td.AddCssClass("content");
             int? intValue = null;
@@ -96,7 +95,7 @@ namespace System.Web.Mvc.Html
             {
                 intValue = intReturned;
             }
-            td.InnerHtml = htmlHelper.NumericTextBox(memberExpression.Member.Name, intValue, new { @class = "content" }).ToString();
+            td.InnerHtml = htmlHelper.NumericTextBox(ExpressionHelper.GetExpressionText(expression), intValue, new { @class = "content" }).ToString();
             return MvcHtmlString.Create(td.ToString());
         }
 
