@@ -6,7 +6,7 @@ namespace System.Web.Mvc.Html
     {
         public static string RadioButton(this HtmlHelper html, string htmlName, string text, object value, bool isChecked, object htmlAttributes)
         {
-            return string.Format("<input {0}id=\"{1}\" name=\"{1}\" type=\"radio\" value=\"{2}\"{3} />", isChecked ? "checked " : "", htmlName, value, html.ConvertToAttributeString(htmlAttributes.ToDictionary())) + " " + text;
+            return string.Format("<input {0}id=\"{1}\" name=\"{1}\" type=\"radio\" value=\"{2}\"{3} />", isChecked ? "checked " : "", HttpUtility.HtmlEncode(htmlName), HttpUtility.HtmlEncode(Convert.ToString(value)), html.ConvertToAttributeString(htmlAttributes.ToDictionary())) + " " + HttpUtility.HtmlEncode(text);
         }
 
         public static string RadioButton(this HtmlHelper html, string htmlName, string text, bool isChecked, object htmlAttributes)
