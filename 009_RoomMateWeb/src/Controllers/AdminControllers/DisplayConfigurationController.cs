@@ -454,7 +454,8 @@ namespace SyreTor.Controllers.AdminControllers
                             ModelState cms;
                             ModelState.TryGetValue(dictionaryEntry.Key, out cms);
                             var property = screenModel.GetType().GetProperty(dictionaryEntry.Key); 
-                            property.SetValue(screenModel, Convert.ChangeType((dictionaryEntry.Value.Value.RawValue as string[])[0], property.PropertyType), null);
+                            if (property == null || !property.CanWrite) continue;
+                            property.SetValue(screenModel, dictionaryEntry.Value.Value.ConvertTo(property.PropertyType), null);
                         }
                     }
 
