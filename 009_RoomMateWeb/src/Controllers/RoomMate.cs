@@ -169,7 +169,7 @@ namespace SyreTor.Models
 					.ToList();
 				foreach (var apptModel in events)
 				{
-					if(room.DisplayName != events.First().MeetingPlace) apptModel.MeetingPlace = room.DisplayName;
+					if(room.DisplayName != apptModel.MeetingPlace) apptModel.MeetingPlace = room.DisplayName;
 					apptModel.Direction = GetRoomWayfindingIcon(room.Id);
 				}
 				bookings.AddRange(events);
