@@ -74,7 +74,7 @@ namespace RoomMate.Web.DataSources.Xml
 
                         if (participantsElement != null)
                         {
-                            var participants = participantsElement.Elements(System.Xml.Linq.XName.Get("Person", schemaNs)).Select(p => new EmailAddress("foo@foo.org", p.Value));
+                            var participants = participantsElement.Elements(System.Xml.Linq.XName.Get("Person", schemaNs)).Select(p => new EmailAddress(p.Value, "foo@foo.org"));
                             appt.AddParticipants(participants);
                         }
 
