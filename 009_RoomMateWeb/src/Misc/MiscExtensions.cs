@@ -81,7 +81,7 @@ namespace System.Web.Mvc.Html
             if (html.ViewData.ModelState.ContainsKey(key) &&
                 html.ViewData.ModelState[key].Errors.Count > 0)
             {
-                return string.Format("<li class=\"error\">{0}</li>", html.ViewData.ModelState[key].Errors[0].ErrorMessage);
+                return string.Format("<li class=\"error\">{0}</li>", html.Encode(html.ViewData.ModelState[key].Errors[0].ErrorMessage));
             }
             else
                 return (html.ValidationMessage(key) ?? MvcHtmlString.Empty).ToHtmlString();
