@@ -223,6 +223,8 @@ namespace RoomMate.Web.Controllers
             return View("Edit", model);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         [ClearRoomStatusCache]
         public ActionResult Delete(int id)
         {
