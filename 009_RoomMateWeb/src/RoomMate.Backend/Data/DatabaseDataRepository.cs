@@ -214,6 +214,8 @@ namespace RoomMate.Web.Data
             }
 
             _context.SaveChanges();
+
+            _repositoryCache.SetRawConfiguration(tenant, configuration);
         }
 
         public IEnumerable<DisplayScreen> GetDisplayScreens(Tenant tenant)
@@ -261,7 +263,7 @@ namespace RoomMate.Web.Data
 
             displayScreen.Id = entity.ExternalId;
 
-            _repositoryCache.SetDisplayScreens(displayScreen.Tenant, tenantEntity.DisplayScreens.Select(x => ToDisplayScreen(displayScreen.Tenant, x)));
+            _repositoryCache.RemoveDisplayScreens(displayScreen.Tenant);
         }
 
         public void SetDisplayScreen(DisplayScreen displayScreen)
@@ -318,6 +320,8 @@ namespace RoomMate.Web.Data
 
                     existingRoom.IncludedRoomConfigurations.Add(newConfiguration);
                 }
+
+                _context.RemoveRange(existingRoom.IncludedRoomConfigurations.Where(x => !newRoom.IncludedRoomConfigurations.Exists(c => c.Id == x.Id)).ToList());
             }
 
             _context.IncludedRooms.RemoveRange(existingScreen.IncludedRooms.Where(x => !newRooms.Exists(entity => entity.RoomAtDisplayId == x.RoomAtDisplayId)));
