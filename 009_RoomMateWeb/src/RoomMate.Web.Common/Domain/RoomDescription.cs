@@ -119,8 +119,14 @@ public class RoomDescription
         {
             NameInDataSource = nativeRoomDescription.NameInDataSource;
         }
-        PostMinutes = nativeRoomDescription.PostMinutes;
-        PreMinutes = nativeRoomDescription.PreMinutes;
+        if (nativeRoomDescription.PostMinutes != 0)
+        {
+            PostMinutes = nativeRoomDescription.PostMinutes;
+        }
+        if (nativeRoomDescription.PreMinutes != 0)
+        {
+            PreMinutes = nativeRoomDescription.PreMinutes;
+        }
 
         if (nativeRoomDescription.TableSetups != null)
         {
