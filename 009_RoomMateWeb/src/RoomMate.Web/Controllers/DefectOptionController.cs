@@ -100,6 +100,8 @@ namespace RoomMate.Web.Controllers
 			}
 		}
 
+		[HttpPost]
+		[ValidateAntiForgeryToken]
 		public ActionResult Delete(int id)
 		{
 			var screens = _tenant.GetScreens().OfType<RoomDisplayScreen>();
