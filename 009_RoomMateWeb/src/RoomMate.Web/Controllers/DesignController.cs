@@ -46,6 +46,9 @@ namespace RoomMate.Web.Controllers
         {
             relativePath = relativePath.Contains("?") ? relativePath.Split('?')[0] : relativePath;
 
+            if (relativePath.Split('/', '\\').Any(segment => segment.Trim() == ".."))
+                return HttpStatusCodeActionResult.NotFound;
+
             var path = GetAssetFilePath(relativePath);
 
             if (!path.Exists)
