@@ -71,11 +71,13 @@ namespace RoomMate.Tests
                 Assert.Contains(code, (IEnumerable<string>)((ViewResult)manager.ActivationCodes()).Model);
 
                 Assert.IsType<RedirectToRouteResult>(await manager.CreateTrial(name, "Exchange", code));
-                Assert.Equal("Tenant " + name + " was created successfully", manager.TempData["alert"]);
+                var alert = (string)manager.TempData["alert"];
+                Assert.StartsWith("Tenant " + name + " was created successfully. Administrator password: ", alert);
 
                 var model = (TenantManagementViewModel)((ViewResult)manager.List(new TenantListFilter())).Model;
                 var tenant = Assert.Single(model.Tenants, x => x.Name == name);
                 Assert.Equal(name + "@display.example", tenant.Administrator.Email);
+                Assert.True(Tallerel.Cryptography.PasswordGenerator.ValidatePassword(tenant.Administrator.GetPassword(), alert.Split(' ').Last()));
                 Assert.Equal(new[] { code, "Trial", "Simulated (Public trial)", "Exchange" },
                     new[] { model.GetActivationCode(tenant), model.GetLicenseStatus(tenant), model.GetTenantType(tenant), model.GetDataSourceName(tenant) });
                 Assert.DoesNotContain(List(manager, new TenantListFilter { Type = "Production" }), x => x.Name == name);

@@ -128,13 +128,13 @@ namespace RoomMate.Web.Controllers
             }
 
             var adminEmail = newTenant + "@display.example";
-            const string adminPassword = "123456";
+            var adminPassword = new Password(PasswordType.SHA512).OriginalPassword;
 
             try
             {
                 var selectedDataSource = DataSourceFunctions.ParseFromDisplayName(dataSource);
                 var tenant = await Tenant.CreateNew(newTenant, selectedDataSource, adminEmail, adminPassword, activationCode);
-                TempData["alert"] = "Tenant " + tenant.Name + " was created successfully";
+                TempData["alert"] = "Tenant " + tenant.Name + " was created successfully. Administrator password: " + adminPassword;
             }
             catch (Exception ex)
             {
