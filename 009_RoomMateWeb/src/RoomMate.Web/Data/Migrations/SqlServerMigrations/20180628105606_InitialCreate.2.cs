@@ -4,8 +4,6 @@ namespace RoomMate.Web.Data.Migrations.SqlServerMigrations
     using Microsoft.EntityFrameworkCore.Metadata;
     using Microsoft.EntityFrameworkCore.Migrations;
 
-    [DbContext(typeof(SqlServerStorageContext))]
-    [Migration("20180628105606_InitialCreate")]
     public partial class InitialCreate : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
@@ -15,7 +13,7 @@ namespace RoomMate.Web.Data.Migrations.SqlServerMigrations
                 columns: table => new
                 {
                     DisplayScreenId = table.Column<string>(nullable: false),
-                    DefectOptionId = table.Column<int>(nullable: false),
+                    DefectOptionId = table.Column<string>(nullable: false),
                     DefectOptionExternalId = table.Column<string>(nullable: true)
                 },
                 constraints: table =>
