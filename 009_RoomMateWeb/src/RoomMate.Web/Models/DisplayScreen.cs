@@ -232,12 +232,12 @@ namespace SyreTor.Models {
             get {
                 var dateFormat = DateFormat;
                 if (string.IsNullOrEmpty(dateFormat)) {
-                    dateFormat = Culture.DateTimeFormat.LongDatePattern.Replace("'", @"\'");
+                    dateFormat = Language.Culture.DateTimeFormat.LongDatePattern.Replace("'", @"\'");
                 }
 
                 var timeFormat = TimeFormat;
                 if (string.IsNullOrEmpty(timeFormat)) {
-                    timeFormat = Culture.DateTimeFormat.ShortTimePattern.Replace("'", @"\'");
+                    timeFormat = Language.Culture.DateTimeFormat.ShortTimePattern.Replace("'", @"\'");
                 }
 
                 return new DateTimeFormat(dateFormat, timeFormat);
