@@ -51,7 +51,7 @@ public class AnalyticsService
                     c.CommandType == RoomInteractionType.Confirm && utcRange.Includes(c.RecordedAt));
                 var containsBookings = 0;
                 foreach (var appointment in RemoveDoubleBookings(roomAnalytics.Appointments))
-                    if (range.Includes(appointment.Start))
+                    if (utcRange.Includes(appointment.Start))
                     {
                         containsBookings++;
                         dataList.Add(new DisplayDashboardData
@@ -186,7 +186,7 @@ public class AnalyticsService
 
         var output = value.ToString();
 
-        if (output.Contains(";") || output.Contains("\""))
+        if (output.Contains(";") || output.Contains(",") || output.Contains("\""))
             output = "\"" + output.Replace("\"", "\"\"") + "\"";
 
         return output;
