@@ -28,6 +28,19 @@ namespace RoomMate.Web.Tenancy
             "image/bmp",
             "image/x-xbitmap",
         };
+        private static readonly HashSet<string> ExtensionWhiteList = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase)
+        {
+            ".png",
+            ".jpg",
+            ".jpeg",
+            ".jpe",
+            ".jfif",
+            ".gif",
+            ".tif",
+            ".tiff",
+            ".bmp",
+            ".xbm",
+        };
 
         public TenantImageManager(Tenant tenant)
         {
@@ -50,7 +63,7 @@ namespace RoomMate.Web.Tenancy
         {
             try
             {
-                Paths.GetImagesPath(_tenant).GetFile(imageFileName).Delete();
+                Paths.GetImagesPath(_tenant).GetFile(Path.GetFileName(imageFileName)).Delete();
                 return true;
             }
             catch (Exception ex)
@@ -74,7 +87,7 @@ namespace RoomMate.Web.Tenancy
             {
                 return false;
             }
-            if (!MimeTypeWhiteList.Contains(file.ContentType))
+            if (!MimeTypeWhiteList.Contains(file.ContentType) || !ExtensionWhiteList.Contains(Path.GetExtension(Path.GetFileName(file.FileName))))
             {
                 return false;
             }
