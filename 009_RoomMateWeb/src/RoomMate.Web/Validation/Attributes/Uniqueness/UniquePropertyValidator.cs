@@ -45,7 +45,7 @@ namespace RoomMate.Web.Validation
             var leftString = left as string;
             if (leftString == null)
             {
-                return left.Equals(right);
+                return object.Equals(left, right);
             }
 
             return leftString.Equals(right as string, StringComparison.InvariantCultureIgnoreCase);
