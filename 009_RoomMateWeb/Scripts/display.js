@@ -176,7 +176,7 @@ var Display = (function () {
                     if (comment == null) return;
                 } else if (!confirm(o.DisplayName + '?')) return;
                 send('POST', '/Display/' + (o.IsTriggered ? 'ClearDefect' : 'ReportDefect'),
-                    form({ defectId: o.Id, displayScreenId: D.id, comment: comment }), function () {
+                    form({ defectId: o.Id, displayScreenId: D.id, comment: comment, securityToken: D.token }), function () {
                         if (!o.IsTriggered) D.message(o.ConfirmationText);
                         poll();
                     });

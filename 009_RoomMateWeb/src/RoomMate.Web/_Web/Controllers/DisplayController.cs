@@ -81,6 +81,14 @@ namespace SyreTor.Controllers
         [HttpPost]
         public ActionResult ReportDefect(int defectId, int displayScreenId, string comment)
         {
+            var requiredSecurityToken =
+                _dataRepository.GetRawConfigurationValue(_tenant, x => x.DisplaySolutionSecurityToken);
+
+            if (!SecurityToken.Validate(requiredSecurityToken, Request["securityToken"]))
+            {
+                return new HttpStatusCodeActionResult(HttpStatusCode.Forbidden);
+            }
+
             if (!_tenant.ScreenExists(displayScreenId))
             {
                 Log.Error(UncategorizedLogEvents.Uncategorized_295, "ReportDefect was called with an id that does not exist: "+displayScreenId);
@@ -109,6 +117,14 @@ namespace SyreTor.Controllers
         [HttpPost]
         public ActionResult ClearDefect(int defectId, int displayScreenId)
         {
+            var requiredSecurityToken =
+                _dataRepository.GetRawConfigurationValue(_tenant, x => x.DisplaySolutionSecurityToken);
+
+            if (!SecurityToken.Validate(requiredSecurityToken, Request["securityToken"]))
+            {
+                return new HttpStatusCodeActionResult(HttpStatusCode.Forbidden);
+            }
+
             if (!_tenant.ScreenExists(displayScreenId))
             {
                 Log.Error(UncategorizedLogEvents.Uncategorized_296, "ClearDefect was called with an id that does not exist: " + displayScreenId);
