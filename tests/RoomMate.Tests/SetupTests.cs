@@ -44,6 +44,7 @@ namespace RoomMate.Tests
         {
             var controller = ObjectFactory.Container.With<ITenantContext>(new TenantOf(tenant)).With<IAuthenticationService>(signIns).GetInstance<AccountController>();
             controller.ControllerContext = new ControllerContext(new TestContext(), new RouteData(), controller);
+            controller.Url = new UrlHelper(controller.ControllerContext.RequestContext, RouteTable.Routes);
             return controller;
         }
 

@@ -133,7 +133,7 @@ namespace RoomMate.Web.Controllers
                 if (model.Email.Equals(user.Email, StringComparison.OrdinalIgnoreCase) && Cryptography.PasswordGenerator.ValidatePassword(user.GetPassword(), model.Password))
                 {
                     _cookieService.SetValueFromCookie("ShowHelp", user.ShowHelp.ToString().ToLower());
-                    return SignInAndSendUserToHomePage(user, model.RememberMe, model.RedirectUrl);
+                    return SignInAndSendUserToHomePage(user, model.RememberMe, Url.IsLocalUrl(model.RedirectUrl) ? model.RedirectUrl : null);
                 }
 
                 ModelState.AddModelError("Password", Localize(Messages.SiteErrorsInvalidEmailOrPassword));
