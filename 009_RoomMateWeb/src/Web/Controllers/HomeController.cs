@@ -121,7 +121,7 @@ namespace RoomMate.Web.Controllers
             var treeLocation = this.BindFromRequest("TreeLocation") ?? TempData["TreeLocation"] as string ?? "";
             TempData["TreeLocation"] = treeLocation;
             Tab t = (Tab)Enum.Parse(typeof(Tab), tab);
-            TreeMenuId m = (TreeMenuId)Enum.Parse(typeof(TreeMenuId), treeLocation);
+            TreeMenuId m = string.IsNullOrEmpty(treeLocation) ? default(TreeMenuId) : (TreeMenuId)Enum.Parse(typeof(TreeMenuId), treeLocation);
             return View("_TreeMenu", new TreeMenuViewModel { Tab = t, MenuId = m });
         }
 
