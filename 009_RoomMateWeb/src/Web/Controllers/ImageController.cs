@@ -25,7 +25,7 @@ namespace RoomMate.Web.Controllers
 
         public ActionResult Get(string id)
         {
-            if (string.IsNullOrEmpty(id))
+            if (string.IsNullOrEmpty(id) || System.IO.Path.GetFileName(id) != id)
             {
                 return HttpStatusCodeActionResult.NotFound;
             }
