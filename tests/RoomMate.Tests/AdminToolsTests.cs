@@ -27,7 +27,7 @@ using Xunit;
 
 namespace RoomMate.Tests
 {
-    // The administrator's pages of issue 13: analytics, licence, SMTP, log download, the operator's message.
+    // The administrator's pages: analytics, licence, SMTP, log download, the operator's message.
     // Analytics, mail settings and the message read the current tenant, which outside hosting is the single (default) tenant.
     public class AdminToolsTests
     {

@@ -23,7 +23,7 @@ using Xunit;
 
 namespace RoomMate.Tests
 {
-    /// <summary>Issue 10: the administrator's pages for rooms, display screens, designs, images, defect options and display security.</summary>
+    /// <summary>The administrator's pages for rooms, display screens, designs, images, defect options and display security.</summary>
     public class AdministrationTests
     {
         [Fact]

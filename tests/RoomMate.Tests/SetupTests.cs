@@ -19,7 +19,7 @@ using Xunit;
 
 namespace RoomMate.Tests
 {
-    /// <summary>Issue 7: first-run setup (Setup/Index -> Account/Create) and the administrator's log-on.</summary>
+    /// <summary>First-run setup (Setup/Index -> Account/Create) and the administrator's log-on.</summary>
     public class SetupTests
     {
         // the controller's tenant context and sign-in (forms cookie) for the test's tenant; everything else from the app's container

@@ -25,7 +25,7 @@ using Xunit;
 
 namespace RoomMate.Tests
 {
-    /// <summary>Issue 14: multi-tenant hosting (tenants told apart by subdomain) and the operator's tenant manager.</summary>
+    /// <summary>Multi-tenant hosting (tenants told apart by subdomain) and the operator's tenant manager.</summary>
     public class TenantManagerTests
     {
         // multi-tenant for one test, as a site of its own: deployment settings (Mono's appSettings can't be changed at run time)
