@@ -379,7 +379,7 @@ namespace CalteRo
                         {
                             SetSubscribeTaskResult(false);
                             if (ex is ServiceResponseException serviceResponseException &&
-                                serviceResponseException.ErrorCode == (ServiceError)304)
+                                serviceResponseException.ErrorCode == ServiceError.ErrorNonExistentMailbox)
                             {
                                 var userAccount = _accounts.SingleOrDefault(x => x.SmtpAddress == _parentGroup.AnchorSmtpAddress);
                                 if (userAccount != null)
@@ -479,7 +479,7 @@ namespace CalteRo
                 userAccount.SubscriptionId = null;
 
                 var serviceResponseException = args.Exception as ServiceRemoteException as ServiceResponseException;
-                if (serviceResponseException != null && serviceResponseException.ErrorCode == (ServiceError)372)
+                if (serviceResponseException != null && serviceResponseException.ErrorCode == ServiceError.ErrorSubscriptionUnsubscribed)
                 {
                     return;
                 }
@@ -489,7 +489,7 @@ namespace CalteRo
 
                 if (serviceResponseException != null)
                 {
-                    if (serviceResponseException.ErrorCode == (ServiceError)104 || (int)serviceResponseException.ErrorCode == 371 || (int)serviceResponseException.ErrorCode == 235)
+                    if (serviceResponseException.ErrorCode == ServiceError.ErrorExpiredSubscription || serviceResponseException.ErrorCode == ServiceError.ErrorSubscriptionNotFound || serviceResponseException.ErrorCode == ServiceError.ErrorInvalidSubscription)
                     {
                         Info(UncategorizedLogEvents.Uncategorized_172, $"Recreating all subscriptions in batch '{GroupInfo}' as a subscription in the batch was either not found or invalid.");
                         foreach (UserAccount account in _accounts)
