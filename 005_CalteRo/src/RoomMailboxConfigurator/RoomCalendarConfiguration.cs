@@ -215,7 +215,7 @@ namespace CalteRo
                     {
                         if (!KnownConfigurationKeyProperties.TryGetValue(key, out var info))
                         {
-                            Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_160, $"Encountered unknown configuration: {key}");
+                            Log.Info(UncategorizedLogEvents.Uncategorized_160, $"Encountered unknown configuration: {key}");
                             continue;
                         }
 
@@ -226,7 +226,7 @@ namespace CalteRo
                         }
                         catch (Exception ex)
                         {
-                            Log.Error((LogEventType)UncategorizedLogEvents.Uncategorized_161, $"An error occurred while populating CalendarConfiguration.{key}={entry.Value}", ex);
+                            Log.Error(UncategorizedLogEvents.Uncategorized_161, $"An error occurred while populating CalendarConfiguration.{key}={entry.Value}", ex);
                         }
                     }
                 }

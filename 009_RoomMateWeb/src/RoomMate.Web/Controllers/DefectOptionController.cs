@@ -59,7 +59,7 @@ namespace RoomMate.Web.Controllers
 			}
 			catch (Exception ex)
 			{
-				Tallerel.Log.Error((Tallerel.LogEventType)Tallerel.UncategorizedLogEvents.Uncategorized_290, ex.Message, ex);
+				Tallerel.Log.Error(Tallerel.UncategorizedLogEvents.Uncategorized_290, ex.Message, ex);
 				return View();
 			}
 		}
@@ -95,7 +95,7 @@ namespace RoomMate.Web.Controllers
 			}
 			catch (Exception ex)
 			{
-				Tallerel.Log.Error((Tallerel.LogEventType)Tallerel.UncategorizedLogEvents.Uncategorized_291, ex.Message, ex);
+				Tallerel.Log.Error(Tallerel.UncategorizedLogEvents.Uncategorized_291, ex.Message, ex);
 				return View();
 			}
 		}

@@ -48,7 +48,7 @@ namespace RoomMate.Web.Controllers
         public ActionResult LogOut()
         {
             _authenticationService.SignOut();
-            Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_283, "Administrator logged out");
+            Log.Info(UncategorizedLogEvents.Uncategorized_283, "Administrator logged out");
             return RedirectToAction("Index", "Home");
         }
 
@@ -149,7 +149,7 @@ namespace RoomMate.Web.Controllers
 
         private ActionResult SignInAndSendUserToHomePage(AppUser user, bool rememberMe, string redirectUrl = null)
         {
-            Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_284, "Administrator logged on...");
+            Log.Info(UncategorizedLogEvents.Uncategorized_284, "Administrator logged on...");
             _authenticationService.SignIn(user, rememberMe, false);
             if (redirectUrl != null)
             {
@@ -175,7 +175,7 @@ namespace RoomMate.Web.Controllers
 
             if (SyreTor.Constants.IsMultiTenant)
             {
-                Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_285, "Creating new tenant: " + tenant);
+                Log.Info(UncategorizedLogEvents.Uncategorized_285, "Creating new tenant: " + tenant);
             }
 
             tenant = await Tenant.CreateNew(tenant.Name, DataSourceFunctions.ParseFromDisplayName(model.DataSource), model.Email, model.Password, model.ActivationCode);
