@@ -334,9 +334,7 @@ namespace Tallerel.Interchange
             DateTime GetWeekStartDate(DateTime dateTime)
             {
                 var deltaDays = ((int)dateTime.DayOfWeek - (int)FirstDayOfWeek + 7) % 7;
-                var monday = dateTime.AddDays(-deltaDays);
-
-                return monday;
+                return dateTime.AddDays(-deltaDays);
             }
 
             /// <summary>
