@@ -1,0 +1,12 @@
+// Twin of 001_Web/src/Display/Migrations/Legacy/*Entity.cs; columns as in RoomMate/Web/Data/Migrations/SqliteMigrations/StorageContextModelSnapshot.cs
+namespace RoomMate.Web.Models.Entities
+{
+    public class FeatureToggleEntity
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public bool FeatureEnabled { get; set; }
+        public int TenantId { get; set; }
+        public TenantEntity Tenant { get; set; }
+    }
+}

@@ -1,9 +1,0 @@
-// Twin of 001_Web/src/Migrations/Legacy/*Entity.cs; columns as in Data/Migrations/SqliteMigrations/StorageContextModelSnapshot.cs
-namespace RoomMate.Web.Models.Entities
-{
-    public class ActivationCodeEntity
-    {
-        public int Id { get; set; }
-        public string Value { get; set; }
-    }
-}
