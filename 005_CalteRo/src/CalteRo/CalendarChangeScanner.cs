@@ -154,6 +154,11 @@ namespace CalteRo
                 }
                 return appointment.End < _initialSyncStart;
             }
+            catch (ServiceObjectPropertyException e)
+            {
+                Logger.Error(this, $"ServiceObjectPropertyException ({e.Name}) when determining if recurring item is within filter", e);
+                return false;
+            }
             catch (Exception e)
             {
                 Logger.Error(this, "Exception when determining if recurring item is within filter", e);
@@ -217,36 +222,9 @@ namespace CalteRo
                         }
 
                         //Skip recurring items that are outside their recurrence range
-                        try
+                        if (isInitialSync && appointment != null && IsOutsideInitialSyncRange(appointment))
                         {
-                            if (isInitialSync && appointment != null && appointment.IsRecurrence())
-                            {
-
-                                if (appointment.AppointmentType == AppointmentType.RecurringMaster)
-                                {
-
-                                    if (appointment.LastOccurrence?.End >= _initialSyncStart || appointment.LastOccurrence == null)
-                                    {
-
-                                        // let it flow through
-                                    }
-                                    else continue; // skip
-                                }
-                                else if (appointment.End < _initialSyncStart)
-                                {
-                                    continue; // skip
-                                }
-
-
-                            }
-                        }
-                        catch (ServiceObjectPropertyException e)
-                        {
-                            Logger.Error(this, $"ServiceObjectPropertyException ({e.Name}) when determining if recurring item is within filter", e);
-                        }
-                        catch (Exception e)
-                        {
-                            Logger.Error(this, "Exception when determining if recurring item is within filter", e);
+                            continue; // skip
                         }
                         changes.Add(new ItemChangeWrapper(ch.ChangeType, ch.IsRead, appointment, ch.ItemId));
                     }
