@@ -196,6 +196,10 @@ namespace RoomMate.Tests
             settings.UpdateSecurityToken(new SecurityViewModel { SecurityToken = "s3cret", PinCode = "1234", HiddenPublicDisplayOverview = true });
             var saved = (SecurityViewModel)((ViewResult)settings.Security()).Model;
             Assert.Equal(new object[] { "s3cret", "1234", true }, new object[] { saved.SecurityToken, saved.PinCode, saved.HiddenPublicDisplayOverview });
+            var invalid = TestSite.Controller<SettingsController>(tenant);
+            invalid.ModelState.AddModelError("HiddenPublicDisplayOverview", "not a boolean"); // as the binder reports a value it cannot read
+            Assert.Equal("Security", ((ViewResult)invalid.UpdateSecurityToken(new SecurityViewModel { SecurityToken = "other", PinCode = "9" })).ViewName);
+            Assert.Equal("s3cret", ((SecurityViewModel)((ViewResult)TestSite.Controller<SettingsController>(tenant).Security()).Model).SecurityToken);
 
             var screens = TestSite.Controller<DisplayConfigurationController>(tenant);
             Post(screens, new NameValueCollection());

@@ -86,6 +86,18 @@ namespace RoomMate.Tests
         }
 
         [Fact]
+        public async Task TheXmlMeetingDataOfTheWilcoTenantAsksForTheSecurityTokenAsTheScreenDoes()
+        {
+            var tenant = await TestSite.NewTenant("Exchange", "demo@display.example", "wilco");
+            var screen = tenant.GetScreens().OfType<RoomDisplayScreen>().Single(x => x.Name == "Board room");
+            await IoC.Resolve<IAppointmentCache>().StoreAppointmentsInCacheAsync(screen, screen.RoomAtDisplay);
+            IoC.Resolve<RoomMate.Web.Data.IDataRepository>().SetRawConfigurationValue(tenant, x => x.DisplaySolutionSecurityToken, "s3cret");
+
+            Assert.Equal(403, (await Assert.ThrowsAsync<HttpException>(() => Display(tenant).GetDisplayDataXml(screen.Id, null))).GetHttpCode());
+            Assert.Contains("<Meeting>", await Display(tenant).GetDisplayDataXml(screen.Id, "s3cret"));
+        }
+
+        [Fact]
         public async Task ABookingOfAFreeRoomIsShownAsItsMeeting()
         {
             var (tenant, screen) = await DemoBoardRoom();

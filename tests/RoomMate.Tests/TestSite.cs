@@ -62,9 +62,9 @@ namespace RoomMate.Tests
         }
 
         /// <summary>A tenant of its own set up as Account/Create does it (administrator, trial licence, data source).</summary>
-        public static async System.Threading.Tasks.Task<Tenant> NewTenant(string dataSource, string administrator = "admin@company.example")
+        public static async System.Threading.Tasks.Task<Tenant> NewTenant(string dataSource, string administrator = "admin@company.example", string name = null)
         {
-            var tenant = NewTenant(); // (Tenant.CreateNew finds the single tenant by any name)
+            var tenant = name == null ? NewTenant() : new TestTenant(name); // (Tenant.CreateNew finds the single tenant by any name)
             await (System.Threading.Tasks.Task)typeof(Tenant).GetMethod("Create", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .Invoke(tenant, new object[] { RoomMate.Web.Domain.DataSourceFunctions.ParseFromDisplayName(dataSource), administrator, "Secret123!" });
             return tenant;

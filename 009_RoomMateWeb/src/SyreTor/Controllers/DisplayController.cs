@@ -422,7 +422,7 @@ namespace SyreTor.Controllers
         }
 
         [OutputCache(Location = OutputCacheLocation.None)]
-        public async Task<string> GetDisplayDataXml(int id)
+        public async Task<string> GetDisplayDataXml(int id, string securityToken)
         {
             if (_tenant.Name.ToLower() != "wilco")
             {
@@ -432,6 +432,14 @@ namespace SyreTor.Controllers
                     new { tenant = _tenant.Name }
                     );
                 return string.Empty;
+            }
+
+            var requiredSecurityToken =
+                _dataRepository.GetRawConfigurationValue(_tenant, x => x.DisplaySolutionSecurityToken);
+
+            if (!SecurityToken.Validate(requiredSecurityToken, securityToken))
+            {
+                throw new HttpException(403, $"Screen with id[{id}] was requested with an invalid security token");
             }
 
             if (!_tenant.TryGetScreenById(id, out var screen))

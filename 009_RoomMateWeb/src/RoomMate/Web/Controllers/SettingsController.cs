@@ -332,12 +332,12 @@ namespace RoomMate.Web.Controllers
         [HttpPost]
         public ActionResult UpdateSecurityToken(SecurityViewModel model)
         {
-            this._dataRepository.SetRawConfigurationValue<string>(_tenant, x => x.DisplaySolutionSecurityToken, model.SecurityToken);
-            this._dataRepository.SetRawConfigurationValue<string>(_tenant, x => x.DisplaySolutionPinCode, model.PinCode);
-            this._dataRepository.SetRawConfigurationValue<bool>(_tenant, x => x.HiddenPublicDisplayOverview, model.HiddenPublicDisplayOverview);
-
             if (ModelState.IsValid)
             {
+                this._dataRepository.SetRawConfigurationValue<string>(_tenant, x => x.DisplaySolutionSecurityToken, model.SecurityToken);
+                this._dataRepository.SetRawConfigurationValue<string>(_tenant, x => x.DisplaySolutionPinCode, model.PinCode);
+                this._dataRepository.SetRawConfigurationValue<bool>(_tenant, x => x.HiddenPublicDisplayOverview, model.HiddenPublicDisplayOverview);
+
                 TempData["Model"] = new SecurityViewModel
                 {
                     SecurityToken = this._dataRepository.GetRawConfigurationValue<string>(_tenant, x => x.DisplaySolutionSecurityToken),
