@@ -48,9 +48,9 @@ namespace RoomMate.Tests
             $"<Event><ID>{id}</ID><Start>{Noon.AddMinutes(fromMinute):yyyy-MM-ddTHH:mm:ssZ}</Start><End>{Noon.AddMinutes(toMinute):yyyy-MM-ddTHH:mm:ssZ}</End><Subject>{subject}</Subject><Organizer><Person>Ann Lee</Person></Organizer></Event>";
 
         // a demo tenant (its administrator a demo user): the demo calendar's Board room is free from 11:00 to 13:00
-        private static async Task<(Tenant, RoomDisplayScreen)> DemoBoardRoom()
+        private static async Task<(Tenant, RoomDisplayScreen)> DemoBoardRoom(string tenantName = null)
         {
-            var tenant = await TestSite.NewTenant("Exchange", "demo@display.example");
+            var tenant = await TestSite.NewTenant("Exchange", "demo@display.example", tenantName);
             var screen = tenant.GetScreens().OfType<RoomDisplayScreen>().Single(x => x.Name == "Board room");
             await IoC.Resolve<IAppointmentCache>().StoreAppointmentsInCacheAsync(screen, screen.RoomAtDisplay);
             return (tenant, screen);
@@ -88,9 +88,7 @@ namespace RoomMate.Tests
         [Fact]
         public async Task TheXmlMeetingDataOfTheWilcoTenantAsksForTheSecurityTokenAsTheScreenDoes()
         {
-            var tenant = await TestSite.NewTenant("Exchange", "demo@display.example", "wilco");
-            var screen = tenant.GetScreens().OfType<RoomDisplayScreen>().Single(x => x.Name == "Board room");
-            await IoC.Resolve<IAppointmentCache>().StoreAppointmentsInCacheAsync(screen, screen.RoomAtDisplay);
+            var (tenant, screen) = await DemoBoardRoom("wilco");
             IoC.Resolve<RoomMate.Web.Data.IDataRepository>().SetRawConfigurationValue(tenant, x => x.DisplaySolutionSecurityToken, "s3cret");
 
             Assert.Equal(403, (await Assert.ThrowsAsync<HttpException>(() => Display(tenant).GetDisplayDataXml(screen.Id, null))).GetHttpCode());
